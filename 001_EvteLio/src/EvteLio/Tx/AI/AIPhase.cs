@@ -1,0 +1,12 @@
+namespace EvteLio.Tx.AI
+{
+	/// <summary>
+	/// Stages of an AI turn.
+	/// </summary>
+	public enum AIPhase
+	{
+		None,
+		HiveMind,
+		Actions
+	}
+}

@@ -1,0 +1,11 @@
+namespace EvteLio.Tx.Commands
+{
+	/// <summary>
+	/// Cheat commands.
+	/// </summary>
+	public enum CheatType
+	{
+		KillEmAll,
+		ShowBoobs
+	}
+}

@@ -1,0 +1,14 @@
+namespace EvteLio.Tx.Commands
+{
+	/// <summary>
+	/// Body part targeted, or Random.
+	/// </summary>
+	public enum UnitBodyPart
+	{
+		None,
+		Torso,
+		Head,
+		Legs,
+		Random
+	}
+}

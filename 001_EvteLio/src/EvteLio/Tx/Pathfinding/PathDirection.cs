@@ -1,0 +1,9 @@
+namespace EvteLio.Tx.Pathfinding
+{
+	public enum PathDirection
+	{
+		Forward,
+		Backwards,
+		Irrelevant
+	}
+}

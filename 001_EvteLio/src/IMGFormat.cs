@@ -1,0 +1,8 @@
+/// <summary>
+/// Image file formats.
+/// </summary>
+public enum IMGFormat
+{
+	Tga,
+	Jpg
+}

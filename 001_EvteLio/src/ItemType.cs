@@ -1,0 +1,10 @@
+/// <summary>
+/// Broad item category, with None first.
+/// </summary>
+public enum ItemType
+{
+	None,
+	Weapon,
+	Armor,
+	Item
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Kinds of pointer action on a tile.
+/// </summary>
+public enum TileClickType
+{
+	Click,
+	Hold,
+	Over,
+	Down
+}

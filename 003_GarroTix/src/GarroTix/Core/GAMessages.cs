@@ -1,0 +1,9 @@
+using EvteLio.Tx.Messages;
+
+namespace GarroTix.Core
+{
+   /// <summary>
+   /// Game asset message ids, counted from zero.
+   /// </summary>
+   public enum GAMessages { WeaponsSwitched };
+}

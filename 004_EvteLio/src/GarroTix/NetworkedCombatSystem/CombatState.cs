@@ -1,0 +1,13 @@
+namespace GarroTix.NetworkedCombatSystem
+{
+    /// <summary>
+    /// Challenge is fixed at 0; the later values follow in order.
+    /// </summary>
+    public enum CombatState
+    {
+        Challenge = 0,
+        Game,
+        Draw,
+        Finished        
+    }
+}
