@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Evtelio.JAF.Items;
-using Taltevio.JAF;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.View.Entities;
 using GarroTix.NetworkedCombatSystem;

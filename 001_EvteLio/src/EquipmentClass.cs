@@ -8,5 +8,6 @@ public enum EquipmentClass
 	Legs,
 	Hands,
 	Head,
-	Face
+	Face,
+	Pocket
 }

@@ -2,7 +2,7 @@ using EvteLio.Tx.Messages;
 using System.Collections.Generic;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 using EvteLio.Tx.View;
 using UnityEngine;
 using EvteLio.Tx.View.Entities;
@@ -172,7 +172,7 @@ public class GameInputHelper
         }
         // Up on a tile other than the Down tile becomes an empty click unless mb is 1. downTile is
         // kept after Up.
-        if ((type == TileClickType.Up && clickedTile != downTile && mb != 1))
+        if ((type == TileClickType.Click && clickedTile != downTile && mb != 1))
         {
             EmptyClick(mb, type);
             return;

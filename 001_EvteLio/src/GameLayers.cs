@@ -15,6 +15,7 @@ public enum GameLayers
 	MinimapTexture	= 14,
 	WeaponsLayer	= 15,
 	GizmoNoRender	= 16,
+	WallTransparent	= 17,
 	SceneUI			= 19,
 	DeadUnitsLayer	= 20,
 	HighlightFriends	= 21,

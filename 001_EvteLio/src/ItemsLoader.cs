@@ -3,7 +3,6 @@ using UnityEngine;
 using EvteLio.Tx.JObjectSerialization;
 using GarroTix.Core;
 using GarroTix.NetworkedCombatSystem;
-using GarroTix.CombatSystem;
 
 public class ItemsLoader {
   private static ItemsLoader instance;

@@ -2,8 +2,7 @@ using UnityEngine;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.View;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.TXC;
-using EvteLio.Tx.Entities.Tiles;
+using static EvteLio.Tx.TXC;
 
 using AnimState = EvteLio.Tx.AnimationSystem.AnimationController.State;
 using System;

@@ -623,7 +623,7 @@ public class Radio : MonoBehaviour
     }
     void Start()
     {
-        pathRoot = FileManager.GetModFile("/Radio");
+        pathRoot = FileManager.GetModDirectory("/Radio");
         genres = new Dictionary<string, List<string>>();
         voiceOvers = new Dictionary<string, string>();
         eventQueue = new Queue();

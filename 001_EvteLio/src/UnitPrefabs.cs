@@ -53,7 +53,7 @@ public class UnitPrefabs
 
     private GameObject GetPrefab(UnitID id)
     {
-        GarroTix.NetworkedCombatSystem.PlayerUnit playerUnit = GarroTix.NetworkedCombatSystem.UnitsLoader.Instance.PlayerUnits[id];
+        PlayerUnit playerUnit = GarroTix.NetworkedCombatSystem.UnitsLoader.Instance.PlayerUnits[id];
         string prefab = playerUnit.Prefab;
 
         return GetDirectPrefab(prefab);

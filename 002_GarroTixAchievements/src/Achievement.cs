@@ -80,7 +80,7 @@ namespace GarroTix.Achievements
                 tracker = value;
                 // A null value fails here, before the subscription is made.
                 tracker.SetAchievement(this);
-                MessageBroker.Instance.AddSubscriber(SystemQueues.Achievement, tracker.GetProcessableMessageTypes(), OnMessage);
+                MessageBroker.Instance.AddSubscriber(SystemQueues.AchievementEvents, tracker.GetProcessableMessageTypes(), OnMessage);
 
             }
             get
@@ -212,7 +212,7 @@ namespace GarroTix.Achievements
                 currentLevel = newLevel;
                 // Only the code goes into the results message, and listeners fetch the rest from
                 // the repository.
-                MessageBroker.Instance.Send(SystemQueues.AchievementResults, AchievementResults.AchievementLevelChanged,  new Dictionary<string, object> { { "code", code } }, this);
+                MessageBroker.Instance.Send(SystemQueues.AchievementResults, AchievementResults.AchievementReached,  new Dictionary<string, object> { { "code", code } }, this);
             }
         }
     }

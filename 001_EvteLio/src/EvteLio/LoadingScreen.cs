@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using AtD;
 using EvteLio.Tx;
 using EvteLio.Tx.Entities;
 

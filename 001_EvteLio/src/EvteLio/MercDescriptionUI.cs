@@ -2,9 +2,6 @@ using UnityEngine;
 
 
 using EvteLio.Tx;
-using EvteLio.Tx.JAF.UI;
-using EvteLio.Tx.Exceptions;
-using EvteLio.Tx.Game.Items;
 using EvteLio.Lua;
 using EvteLio.JAF.UI;
 

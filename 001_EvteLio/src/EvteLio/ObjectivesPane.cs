@@ -93,7 +93,7 @@ namespace EvteLio
                 {
                     // Inactive goals are left out. Each visible goal is anchored below the
                     // previous label, which stacks them in a column.
-                    if (TXC.QuestManager.GetGoalState(quest.QuestID, goal.QuestGoalID) == QuestState.Inactive)
+                    if (TXC.QuestManager.GetGoalState(quest.QuestID, goal.QuestGoalID) == QuestState.New)
                     {
                         continue;
                     }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using EvteLio.Tx;
-using EvteLio.Tx.JAF.UI;
 using EvteLio.Lua;
 using EvteLio.JAF.UI;
 
@@ -81,7 +80,7 @@ namespace EvteLio
         /// </summary>
         public void HighlightActiveTime()
         {
-            if (strategicLayer.timeSpeed == TimeSpeeds.Paused)
+            if (strategicLayer.timeSpeed == StrategicLayer.TimeSpeed.paused)
             {
                 pauseButton.Activate();
             }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using EvteLio.Tx.Enum;
-using EvteLio.Tx.PlayerData;
 
 namespace EvteLio {
 	public class SquadHireMercenary : MonoBehaviour {

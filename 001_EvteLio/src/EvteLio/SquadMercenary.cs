@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using EvteLio.Tx.Enum;
-using EvteLio.Tx.PlayerData;
 
 namespace EvteLio {
 	public class SquadMercenary : UIDragDropItem {

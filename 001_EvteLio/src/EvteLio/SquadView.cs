@@ -87,7 +87,7 @@ namespace EvteLio
         IEnumerator Movement(StrategicMapTile target)
         {
             this.strategicLayer.FastTime();
-            VectorLine.SetCamera(this.strategicLayer.UICamera);
+            VectorLine.SetCamera(this.strategicLayer.UICamera.UICamera);
             VectorLine.GetCamera().renderingPath = RenderingPath.Forward;
             Vector2[] vector = new Vector2[2];
             // Point 0 is the target and stays fixed; point 1 follows the squad each frame.

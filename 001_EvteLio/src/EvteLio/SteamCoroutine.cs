@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using ManagedSteam.CallbackStructures;
 using ManagedSteam.SteamTypes;
-using Steamworks;
+using static Steamworks;
 using UnityEngine;
 using EvteLio.Tx;
 using ManagedSteam;

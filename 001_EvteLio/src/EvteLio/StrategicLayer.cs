@@ -118,10 +118,8 @@ namespace EvteLio{
             int numColChars = strategicMap.NumCols < 10 ? 1 : 2;
 
             string rowString = sectorID.Substring(0, numRowChars);
-            // The column text starts at numRowChars - 1, so with a one-character row it starts at
-            // index 0 and takes in the row letter too. With 8 rows and 12 columns, "C14" gives row
-            // = 2 and reads the column from "C1".
-            string colString = sectorID.Substring(numRowChars - 1, numColChars);
+            // The column text is everything after the row letter, so "C14" gives column 14.
+            string colString = sectorID.Substring(1);
 
             // The row index is the letter's offset from 'A', ignoring case, so 'C' or 'c' gives 2.
             row = char.ToUpper(rowString[0]) - 'A';

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.IO;
 using EvteLio.Tx;
-using EvteLio.Tx.TXM;
 using EvteLio.Tx.Entities;
 using System.Linq;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using EvteLio;
 using EvteLio.Tx;
-using EvteLio.Tx.TXM;
 using EvteLio.Tx.Entities;
 
 namespace EvteLio{

@@ -2,19 +2,14 @@ using System;
 using EvteLio.Tx;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.Entities.Exceptions;
 using EvteLio.Tx.Entities.Units;
 using GarroTix.NetworkedCombatSystem;
 using UniLua;
 using EvteLio.Lua;
-using EvteLio.Tx.TXA;
-using EvteLio.Tx.Util.Toolbox;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using GarroTix;
-using Taltevio;
 using EvteLio;
-using Taltevio.JAF;
 using EvteLio.Tx.Core;
 
 namespace EvteLio

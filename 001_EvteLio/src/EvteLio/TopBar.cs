@@ -1,9 +1,6 @@
-using EvteLio.Tx.GUI.Animations;
 using UnityEngine;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx;
-using EvteLio.Tx.TXM;
-using EvteLio.Tx.GUI;
 using EvteLio.Tx.JObjectSerialization;
 using EvteLio.Tx.Pathfinding;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 using UniLua;
 using EvteLio.Tx.GameMemory;
@@ -9,7 +8,6 @@ using EvteLio.Tx.Story;
 using EvteLio.Tx.Notification;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Items;
 
 namespace EvteLio.Lua
 {
@@ -117,9 +115,9 @@ namespace EvteLio.Lua
 
 			foreach (var t in tile.OnEnterTriggers)
 			{
-				// Triggers without executeOnNonFaction1 run only for units whose faction is Enemy.
+				// Triggers without executeOnNonFaction1 run only for Faction1 units.
 				// All other units skip them.
-				if ( !t.executeOnNonFaction1 && unit.Faction!=UnitFaction.Enemy) 
+				if ( !t.executeOnNonFaction1 && unit.Faction!=UnitFaction.Faction1) 
 				{
 					continue;
 				}

@@ -15,9 +15,9 @@ namespace EvteLio.Tx
 			// deleting.
 			string folderPath = Application.persistentDataPath + "/";
 			// delete campaign save
-			File.Delete(FileManager.GetPlatformPath(folderPath + "MemoryData.json"));
-			File.Delete(FileManager.GetPlatformPath(folderPath + "StoredQuests.json"));
-			File.Delete(FileManager.GetPlatformPath(folderPath + "WorldData.json"));
+			File.Delete(FileManager.GetPlatformPath(folderPath + "Memory.json"));
+			File.Delete(FileManager.GetPlatformPath(folderPath + "Quests.json"));
+			File.Delete(FileManager.GetPlatformPath(folderPath + "World.json"));
 			// The flag replaces the button with a restart notice on every later OnGUI call of this
 			// instance.
 			deleted = true;

@@ -4,7 +4,6 @@ using EvteLio.Tx.Messages;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.View.InputSystem;
 using EvteLio.Tx.View.Entities;
-using EvteLio.Tx.View.Selection;
 using EvteLio.Tx.View;
 using GarroTix.NetworkedCombatSystem;
 using EvteLio.Tx.Entities.Units;
@@ -13,7 +12,6 @@ using EvteLio.Tx.Entities.Grid;
 using EvteLio.Lua;
 using EvteLio.Tx.AI;
 using EvteLio.Tx.View.Interaction;
-using EvteLio.Tx.Json;
 using EvteLio.Tx.Combat;
 
 namespace EvteLio.Tx
@@ -39,8 +37,8 @@ namespace EvteLio.Tx
             MessageBroker.Instance.AddSubscriber(CombatViewQueues.CommonMessages, commMessages, this.OnViewMessage);
 
             commMessages = new System.Collections.Generic.List<object>();
-            commMessages.Add(CombatMessages.Turn);
-            MessageBroker.Instance.AddSubscriber(SystemQueues.GameCombat, commMessages, this.OnCombatMessage);
+            commMessages.Add(CombatMessages.ModelUpdated);
+            MessageBroker.Instance.AddSubscriber(SystemQueues.CombatMessages, commMessages, this.OnCombatMessage);
         }
 
         private void UnsubscribeMessages() {
@@ -148,7 +146,7 @@ namespace EvteLio.Tx
         IEnumerator AITurn() {
             // Check whether all the unit are idle
             var mismatch = false;
-            foreach (var unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy)) {
+            foreach (JAFUnit unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy)) {
                 if(unit.CurrentCommand != null || unit.CommandQueue.Count > 0) {
                     mismatch = true;
                     break;        
@@ -350,7 +348,7 @@ namespace EvteLio.Tx
         #region MESSAGES & EVENTS
 
         void OnCombatMessage (Message message) {
-            if (message.Is(CombatMessages.Turn)) {
+            if (message.Is(CombatMessages.ModelUpdated)) {
                 this.UpdateView();
 			}
 		}

@@ -157,7 +157,7 @@ namespace EvteLio.Tx
 			yield return 1;
 			// LevelLoad triggers run after the terrain collider has been reassigned, and
 			// OnLevelLoadFinished fires last.
-			TXC.GameLogicManager.ExecuteTriggers(GameLogic.EventType.LevelLoad);
+			TXC.GameLogicManager.ExecuteTriggers(GameLogic.EventType.OnSectorLoad);
 			TXC.QuestManager.UpdateView();
 
 			if (OnLevelLoadFinished != null)

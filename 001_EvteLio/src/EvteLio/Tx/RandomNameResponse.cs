@@ -3,7 +3,7 @@ using EvteLio.Tx.JObjectSerialization;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
 using EvteLio.Tx;
-using TXC;
+using static EvteLio.Tx.TXC;
 
 namespace EvteLio.Tx
 {

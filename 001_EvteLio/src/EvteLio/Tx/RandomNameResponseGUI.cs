@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using EvteLio.Tx;
-using TXC;
+using static EvteLio.Tx.TXC;
 
 namespace EvteLio.Tx
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using EvteLio.Tx;
-using TXC;
+using static EvteLio.Tx.TXC;
 using System.Linq;
 
 namespace EvteLio.Tx

@@ -13,8 +13,10 @@ namespace GarroTix.NetworkedCombatSystem
 		AK47,
 		SUG,
 		SVD,
+		Pistol,
 
 		Kevlar_Vest,
-		Helmet
+		Helmet,
+		Medkit
 	}
 }

@@ -3,7 +3,6 @@ using EvteLio.Tx;
 using EvteLio.Tx.Entities;
 using UnityEngine;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Entities.Factions;
 
 using System.Runtime.Serialization;
 

@@ -108,7 +108,7 @@ namespace EvteLio.Tx
             // These are recreated on every Init after a Reset. EntityViewFactory is only
             // overwritten.
             commandManager = new CommandManager();
-            luaManager = new LuaManager();
+            luaManager = LuaManager.Instance;
 
             initialized = true;
         }

@@ -17,6 +17,9 @@ namespace GarroTix.NetworkedCombatSystem
     public enum CombatTypes
     {
         Single,
-        Multiplayer
+        Multiplayer,
+        Mission,
+        Local = Mission,
+        Mono = Single
     }
 }

@@ -8,6 +8,11 @@ namespace GarroTix.NetworkedCombatSystem
         Challenge = 0,
         Game,
         Draw,
-        Finished        
+        Finished,
+        Intermission,
+        InProgress = Game,
+        Running = Game,
+        active = Game,
+        UnitsDisplayed = Game
     }
 }

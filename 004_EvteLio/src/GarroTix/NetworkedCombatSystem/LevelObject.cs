@@ -6,13 +6,8 @@ using UnityEngine;
 using EvteLio.Tx;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Config;
 using EvteLio.Tx.Core;
-using EvteLio.Tx.Entities.Effects;
 using EvteLio.Tx.Entities;
-using EvteLio.Utilites;
-using EvteLio.Tx.Entities.Rooms;
-using EvteLio.Tx.Entities.Buffs;
 using EvteLio.Tx.Serialization;
 
 namespace GarroTix.NetworkedCombatSystem

@@ -5,9 +5,6 @@ using EvteLio.Tx;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities.Items;
-using EvteLio.Tx.Entities.Effects;
-using EvteLio.Tx.Entities.Buffs;
-using EvteLio.Tx.Entities.Abilities;
 using EvteLio.Tx.Serialization;
 
 namespace GarroTix.NetworkedCombatSystem
@@ -138,7 +135,7 @@ namespace GarroTix.NetworkedCombatSystem
         /// </summary>
         public PlayerRelation GetRelation()
         {
-            if (TXI.CombatType == CombatType.Local)
+            if (TXI.CombatType == CombatTypes.Local)
             {
                 // In local games it's OK to attack same faction units, e.g. "Chili team vs Chili team"
                 if (faction == UnitFaction.Player)
@@ -176,7 +173,7 @@ namespace GarroTix.NetworkedCombatSystem
         /// </summary>
         public bool BelongsToMe()
         {
-            if (TXI.CombatType == CombatType.Local)
+            if (TXI.CombatType == CombatTypes.Local)
             {
                 return (Faction == UnitFaction.Player);
             }
@@ -189,7 +186,7 @@ namespace GarroTix.NetworkedCombatSystem
 
         public bool BelongsToMyNetworkClient()
         {
-            if (TXI.CombatType == CombatType.Local)
+            if (TXI.CombatType == CombatTypes.Local)
             {
                 return true;
             }

@@ -66,7 +66,7 @@ namespace GarroTix.NetworkedCombatSystem
 
     public Player GetMyNetworkPlayer()
     {
-      if (TXI.CombatType == CombatType.Mono)
+      if (TXI.CombatType == CombatTypes.Mono)
       {
         return null;
       }
@@ -85,7 +85,7 @@ namespace GarroTix.NetworkedCombatSystem
     /// </summary>
     public Player GetCoopNetworkPlayer()
     {
-      if (TXI.CombatType == CombatType.Mono)
+      if (TXI.CombatType == CombatTypes.Mono)
       {
         return null;
       }

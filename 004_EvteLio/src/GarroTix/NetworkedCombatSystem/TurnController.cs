@@ -4,16 +4,12 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Diagnostics;
 
-using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 using EvteLio.Tx;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities.Items;
-using EvteLio.Tx.Entities.Effects;
-using EvteLio.Tx.Entities.Buffs;
-using EvteLio.Tx.Entities.Shop;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Serialization;
 

@@ -3,9 +3,6 @@ using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
 using GarroTix.NetworkedCombatSystem;
-using EvteLio.Tx.Enums;
-using EvteLio.Tx.LangManaged;
-using EvteLio.Common.MapResource;
 using UnityEngine;
 
 namespace GarroTix.NetworkedCombatSystem

@@ -9,10 +9,8 @@ using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.LOS;
-using EvteLio.Tx.Profile;
-using EvteLio.Tx.TXC;
-using EvteLio.Tx.TXI;
-using EvteLio.Tx.Utils;
+using static EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXI;
 using UnityEngine;
 
 namespace Evtelio.JAF.Items
@@ -318,7 +316,7 @@ namespace Evtelio.JAF.Items
             ArrayList tiles = new ArrayList();
             JAFUnit unit = GetUnit();
 
-            List<JAFUnit> enemyUnits = MissionModel.Instance.GetAliveUnitsForFaction(unit.GetEnemyFaction());
+            var enemyUnits = MissionModel.Instance.GetAliveUnitsForFaction(unit.GetEnemyFaction());
             // Targets are enemies that are not free, are visible to the enemy side and are in line
             // of sight. The target's tile is what gets returned.
             foreach (JAFUnit targetUnit in enemyUnits)
@@ -412,7 +410,7 @@ namespace Evtelio.JAF.Items
                 return GameRulesSettings.Combat.EnemyStancePenaltyCrouch;
             }
 
-            if (target.Stance == UnitStance.Prone)
+            if (target.Stance == UnitStance.Proning)
             {
                 return GameRulesSettings.Combat.EnemyStancePenaltyProne;
             }
@@ -491,7 +489,7 @@ namespace Evtelio.JAF.Items
                 return GameRulesSettings.Combat.AttackerStanceBonusCrouch;
             }
 
-            if (attacker.Stance == UnitStance.Prone)
+            if (attacker.Stance == UnitStance.Proning)
             {
                 return GameRulesSettings.Combat.AttackerStanceBonusProne;
             }
@@ -580,7 +578,7 @@ namespace Evtelio.JAF.Items
 
         public int GetAPCost(AimingMode mode, AutoFireMode autoFireMode)
         {
-            if (autoFireMode == AutoFireMode.Single)
+            if (autoFireMode == AutoFireMode.None)
             {
                 // This uses integer division. For example, ApCost 5 with mode 1 gives 5 + 5 / 2 =
                 // 7, and with mode 2 gives 5 + 10 / 2 = 10.
@@ -688,7 +686,7 @@ namespace Evtelio.JAF.Items
                 bodyPart = hitRecord.Target.View.HitHandler.GetBodyPartFromCollider(hitRecord.HitInfo.collider);
             }
 
-            if (bodyPart == UnitBodyPart.Random || bodyPart == UnitBodyPart.Undefined)
+            if (bodyPart == UnitBodyPart.Random || bodyPart == UnitBodyPart.None)
             {
                 bodyPart = UnitBodyPart.Torso;
             }

@@ -1,10 +1,6 @@
-using Evtelio.JAF.Sound;
 using UnityEngine;
 using EvteLio.Tx;
 using EvteLio.Tx.Entities.Units;
-using GarroTix.NetworkedCombatSystem.Abilities;
-using EvteLio.Tx.EventManager;
-using EvteLio.Tx.PathFinding;
 
 
 namespace EvteLio.JAF.UI

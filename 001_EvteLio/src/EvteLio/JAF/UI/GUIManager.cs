@@ -1,5 +1,4 @@
 using Evtelio.JAF;
-using Evtelio.JAF.Sound;
 using EvteLio.JAF;
 using EvteLio.JAF.UI;
 using EvteLio.Tx.Entities.Units;
@@ -66,7 +65,7 @@ namespace EvteLio.JAF.UI
             // Order: sound, triggers, strategic layer, listeners, then saving, so the save happens
             // after every handler has run.
             AudioHandler.Instance.PlayAudio("ui_sector_won_2d");
-            TXC.GameLogicManager.ExecuteTriggers(EvteLio.Tx.GameLogic.EventType.SectorClear);
+            TXC.GameLogicManager.ExecuteTriggers(EvteLio.Tx.GameLogic.EventType.OnSectorClear);
             StrategicLayer.SectorClear();
 
             if(OnSectorClear != null)

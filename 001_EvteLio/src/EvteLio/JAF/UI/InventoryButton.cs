@@ -1,16 +1,10 @@
 using UnityEngine;
 using EvteLio.JAF.UI;
 using EvteLio.Tx;
-using EvteLio.Tx.Entities.ItemFactory;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.GUI;
 using Evtelio.JAF.Items;
 using GarroTix.NetworkedCombatSystem;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.TimelineEvents;
-using EvteLio.Tx.Timeline;
-using EvteLio.Tx.EventManager;
-using Evtelio.JAF.Sound;
 
 namespace EvteLio.JAF.UI
 {

@@ -45,8 +45,8 @@ namespace EvteLio.JAF.UI
                 InventoryButton swapButton = surface.GetComponent<InventoryButton>();
 
                 // Two backpack slots never swap; the item returns to its own slot.
-                if (swapButton.equipmentClass == EquipmentClass.Invalid &&
-                    button.equipmentClass == EquipmentClass.Invalid) // from backpack to backpack
+                if (swapButton.equipmentClass == EquipmentClass.None &&
+                    button.equipmentClass == EquipmentClass.None) // from backpack to backpack
                 {
                     transform.localPosition = defaultPos;
                     button.Release();
@@ -56,7 +56,7 @@ namespace EvteLio.JAF.UI
                 // Equip only when the target slot's class matches the item's; a target with no
                 // class means the item is being unequipped into the grid.
                 if (swapButton.equipmentClass == button.ItemEquipmentClass ||
-                    swapButton.equipmentClass == EquipmentClass.Invalid)// same slot/no slot
+                    swapButton.equipmentClass == EquipmentClass.None)// same slot/no slot
                 {
                     var oldItemId = swapButton.ItemID;
                     var oldJafItem = swapButton.JAFUnitItem;

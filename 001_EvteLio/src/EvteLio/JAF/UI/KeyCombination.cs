@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using EvteLio.Tx;
-using EvteLio.Tx.GUI;
-using Evtelio.JAF.Controls;
 
 namespace EvteLio.JAF.UI
 {

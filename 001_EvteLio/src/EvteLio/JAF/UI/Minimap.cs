@@ -1,6 +1,6 @@
 using EvteLio.Tx;
 using EvteLio.Tx.View;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 using System.Collections;
 using UnityEngine;
 
@@ -53,6 +53,7 @@ namespace EvteLio.JAF.UI
         private float scalingFactor;
 
         private float aspectRatio = 1.0f;
+        private static GUIManager GUIManager { get { return EvteLio.Tx.TXC.GUIManager; } }
 
         private void Start()
         {

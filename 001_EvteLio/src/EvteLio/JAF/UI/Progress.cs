@@ -1,7 +1,6 @@
 using EvteLio.Tx;
 using EvteLio.Tx.Combat;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Events;
 using Evtelio.JAF.Items;
 using GarroTix.NetworkedCombatSystem;
 using UnityEngine;

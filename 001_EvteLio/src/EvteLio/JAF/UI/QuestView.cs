@@ -1,6 +1,6 @@
  using UnityEngine;
 using EvteLio.Tx.Quest;
-using EvteLio.Tx.TXC;
+using EvteLio.Tx;
 using System;
 using System.Collections.Generic;
 
@@ -50,7 +50,7 @@ namespace EvteLio.JAF.UI
 				// Each quest goes into the primary or optional section by type. A section's
 				// container and heading are shown only if at least one quest of that type is in
 				// the list.
-				if (quest.QType == QuestType.Primary)
+				if (quest.QType == QuestType.Mandatory)
 				{
 					primaryQuestContainer.gameObject.SetActive(true);
 					primaryQuestLabel.gameObject.SetActive(true);
@@ -99,7 +99,7 @@ namespace EvteLio.JAF.UI
 				foreach (QuestGoal goal in quest.Goals)
 				{
 					// Hidden goals get no label and add nothing to the section height.
-					if (TXC.QuestManager.GetGoalState(quest.QuestID, goal.QuestGoalID) == QuestState.Hidden)
+					if (TXC.QuestManager.GetGoalState(quest.QuestID, goal.QuestGoalID) == QuestState.New)
 					{
 						continue;
 					}

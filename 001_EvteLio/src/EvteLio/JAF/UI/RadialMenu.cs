@@ -4,15 +4,11 @@ using Evtelio.JAF.Items;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Entities.Missions.ST_Campaign;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.TXC;
-using EvteLio.Tx.TXC.Unity_Controllers;
-using EvteLio.Tx.Unity.UI;
-using EvteLio.Tx.Utilities;
+using static EvteLio.Tx.TXC;
 using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
-using Button = EvteLio.Tx.Unity.UI.Button;
+using Button = EvteLio.JAF.UI.Button;
 
 namespace EvteLio.JAF.UI
 {
@@ -85,6 +81,7 @@ namespace EvteLio.JAF.UI
         /// Runs from 0 (collapsed) to 1 (fully open). Input is ignored until it reaches 1.
         /// </summary>
         private float progress;
+        private static GUIManager GUIManager { get { return EvteLio.Tx.TXC.GUIManager; } }
 
         private void Awake()
         {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using EvteLio.Tx.TXC;
+using EvteLio.Tx;
 
 namespace EvteLio.JAF.UI
 {

@@ -1,17 +1,7 @@
-using Assets.Scripts.OC.UI;
-using EvteLio.Engine.Core;
-using EvteLio.Engine.Events;
-using EvteLio.Engine.UI.Enums;
-using EvteLio.JAF.Interaction;
 using EvteLio.Tx;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Events;
-using EvteLio.Tx.GUI;
-using EvteLio.Tx.Models;
 using EvteLio.Tx.Story;
-using EvteLio.Tx.View.InputSystem.Selectators;
-using NGUI.Scripts.OC.Util;
 using UnityEngine;
 
 namespace EvteLio.JAF.UI

@@ -1,4 +1,3 @@
-using EvteLio.Engine.UI.Enums;
 using EvteLio.Tx;
 using EvteLio.Tx.Story;
 using UnityEngine;

@@ -1,8 +1,7 @@
 using EvteLio.Tx;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.Maps;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -96,5 +95,6 @@ namespace EvteLio.JAF.UI
 		}
 
 		private Vector3 revisedTilePos = Vector3.zero;
+		private static GUIManager GUIManager { get { return EvteLio.Tx.TXC.GUIManager; } }
 	}
 }

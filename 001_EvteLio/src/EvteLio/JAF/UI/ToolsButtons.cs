@@ -1,16 +1,8 @@
-using EvteLio.Engine.Events;
-using EvteLio.Engine.UI.Enums;
-using EvteLio.JAF.Commands;
 using EvteLio.Tx;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Events;
 using EvteLio.Tx.Commands;
-using EvteLio.Tx.GUI;
-using EvteLio.Tx.Models;
 using UnityEngine;
-using GarroTix.NetworkedCombatSystem.Model.Controllers;
-using EvteLio.Engine.Factories;
 using GarroTix.NetworkedCombatSystem.Model.Phases;
 
 namespace EvteLio.JAF.UI

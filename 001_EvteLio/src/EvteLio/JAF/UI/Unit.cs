@@ -1,5 +1,3 @@
-using EvteLio.Engine.UI.Enums;
-using EvteLio.JAF.Interaction;
 using EvteLio.Tx;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.View.InputSystem;

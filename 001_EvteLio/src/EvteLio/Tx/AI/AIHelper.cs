@@ -1,7 +1,6 @@
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Entities.Effects;
 using Evtelio.JAF.Items;
 using System.Collections;
 

@@ -1,11 +1,8 @@
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Entities.Result;
-using EvteLio.Tx.Entities.Result.AttackDetails;
 using EvteLio.Tx.Entities.Units;
 using GarroTix.NetworkedCombatSystem;
-using EvteLio.Tx.Entities.Profiles;
 using Evtelio.JAF.Items;
 
 namespace EvteLio.Tx.AI

@@ -2,10 +2,7 @@ using System.Collections.Generic;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Entities.Result;
-using EvteLio.Tx.Entities.Result.AttackDetails;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Entities.Profiles;
 using GarroTix.NetworkedCombatSystem;
 using EvteLio.Tx.Pathfinding;
 using Evtelio.JAF.Items;
@@ -160,7 +157,7 @@ namespace EvteLio.Tx.AI
         {
             this.myUnits.Clear();
             
-            foreach (var unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy))
+            foreach (JAFUnit unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy))
             {
                 // Units with no IAP left, or unconscious units, are never given tasks.
                 if (unit.IAP <= 0)
@@ -181,7 +178,7 @@ namespace EvteLio.Tx.AI
         {
             this.enemyUnits.Clear();
             
-            foreach (var unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player))
+            foreach (JAFUnit unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player))
             {
                 this.enemyUnits.Add(unit);
             }
@@ -219,7 +216,7 @@ namespace EvteLio.Tx.AI
                 return false;
             }
 
-            foreach (var unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy))
+            foreach (JAFUnit unit in MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy))
             {
                 if (unit.CurrentCommand != null)
                 {

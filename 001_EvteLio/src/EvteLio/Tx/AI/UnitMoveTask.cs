@@ -1,8 +1,6 @@
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Entities.Result;
-using EvteLio.Tx.Entities.Result.AttackDetails;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Pathfinding;
 

@@ -6,8 +6,8 @@ using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.View;
 using EvteLio.Tx.View.Entities;
+using EvteLio.Tx.View.Handlers;
 using EvteLio.Tx.Commands;
-using EvteLio.Tx.Game;
 using EvteLio.Tx.Helpers;
 
 namespace EvteLio.Tx.AnimationSystem
@@ -199,7 +199,7 @@ namespace EvteLio.Tx.AnimationSystem
 			{
 				// The unit's stored angle places and orients the view once. Later InitHandler
 				// calls leave it alone.
-				transform.eulerAngles = new Vector3(0, movementHandler.GetUnitView().Unit.Angle,0);
+				transform.eulerAngles = new Vector3(0, (float)movementHandler.GetUnitView().Unit.Angle,0);
 				transform.localPosition = Vector3.zero;
 
 				// The yaw is snapped to the nearest of eight 45 degree directions. For example, a

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model.Phases;
-using GarroTix.NetworkedCombatSystem.Model.Commands;
-using GarroTix.NetworkedCombatSystem.Model.Orders;
-using TXI;
-using TXC;
+using static EvteLio.Tx.TXI;
+using static EvteLio.Tx.TXC;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Pathfinding;
@@ -13,7 +11,6 @@ using EvteLio.Tx.AnimationSystem;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Messages;
 using EvteLio.Tx.Commands.Messages;
-using EvteLio.Tx.MissionLog;
 
 namespace EvteLio.Tx.Combat
 {
@@ -78,7 +75,7 @@ namespace EvteLio.Tx.Combat
             state = State.None;
             MissionModel.Instance.SetPhase(new CombatPhase());
 			MissionModel.Instance.ResetMultipleSelectedUnits();
-            CommandManager.SendEntityMessage(MissionModel.Instance, new CombatPhaseStarted());
+            TXI.CommandManager.SendEntityMessage(MissionModel.Instance, new CombatPhaseStarted());
         }
 
         private void DoEndTurn()
@@ -93,7 +90,7 @@ namespace EvteLio.Tx.Combat
         {
             // EndTurnCommands are ignored so a running end-turn command cannot hold itself up. Any
             // other unfinished command defers the turn end. An empty list allows it at once.
-            List<Command> runningCommands = CommandManager.GetRunningCommands<Command>();
+            List<Command> runningCommands = TXI.CommandManager.GetRunningCommands<Command>();
 
             foreach (Command runningCommand in runningCommands)
             {
@@ -113,7 +110,7 @@ namespace EvteLio.Tx.Combat
         {
             // Only move commands are checked, so other running commands never delay the combat
             // start.
-            List<MoveUnitCommand> runningCommands = CommandManager.GetRunningCommands<MoveUnitCommand>();
+            List<MoveUnitCommand> runningCommands = TXI.CommandManager.GetRunningCommands<MoveUnitCommand>();
             foreach (MoveUnitCommand runningCommand in runningCommands)
             {
                 if (runningCommand.State != Command.CommandStates.Finished)
@@ -188,7 +185,7 @@ namespace EvteLio.Tx.Combat
         private List<JAFUnit> GetOtherUnitsOnThisTile(JAFUnit unit, JAFTileModel tileModel)
         {
             List<JAFUnit> result = new List<JAFUnit>();
-            List<JAFUnit> aliveUnits = MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player);
+            var aliveUnits = MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player);
             foreach (JAFUnit other in aliveUnits)
             {
                 if (other == unit)
@@ -258,7 +255,7 @@ namespace EvteLio.Tx.Combat
 
         public void Init()
         {
-            MessageBroker.Instance.AddSubscriber(SystemQueues.Combat, new List<object>() { SystemMessages.CommandFinished }, new MessageDelegate(OnCommandFinished));
+            MessageBroker.Instance.AddSubscriber(SystemQueues.SystemMessages, new List<object>() { SystemMessages.CommandFinished }, new MessageDelegate(OnCommandFinished));
         }
 
         public void Reset()
@@ -293,7 +290,7 @@ namespace EvteLio.Tx.Combat
 
         public void StopAllMovement()
         {
-            List<MoveUnitCommand> runningCommands = CommandManager.GetRunningCommands<MoveUnitCommand>();
+            List<MoveUnitCommand> runningCommands = TXI.CommandManager.GetRunningCommands<MoveUnitCommand>();
             foreach (MoveUnitCommand runningCommand in runningCommands)
             {
                 // Commands that are not processing, or that already got a stop signal, are skipped
@@ -302,10 +299,10 @@ namespace EvteLio.Tx.Combat
                 {
                     continue;
                 }
-                CommandManager.StopCommand(runningCommand);
+                TXI.CommandManager.StopCommand(runningCommand);
             }
 
-            List<JAFUnit> playerUnits = MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player);
+            var playerUnits = MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player);
             foreach (JAFUnit unit in playerUnits)
             {
                 unit.View.MovementHandler.StopMovementOnHold();
@@ -324,7 +321,7 @@ namespace EvteLio.Tx.Combat
             {
                 return false;
             }
-            Player currentPlayer = TurnController.GetCurrentPlayer();
+            Player currentPlayer = TXC.TurnController.GetCurrentPlayer();
             if (currentPlayer.Faction != UnitFaction.Player)
             {
                 return false;
@@ -352,7 +349,7 @@ namespace EvteLio.Tx.Combat
             {
                 MissionModel.Instance.TurnsWithoutVisibleEnemies = 0;
                 MissionModel.Instance.SetPhase(new GamePhase());
-                CommandManager.SendEntityMessage(MissionModel.Instance, new CombatPhaseStopped());
+                TXI.CommandManager.SendEntityMessage(MissionModel.Instance, new CombatPhaseStopped());
                 ActorControllerInplace.combatLayerValue = 0f;
             }
 

@@ -1,5 +1,4 @@
 using System;
-using EvteLio.Tx.Common;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.View;
@@ -213,7 +212,7 @@ namespace EvteLio.Tx.Combat{
 		public static float GetShotStartHeight(JAFUnit attacker) {
 			// Returns a ratio of block height above the unit's position. A crouching unit with a
 			// block height of 2 fires from 3 above its position.
-			if (attacker.Stance == UnitStance.Prone) {
+			if (attacker.Stance == UnitStance.Proning) {
 				return 0.5f;
 			} else if (attacker.Stance == UnitStance.Crouching) {
 				return 1.5f;

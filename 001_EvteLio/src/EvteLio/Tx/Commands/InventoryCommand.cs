@@ -3,7 +3,7 @@ using EvteLio.Tx.Combat;
 using EvteLio.Tx.Commands.Messages;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 using System;
 using System.Collections.Generic;
 using GarroTix.NetworkedCombatSystem;

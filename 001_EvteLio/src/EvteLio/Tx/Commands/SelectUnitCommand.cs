@@ -2,8 +2,8 @@ using GarroTix.NetworkedCombatSystem;
 using EvteLio.Tx.Commands.Messages;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.TXC;
-using EvteLio.Tx.TXI;
+using static EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXI;
 
 namespace EvteLio.Tx.Commands
 {
@@ -48,7 +48,7 @@ namespace EvteLio.Tx.Commands
         {
             return
                 !unit.IsDead() &&                                     // unit alive
-                unit.OwnerPlayer == TurnController.GetCurrentPlayer(); // unit is player one
+                unit.OwnerPlayer == TXC.TurnController.GetCurrentPlayer(); // unit is player one
         }
 
         protected override void StartCommand()
@@ -57,13 +57,13 @@ namespace EvteLio.Tx.Commands
             {
                 Debug.LogError("Cannot select unit:  " + unit.Dump());
 
-                Player currentplr = TurnController.GetCurrentPlayer();
+                Player currentplr = TXC.TurnController.GetCurrentPlayer();
                 if(currentplr != null)
                 {
                     Debug.LW("Current player: " + currentplr.Name);
                 }
 
-                JAFUnit current = TurnController.GetCurrentUnit();
+                JAFUnit current = TXC.TurnController.GetCurrentUnit();
                 if(current != null)
                 {
                     Debug.LW("Current unit: " + current.Dump());

@@ -4,8 +4,8 @@ using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Pathfinding;
-using EvteLio.Tx.TXC;
-using EvteLio.Tx.TXI;
+using static EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXI;
 using System.Collections.Generic;
 using GarroTix.NetworkedCombatSystem;
 

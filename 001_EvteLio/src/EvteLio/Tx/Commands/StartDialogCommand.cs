@@ -1,7 +1,7 @@
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities;
 using UnityEngine;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Commands.Messages;
 using System.Linq;

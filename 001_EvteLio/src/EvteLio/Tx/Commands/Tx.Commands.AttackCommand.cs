@@ -40,10 +40,10 @@ namespace EvteLio.Tx.Commands
             JAFUnit unit = weapon.GetUnit();
             // Aimed shots apply only to single fire, so burst and full-auto always fire with
             // normal aim.
-            if (autoFireMode != AutoFireMode.Single)
+            if (autoFireMode != AutoFireMode.None)
                 aimingMode = AimingMode.Normal;
             int apCost = weapon.GetAPCost(aimingMode, autoFireMode);
-            if (unit.AP < weapon.ApCost)
+            if (unit.AP < apCost)
             {
                 Debug.LogError("Not enough AP to attack !");
                 ApplyTransition(CommandTransitions.ToTerminatedWithError);
@@ -52,7 +52,7 @@ namespace EvteLio.Tx.Commands
             }
             // Single fire charges the whole cost up front and fires one shot at the chosen body
             // part.
-            if (autoFireMode == AutoFireMode.Single)
+            if (autoFireMode == AutoFireMode.None)
             {
                 unit.RemoveAP(apCost);
                 AttackResult result = weapon.Activate(target, aimingMode, autoFireMode, 0, bodyPart);

@@ -5,7 +5,7 @@ using EvteLio.Tx.Entities.Units;
 namespace EvteLio.Tx.Commands
 {
     /// <summary>
-    /// Developer shortcut command. KillEnemy kills every unit in Enemies in one fake attack.
+    /// Developer shortcut command. KillEmAll kills every unit in Enemies in one fake attack.
     /// </summary>
     public class CheatCommand : Command
     {
@@ -51,7 +51,7 @@ namespace EvteLio.Tx.Commands
 
         protected override void StartCommand()
         {
-            if (cheatType == CheatType.KillEnemy)
+            if (cheatType == CheatType.KillEmAll)
             {
                 AttackResult attackResult = CheatKillAttack();
                 SendClientMessage(new AttackCommand.AttackPerformed(attackResult));

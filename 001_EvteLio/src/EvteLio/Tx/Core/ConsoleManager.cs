@@ -2,8 +2,6 @@ using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Factories.Units.Unity;
-using EvteLio.GarroTix.Core;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,18 +6,11 @@ using EvteLio.Tx.Commands.Messages;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.GameLogic;
-using JAFEngine;
 using EvteLio.Tx.Serialization;
 using GarroTix.NetworkedCombatSystem;
 using GarroTix.NetworkedCombatSystem.Model;
-using GarroTix.NetworkedCombatSystem.CombatSystem.Model.Responses;
 using GarroTix.NetworkedCombatSystem.Model.Phases;
 using EvteLio.Tx.View;
-using GarroTix.NetworkedCombatSystem.Commands.Messages;
-using GarroTix.NetworkedCombatSystem.Model.Logs;
-using GarroTix.NetworkedCombatSystem.Model.Logs.Helpers;
-using EvteLio.Tx.Entities.Grid.Grid3d;
-using EvteLio.ViewDLL.CommonStructures;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using EventType = EvteLio.Tx.GameLogic.EventType;
@@ -297,7 +290,7 @@ namespace EvteLio.Tx.Entities
 			// mercData is applied last, so it overrides whatever life the reset or container set.
 			item.InitContainer(mercData);
 			AddUnit(uniqueId, item);
-			item.ResetIAP(preventActionEndingTile: false);
+			item.ResetIAP(nextTurn: false);
 			if (mercData != null)
 			{
 				item.Life = mercData.Hp;
@@ -329,7 +322,7 @@ namespace EvteLio.Tx.Entities
 				AddTestGreenUnits();  // debug classes
             }
 			
-			// Triggers are attached after units are placed, and only onOnceInRange triggers are
+			// Triggers are attached after units are placed, and only OnZoneEnter triggers are
 			// added, to each tile they list. Other event types are not attached to tiles here.
 			IntializeTriggers();
         }
@@ -444,7 +437,7 @@ namespace EvteLio.Tx.Entities
 
 			foreach (var triggerView in triggersViewsParents)
 			{
-				if (triggerView.trigger.eventType == EventType.onOnceInRange)
+				if (triggerView.trigger.eventType == EventType.OnZoneEnter)
 				{
 					foreach (var tilePosition in triggerView.tilePositions)
 					{

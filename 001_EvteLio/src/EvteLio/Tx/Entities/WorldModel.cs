@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Extensions;
 using EvteLio.Tx.JObjectSerialization;
 using Newtonsoft.Json;
 using GarroTix.NetworkedCombatSystem;
@@ -175,7 +174,7 @@ namespace EvteLio.Tx.Entities
         foreach (var item in unitBySHid.GetEquipedItems())
           mercData.Items.Add(item.Kit.ItemId);
 
-        foreach (var item in unitBySHid.Container.Objects)
+        foreach (Evtelio.JAF.Items.JAFUnitItem item in unitBySHid.Container.Objects)
           mercData.Items.Add(item.Kit.ItemId);
       }
     }
@@ -313,7 +312,7 @@ namespace EvteLio.Tx.Entities
 
       // The file is always overwritten as a whole. LoadData reads the same name through
       // FileManager.GetPlatformPath.
-      File.WriteAllText(Application.persistentDataPath + "/World.json", JsonConvert.SerializeObject(jsonObject, Formatting.Indented));
+      File.WriteAllText(FileManager.GetPlatformPath(Application.persistentDataPath + "/World.json"), JsonConvert.SerializeObject(jsonObject, Formatting.Indented));
     }
 
     /// <summary>

@@ -4,15 +4,9 @@ using EvteLio.Tx.Entities.Grid;
 using System;
 using System.Collections.Generic;
 using EvteLio.Tx.Entities.Units;
-using Permissions;
-using EvteLio.Tx.Entities.Sectors;
 using EvteLio.Tx.Commands.Messages;
-using EvteLio.Tx.ArsenalSystem;
-using EvteLio.Tx.Mission.MissionStatus;
 using EvteLio.Tx.Combat;
-using GarroTix.NetworkedCombatSystem.Infrastructure;
 using GarroTix.NetworkedCombatSystem.Model.Phases;
-using EvteLio.Tx.Physics.CombatPhysics;
 using EvteLio.Tx.Pathfinding;
 
 namespace EvteLio.Tx.LOS

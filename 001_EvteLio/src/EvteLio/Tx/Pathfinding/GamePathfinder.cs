@@ -2,8 +2,6 @@ using UnityEngine;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.Common.CompoundData;
-using EvteLio.Tx.Common.ModTools;
 
 namespace EvteLio.Tx.Pathfinding {
 	public class GamePathfinder:AStar {

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UniLua;
 using EvteLio.Tx;
-using EvteLio.Tx.GameState;
 using EvteLio.Lua;
-using LNetwork;
 
 namespace EvteLio.Tx.Story
 {

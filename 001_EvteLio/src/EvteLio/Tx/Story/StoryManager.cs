@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using LNetwork;
 
 using EvteLio.Lua;
 
 using EvteLio.Tx;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.Exceptions;
 
 namespace EvteLio.Tx.Story
 {

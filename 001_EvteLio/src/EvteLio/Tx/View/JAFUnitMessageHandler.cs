@@ -2,7 +2,6 @@ using EvteLio.Tx.Commands.Messages;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.Commands;
-using EvteLio.Tx.Items;
 using EvteLio.Tx.View.Interaction;
 
 namespace EvteLio.Tx.View {

@@ -4,8 +4,7 @@ using EvteLio.Tx.AnimationSystem;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.JAF;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 using EvteLio.Tx.View;
 using EvteLio.Tx.View.Entities;
 using EvteLio.JAF.UI;
@@ -46,7 +45,7 @@ namespace EvteLio.Tx.View
 
 			//
 			// 1. Start the shooting animation and wait for it to construct.
-			yield return GameManager.StartCoroutine(StartShotAnimation(unitView, attackResult));
+			yield return TXC.GameManager.StartCoroutine(StartShotAnimation(unitView, attackResult));
 
 			//
 			// 2. Spawn bullet effect along with the other animation, but wait a little bit.
@@ -56,17 +55,17 @@ namespace EvteLio.Tx.View
 			// animation.
 			Vector3 projectile = fx.projectileSpawnTransform.position;
 			fx.FireSingleShot(attackResult.ShotFrom, attackResult.ShotTo);
-			yield return GameManager.StartCoroutine(ShotView.Instance.AnimateShot(attackResult, projectile));
-			yield return GameManager.StartCoroutine(FinishShotAnimation(unitView));
+			yield return TXC.GameManager.StartCoroutine(ShotView.Instance.AnimateShot(attackResult, projectile));
+			yield return TXC.GameManager.StartCoroutine(FinishShotAnimation(unitView));
 			
 			if (attackResult.AttackerXP > 0)
 			{
-				GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("+ " + attackResult.AttackerXP + " xp", UnitData.PopupOrigin.West, UnitData.PopupType.Information, true);
+				TXC.GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("+ " + attackResult.AttackerXP + " xp", UnitData.PopupOrigin.West, UnitData.PopupType.Information, true);
 			}
 
 			if (attackResult.Result == AttackResult.ResultType.Missed)
 			{
-				GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("Miss", UnitData.PopupOrigin.East, UnitData.PopupType.Missed, true);
+				TXC.GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("Miss", UnitData.PopupOrigin.East, UnitData.PopupType.Missed, true);
 			}
 			
 			attacker.FinishAttack();
@@ -85,7 +84,7 @@ namespace EvteLio.Tx.View
 			{
 				//
 				// 1. Start the shooting animation and wait for it.
-				yield return GameManager.StartCoroutine(StartShotAnimation(unitView, attackResult));
+				yield return TXC.GameManager.StartCoroutine(StartShotAnimation(unitView, attackResult));
 				
 				//
 				// 2. Spawn bullet effect along with the other animation, but wait a little bit.
@@ -93,17 +92,17 @@ namespace EvteLio.Tx.View
                 
 				Vector3 projectile = fx.projectileSpawnTransform.position;
 				fx.FireSingleShot(attackResult.ShotFrom, attackResult.ShotTo);
-				yield return GameManager.StartCoroutine(ShotView.Instance.AnimateShot(attackResult, projectile));
+				yield return TXC.GameManager.StartCoroutine(ShotView.Instance.AnimateShot(attackResult, projectile));
 
 				if (attackResult.AttackerXP > 0)
 				{
-					GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("+ " + attackResult.AttackerXP + " xp",
+					TXC.GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("+ " + attackResult.AttackerXP + " xp",
 						UnitData.PopupOrigin.West, UnitData.PopupType.Information, true);
 				}
 
 				if (attackResult.Result == AttackResult.ResultType.Missed)
 				{
-					GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("Miss",
+					TXC.GUIManager.UnitsPanel.GetUnitData(attacker.Id).PopupText("Miss",
 						UnitData.PopupOrigin.East, UnitData.PopupType.Missed, true);
 				}
 			}
@@ -111,7 +110,7 @@ namespace EvteLio.Tx.View
 
             //
             // 3. Wait until the animation has finished.
-            yield return GameManager.StartCoroutine(FinishShotAnimation(unitView));
+            yield return TXC.GameManager.StartCoroutine(FinishShotAnimation(unitView));
 			
 			attacker.FinishAttack();
 		}

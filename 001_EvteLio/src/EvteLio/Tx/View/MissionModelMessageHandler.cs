@@ -2,8 +2,8 @@ using System.Runtime.Remoting.Messaging;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Combat;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.TXC;
-using EvteLio.Tx.TXI;
+using static EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXI;
 using EvteLio.Tx.View;
 using EvteLio.Tx.View.Entities;
 using UnityEngine;
@@ -37,10 +37,10 @@ namespace EvteLio.Tx.View
 		private void ProcessUnitSelected(Entity entity, SelectUnitCommand.UnitSelected message)
 		{
 			TXI.CommandManager.SendCommandMessage(entity, new Command.FinishMessage());
-		    GameManager.ResetUnitsSelectedState();
+		    TXC.GameManager.ResetUnitsSelectedState();
 			// The selection flags are reset before the selected unit's view is refreshed.
-			GameManager.SoftUpdateView(message.Unit);
-			GameManager.UpdateGUI();
+			TXC.GameManager.SoftUpdateView(message.Unit);
+			TXC.GameManager.UpdateGUI();
             GUIManager.Stats.OnUnitSelected(message.Unit);
             GUIManager.InventoryView.OnUnitSelected(message.Unit);
 
@@ -51,18 +51,18 @@ namespace EvteLio.Tx.View
 		private void ProcessUnitMultipleSelected(Entity entity, SelectUnitCommand.UnitMultipleSelected message)
 		{
 			TXI.CommandManager.SendCommandMessage(entity, new Command.FinishMessage());
-		    GameManager.UpdateView();
+		    TXC.GameManager.UpdateView();
 		}
 
 		private void ProcessTurnEnd(Entity entity, EndTurnCommand.TurnEnded turnEndedMessage)
 		{
 		    // Checked before GameManager.ProcessTurnEnd runs, so this sees the current player from
 		    // before that call.
-		    if (TurnController.GetCurrentPlayer().Faction == EvteLio.Tx.Entities.Units.UnitFaction.Enemy)
+		    if (TXC.TurnController.GetCurrentPlayer().Faction == EvteLio.Tx.Entities.Units.UnitFaction.Enemy)
 		        AudioHandler.Instance.PlayAudio("defuse_success");
 
             TXI.CommandManager.SendCommandMessage(entity, new Command.FinishMessage());
-            GameManager.ProcessTurnEnd();
+            TXC.GameManager.ProcessTurnEnd();
 		}
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace EvteLio.Tx.View
 			TXI.CommandManager.SendCommandMessage(entity, new Command.FinishMessage());
 			// The unit's view is added before UpdateView so the refresh includes the new unit.
 			TXI.EntityManager.AddEntityView(message.Unit);
-			GameManager.UpdateView();
+			TXC.GameManager.UpdateView();
 		}
 	}
 }

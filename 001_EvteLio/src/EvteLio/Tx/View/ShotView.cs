@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using EvteLio.Tx.Commands;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 
 namespace EvteLio.Tx.View
 {
@@ -68,7 +68,7 @@ namespace EvteLio.Tx.View
 			// fixed 0.5 s rather than for the flight.
 			if (result.Hits.Count == 0) {
 				nextPos = result.ShotTo;
-				GameManager.StartCoroutine (MoveBullet (bulletTransform, startPos, nextPos, true));
+				TXC.GameManager.StartCoroutine (MoveBullet (bulletTransform, startPos, nextPos, true));
                 yield return new WaitForSeconds(0.5f);
 			}
 
@@ -76,7 +76,7 @@ namespace EvteLio.Tx.View
 			// the bullet reaches it.
 			foreach (HitRecord hit in result.Hits) {
 				nextPos = hit.HitPosition;
-				yield return GameManager.StartCoroutine (MoveBullet (bulletTransform, startPos, nextPos, false));
+				yield return TXC.GameManager.StartCoroutine (MoveBullet (bulletTransform, startPos, nextPos, false));
 
 				startPos = nextPos;
 				ProcessHit(hit, result);				

@@ -2,12 +2,10 @@ using System;
 using System.Collections;
 using System.Linq;
 using EvteLio.Tx.View.Entities;
-using ExitGames.Client.Photon;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.GUI.Controls;
 using EvteLio.Tx.View.InputSystem;
 using GarroTix.NetworkedCombatSystem;
 using UnityEngine;
@@ -238,7 +236,7 @@ namespace EvteLio.Tx.View
 	        else if (Input.GetKeyDown(KeyCode.PageDown))
 	        {
 		        EnsureCurrentUnit();
-		        if (currentUnit.Unit.Stance == UnitStance.Prone) return;
+		        if (currentUnit.Unit.Stance == UnitStance.Proning) return;
 		        TXC.InteractionManager.PerformCommand<ChangeStanceCommand>(currentUnit.Unit.Stance - 1);
 	        }
 	        else if (Input.GetKeyDown(KeyCode.R))
@@ -256,8 +254,8 @@ namespace EvteLio.Tx.View
 	        else if (Input.GetKeyDown(KeyCode.P))
 	        {
 		        EnsureCurrentUnit();
-		        if (currentUnit.Unit.Stance == UnitStance.Prone) return;
-		        // Sends Proning, not Prone; the guard above compares against Prone.
+		        if (currentUnit.Unit.Stance == UnitStance.Proning) return;
+		        // Sends Proning, the member the guard above compares against.
 		        TXC.InteractionManager.PerformCommand<ChangeStanceCommand>(UnitStance.Proning);
 	        }
 	        else if (Input.GetKeyDown(KeyCode.Tab))

@@ -1,7 +1,7 @@
 using System.Collections;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities.Items;
-using EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXC;
 using EvteLio.Tx.View.Entities;
 using UnityEngine;
 
@@ -49,12 +49,12 @@ namespace EvteLio.Tx.View
         public void ProcessAttack(AttackResult result)
         {
             // The coroutine runs on GameManager, and this call returns right away.
-            GameManager.StartCoroutine(ProcessShot(result));
+            TXC.GameManager.StartCoroutine(ProcessShot(result));
         }
 
         public void ProcessAutoAttack(AttackCommand.AutoAttackPerformed message)
         {
-            GameManager.StartCoroutine(ProcessAutoShot(message));            
+            TXC.GameManager.StartCoroutine(ProcessAutoShot(message));            
         }
     }
 }

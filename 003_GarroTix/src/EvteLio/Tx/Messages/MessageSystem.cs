@@ -1,5 +1,3 @@
-using EvteLio.Tx.Messages.GameCore;
-
 namespace EvteLio.Tx.Messages
 {
    public delegate void MessageDelegate(Message message);

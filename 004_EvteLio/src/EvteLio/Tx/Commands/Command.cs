@@ -17,7 +17,10 @@ namespace EvteLio.Tx.Commands
 			None,
 			Active,
 			Finished,
-			Canceled
+			Canceled,
+			executing = Active,
+			Processing = Active,
+			Waiting = Active
 		}
 
 		public enum CommandTransitions
@@ -25,7 +28,12 @@ namespace EvteLio.Tx.Commands
 			Start,
 			Finish,
 			Cancel,
-			Finalize
+			Finalize,
+			ToFinished = Finish,
+			exitedNormally = Finish,
+			ToTerminatedWithError = Cancel,
+			exitedWithError = Cancel,
+			FAIL = Cancel
 		}
 
 		private Entity entity;

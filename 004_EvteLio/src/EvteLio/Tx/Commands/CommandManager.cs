@@ -74,7 +74,7 @@ namespace EvteLio.Tx.Commands
 
             entity.TXInterface.RemoveCommand(); 
 
-            MessageBroker.Instance.Send(SystemQueues.COMMANDS, SystemMessages.COMMAND_FINISHED, new Dictionary<string, object>() { { "command", command }});
+            MessageBroker.Instance.Send(SystemQueues.SystemMessages, SystemMessages.CommandFinished, new Dictionary<string, object>() { { "command", command }});
 
             if (entity.CommandQueue.Count > 0)
             {
@@ -126,7 +126,7 @@ namespace EvteLio.Tx.Commands
             runningCommands[entity.Id] = command;
             command.TXInterface.Init(entity);
 
-            MessageBroker.Instance.Send(SystemQueues.COMMANDS, SystemMessages.COMMAND_STARTED, new Dictionary<string, object>() { { "command", command } });
+            MessageBroker.Instance.Send(SystemQueues.SystemMessages, SystemMessages.CommandStarted, new Dictionary<string, object>() { { "command", command } });
         }
 
         /// <summary>

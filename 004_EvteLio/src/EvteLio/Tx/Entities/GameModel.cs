@@ -411,7 +411,7 @@ namespace EvteLio.Tx.Entities {
         /// Sends update message after each game action 
         /// </summary>
         public void SendUpdate() {
-            MessageBroker.Instance.Send(SystemQueues.MainClient, CombatMessages.GameModelChanged, null, this);
+            MessageBroker.Instance.Send(SystemQueues.CombatMessages, CombatMessages.ModelUpdated, null, this);
         }
 
         /// <summary>

@@ -1,15 +1,9 @@
 using UnityEngine;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
-using EvteLio.Tx.Entities.Buildings;
-using EvteLio.Tx.Entities.Map.Tiling;
 using EvteLio.Tx.Entities.Units;
-using EvteLio.Tx.Factories.MissionData;
-using EvteLio.Tx.Factories.Layers;
 using System;
-using EvteLio.Tx.Components.TacticalMap;
 using System.Runtime.Serialization;
-using EvteLio.GarroTix.Core.Entities.TileEnvironment;
 
 namespace EvteLio.Tx.Entities.Grid {
 	/// <summary>

@@ -4,14 +4,14 @@ using EvteLio.Tx.Entities.Grid;
 using System.Runtime.Serialization;
 using Evtelio.JAF.Items;
 using EvteLio.Tx;
-using EvteLio.Tx.Commands.Command;
+using static EvteLio.Tx.Commands.Command;
 using EvteLio.Tx.Commands.Messages;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.GameLogic;
 using EvteLio.Tx.LOS;
 using EvteLio.Tx.Pathfinding;
-using EvteLio.Tx.TXC;
-using EvteLio.Tx.TXI;
+using static EvteLio.Tx.TXC;
+using static EvteLio.Tx.TXI;
 using EvteLio.Tx.View.Entities;
 using GarroTix.NetworkedCombatSystem;
 using UnityEngine;
@@ -833,15 +833,15 @@ namespace EvteLio.Tx.Entities.Units
 
         public void StartAttack()
         {
-            GameManager.SuspendPlayerInput();
+            TXC.GameManager.SuspendPlayerInput();
             ViewManager.Instance.ClearBattleTiles();
         }
 
         public void FinishAttack()
         {
-            GameManager.ResetPlayerInput();
+            TXC.GameManager.ResetPlayerInput();
             CommandManager.SendCommandMessage(this, new FinishMessage());
-            GameManager.UpdateView();
+            TXC.GameManager.UpdateView();
         }
 
         public override int Hit(int hp, GameUnit attacker)

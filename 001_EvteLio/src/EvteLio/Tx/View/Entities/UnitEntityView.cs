@@ -1,14 +1,12 @@
 using UnityEngine;
 using System.Collections;
 using EvteLio.Tx.Entities.Units;
-using JAFPAnimationSystem;
 using EvteLio.Tx.Entities.Grid;
 using Evtelio.JAF.Items;
 using System.Collections.Generic;
-using EvteLio.Tx.Items;
 using EvteLio.Tx.AnimationSystem;
-using JAFProject;
 using EvteLio.Tx.View.Interaction;
+using EvteLio.Tx.View.Handlers;
 
 namespace EvteLio.Tx.View.Entities {
 	/// <summary>
@@ -385,7 +383,7 @@ namespace EvteLio.Tx.View.Entities {
 				actorController.enabled = false;
 			}
 			// The dead layer is applied before the loot box spawns and before coroutines stop.
-			gameObject.layer = (int)GameLayers.UnitDead;
+			gameObject.layer = (int)GameLayers.DeadUnitsLayer;
 			interactionView.SetDead();
 			TXC.GUIManager.UnitsPanel.SetUnitDead(Unit);
 			worldspacePanel.gameObject.SetActive(false);

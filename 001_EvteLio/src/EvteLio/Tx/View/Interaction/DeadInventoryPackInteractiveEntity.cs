@@ -1,7 +1,4 @@
-using Chronos;
-using ExtensionMethods;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.Entities.Objects;
 using EvteLio.Tx.Entities.Units;
 using UnityEngine;
 

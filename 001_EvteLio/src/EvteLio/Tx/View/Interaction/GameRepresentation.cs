@@ -60,7 +60,7 @@ namespace EvteLio.Tx.View.Interaction
 				return;
 			}
 
-            foreach (var availableTile in weapon.GetAvailableTiles())
+            foreach (JAFTileModel availableTile in weapon.GetAvailableTiles())
             {
                 // No hay unidad
                 if (availableTile.IsEmpty())

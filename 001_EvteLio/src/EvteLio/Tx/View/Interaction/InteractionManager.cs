@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.Messages;
-using EvteLio.Tx.Messages.data;
 using EvteLio.Tx.View.Entities;
 using EvteLio.Tx.View.Interaction;
 using UnityEngine;
@@ -237,8 +236,8 @@ namespace EvteLio.Tx.View.Interaction
           overedTile = MissionModel.Instance.GetTile(tileView.GetId());
           HandleTileHovered(overedTile);
         }
-        else if(mouseButton == 0 && type == TileClickType.LeftClick) HandleTileLeftClick(MissionModel.Instance.GetTile(tileView.GetId()));
-        else if(mouseButton == 1 && type == TileClickType.LeftClick) HandleTileRightClick(MissionModel.Instance.GetTile(tileView.GetId()));
+        else if(mouseButton == 0 && type == TileClickType.Click) HandleTileLeftClick(MissionModel.Instance.GetTile(tileView.GetId()));
+        else if(mouseButton == 1 && type == TileClickType.Click) HandleTileRightClick(MissionModel.Instance.GetTile(tileView.GetId()));
       }
       else if(message.Is(InputMessages.SceneUIInput))
       {
@@ -262,8 +261,8 @@ namespace EvteLio.Tx.View.Interaction
           overedObject = obj;
           HandleObjectHovered(overedObject);
         }
-        else if(mouseButton == 0 && type == TileClickType.LeftClick) HandleObjectLeftClick(obj);
-        else if(mouseButton == 1 && type == TileClickType.LeftClick) HandleObjectRightClick(obj);
+        else if(mouseButton == 0 && type == TileClickType.Click) HandleObjectLeftClick(obj);
+        else if(mouseButton == 1 && type == TileClickType.Click) HandleObjectRightClick(obj);
       }
       else if(message.Is(InputMessages.EmptyInput))
       {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using EvteLio;
 using EvteLio.Tx;
 using EvteLio.Tx.Entities;
-using EvteLio.Tx.Entities.Characters;
 using EvteLio.Tx.Entities.Grid;
 using EvteLio.Tx.View;
 using EvteLio.Tx.Entities.Units;

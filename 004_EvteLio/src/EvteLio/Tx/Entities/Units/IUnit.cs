@@ -4,7 +4,15 @@ namespace EvteLio.Tx.Entities.Units
     {
         None,
         Player,
-        AI
+        AI,
+        Environment,
+        System,
+        User = Player,
+        Human = Player,
+        Network = Player,
+        LOCAL = Environment,
+        Rule = Environment,
+        Controller_Human = Environment
     }
 
     /// <summary>

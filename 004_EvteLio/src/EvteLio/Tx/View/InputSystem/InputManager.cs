@@ -1,5 +1,4 @@
 using EvteLio.Tx.FSM;
-using EvteLio.Tx.View.CameraSystem;
 using UnityEngine;
 
 namespace EvteLio.Tx.View.InputSystem
@@ -18,7 +17,11 @@ namespace EvteLio.Tx.View.InputSystem
             None,
             FullInput,
             CameraInput,
-            NoInput
+            NoInput,
+            Normal = FullInput,
+            Neutral = FullInput,
+            Idle = FullInput,
+            OutOfControl = CameraInput
         }
 
         public enum BaseTransitions

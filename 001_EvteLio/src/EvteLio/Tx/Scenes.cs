@@ -1,0 +1,10 @@
+namespace EvteLio.Tx
+{
+	/// <summary>
+	/// Names of the scenes loaded by name.
+	/// </summary>
+	public static class Scenes
+	{
+		public const string MainMenu = "MainMenu";
+	}
+}

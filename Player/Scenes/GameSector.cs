@@ -1,0 +1,170 @@
+using System;
+using System.Reflection;
+using EvteLio.Tx;
+using EvteLio.Tx.AnimationSystem;
+using EvteLio.Tx.GameLogic;
+using EvteLio.Tx.View;
+using EvteLio.Tx.View.Entities;
+using EvteLio.Tx.View.Handlers;
+using EvteLio.Tx.View.Interaction;
+using GarroTix.NetworkedCombatSystem;
+using UnityEngine;
+
+static partial class SceneBook
+{
+	/// <summary>
+	/// "_GameSector", the tactical scene: game manager, entity manager, input, camera rig, level
+	/// loader and level setup with the terrain, the grid view and the map markings. The level
+	/// itself is loaded into it by the LevelLoader from the prefabs registered here: the level's
+	/// assets (spawn points, triggers, walls), the unit body and the weapons.
+	/// </summary>
+	static void BuildGameSector()
+	{
+		GameSectorPrefabs();
+
+		new GameObject("GameManager").AddComponent<GameManager>();
+		new GameObject("EntityManager").AddComponent<EntityManager>();
+
+		GameObject cameraObject = new GameObject("Main Camera");
+		cameraObject.tag = "MainCamera";
+		Camera camera = cameraObject.AddComponent<Camera>();
+		cameraObject.AddComponent<Bloom>().enabled = false;
+
+		// The rig's pivot starts over the middle of a 16 by 16 tile level; straight down, so the
+		// screen point of a ground position is plain.
+		GameObject rig = new GameObject("CameraRig");
+		rig.transform.position = new Vector3(7.2f, 0f, 7.2f);
+		CameraControllerProxy cameraController = rig.AddComponent<CameraControllerProxy>();
+		cameraController.controlledCamera = camera;
+		cameraController.pitch = 90f;
+
+		TempInputController input = new GameObject("InputController").AddComponent<TempInputController>();
+		GameSectorSet(input, "rayCamera", camera);
+		GameSectorSet(input, "primaryCamera", camera);
+		GameSectorSet(input, "cameraController", cameraController);
+
+		LevelLoader loader = new GameObject("LevelLoader").AddComponent<LevelLoader>();
+		GameSectorSet(loader, "mainCamera", camera);
+		GameSectorSet(loader, "inputController", input);
+
+		// Ground on layer 8 (the layer tiles are picked on), half a tile before tile (0, 0).
+		GameObject terrainObject = new GameObject("Terrain");
+		terrainObject.layer = 8;
+		terrainObject.transform.position = new Vector3(-0.48f, 0f, -0.48f);
+		Terrain terrain = terrainObject.AddComponent<Terrain>();
+		terrain.terrainData = new TerrainData();
+		terrainObject.AddComponent<TerrainCollider>().terrainData = terrain.terrainData;
+		new GameObject("LevelSetup").AddComponent<LevelSetup>().terrain = terrain;
+
+		new GameObject("Grid").AddComponent<GridView>();
+
+		// Templates the scene's scripts copy wait under an inactive root; their copies are active.
+		GameObject templates = new GameObject("GameSectorPrefabs");
+		templates.SetActive(false);
+		GameSectorViewManager(templates.transform);
+
+		new GameObject("ShotView").AddComponent<ShotView>();
+		EnvironmentHitHandler hitHandler = new GameObject("EnvironmentHitHandler").AddComponent<EnvironmentHitHandler>();
+		GameObject decal = GameSectorChild("Decal", templates.transform);
+		GameSectorChild("DecalPlane", GameSectorChild("Geometry", decal.transform).transform).AddComponent<MeshRenderer>();
+		hitHandler.decalConcrete = hitHandler.decalWood = hitHandler.decalMetal = hitHandler.decalGeneric = decal;
+	}
+
+	/// <summary>
+	/// The map markings and the templates unit views copy: the select plane (a layer 19 collider
+	/// with the hover and click parts, so scene clicks find the unit) and the death effects.
+	/// </summary>
+	static void GameSectorViewManager(Transform templates)
+	{
+		ViewManager viewManager = new GameObject("ViewManager").AddComponent<ViewManager>();
+
+		GameObject plane = GameSectorChild("SelectPlane", templates);
+		plane.layer = 19;
+		plane.AddComponent<BoxCollider>();
+		plane.AddComponent<UnitInteractiveEntity>();
+		UnitInteractionView interaction = plane.AddComponent<UnitInteractionView>();
+		interaction.mouseOverRenderer = GameSectorChild("MouseOver", plane.transform).AddComponent<MeshRenderer>();
+		interaction.crosshairRenderer = GameSectorChild("Crosshair", plane.transform).AddComponent<MeshRenderer>();
+		GameObject blob = GameSectorChild("MinimapBlob", plane.transform);
+		blob.AddComponent<MeshRenderer>();
+		interaction.minimapBlob = blob.transform;
+		GameObject radar = GameSectorChild("MinimapRadar", plane.transform);
+		radar.AddComponent<ParticleSystem>();
+		interaction.minimapRadar = radar.transform;
+		viewManager.unitSelectPlanePrefab = plane;
+
+		viewManager.bloodSplatterDeathPrefab = new GameObject[] { GameSectorChild("BloodSplatter", templates) };
+		viewManager.fliesDeathPrefab = new GameObject[] { GameSectorChild("DeathFlies", templates) };
+		viewManager.tileSelector = GameSectorChild("TileSelector", viewManager.transform);
+		viewManager.tileSelector.SetActive(false);
+		viewManager.pathMarkerPrefab = GameSectorChild("PathMarker", templates);
+		viewManager.outlineMarkerPrefab = GameSectorChild("OutlineMarker", templates);
+		viewManager.destinationMarkerPrefab = GameSectorChild("DestinationMarker", templates);
+	}
+
+	/// <summary>
+	/// Prefabs the level and the unit views load by path: the asset ids of
+	/// StreamingAssets/Assets/Resources.json, the "Soldier" body of Data/Units.json and one weapon
+	/// per item id.
+	/// </summary>
+	static void GameSectorPrefabs()
+	{
+		PlayerLoop.RegisterPrefab("Logic/SpawnPoint", go => go.AddComponent<SpawnAsset>().instanceParent = AssetView.InstanceParent.Logic);
+		PlayerLoop.RegisterPrefab("Logic/Trigger", go => go.AddComponent<TriggerView>().instanceParent = AssetView.InstanceParent.Logic);
+		PlayerLoop.RegisterPrefab("Level/Wall", go => go.AddComponent<AssetView>().instanceParent = AssetView.InstanceParent.Props);
+		PlayerLoop.RegisterPrefab("Units/Soldier/prefab", GameSectorSoldier);
+		foreach (string item in Enum.GetNames(typeof(ItemID)))
+		{
+			PlayerLoop.RegisterPrefab("Weapons/" + item + "/prefab", go =>
+			{
+				go.AddComponent<M16FX>();
+				go.AddComponent<M16WeaponView>().M16Model = GameSectorChild("Model", go.transform);
+			});
+		}
+	}
+
+	/// <summary>
+	/// A soldier: the root with the view, movement and weapon parts; the model (the animated
+	/// actor) with the node its HUD panel follows and its bones, whose colliders are the body
+	/// parts.
+	/// </summary>
+	static void GameSectorSoldier(GameObject go)
+	{
+		GameObject model = GameSectorChild("Model", go.transform);
+		Animator animator = model.AddComponent<Animator>();
+		model.AddComponent<ActorControllerInplace>().animator = animator;
+		GameSectorChild("GUI Node", GameSectorChild("Misc", model.transform).transform).transform.localPosition = new Vector3(0f, 2f, 0f);
+		GameObject bones = GameSectorChild("Bones", model.transform);
+		GameObject pelvis = GameSectorChild("MarinePelvis", bones.transform);
+		pelvis.transform.localPosition = new Vector3(0f, 1f, 0f);
+		pelvis.AddComponent<BoxCollider>();
+		pelvis.AddComponent<Rigidbody>();
+		GameObject head = GameSectorChild("Head", pelvis.transform);
+		head.transform.localPosition = new Vector3(0f, 0.7f, 0f);
+		head.AddComponent<BoxCollider>();
+		GameObject legs = GameSectorChild("Legs", pelvis.transform);
+		legs.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+		legs.AddComponent<BoxCollider>();
+
+		go.AddComponent<UnitEntityView>().unitModel = model;
+		go.AddComponent<UnitMovementHandler>();
+		UnitWeaponManager weapons = go.AddComponent<UnitWeaponManager>();
+		weapons.weaponParent = GameSectorChild("WeaponSlot", pelvis.transform).transform;
+		weapons.secondWeaponParent = GameSectorChild("SecondWeaponSlot", pelvis.transform).transform;
+	}
+
+	static GameObject GameSectorChild(string name, Transform parent)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		return go;
+	}
+
+	/// <summary>
+	/// Sets a private serialized field, as the scene file would.
+	/// </summary>
+	static void GameSectorSet(Component component, string field, object value)
+	{
+		component.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(component, value);
+	}
+}
