@@ -75,21 +75,44 @@ static class Program
 		target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 	}
 
-	/// <summary>The object at a path of names from a scene root, e.g. "UI Root/Camera/Panel".</summary>
+	/// <summary>
+	/// The object at a path of names from a scene root, e.g. "UI Root/Camera/Panel". A name may end in #n to take
+	/// the n-th (from 0) of the objects of that name beside each other, e.g. "Anchor/Tile(Clone)#3".
+	/// </summary>
 	static GameObject FindPath(string path)
 	{
-		string[] names = path.Split(new[] { '/' }, 2);
-		foreach (GameObject root in PlayerLoop.RootObjects)
+		Transform found = null;
+		foreach (string step in path.Split('/'))
 		{
-			if (root == null || root.name != names[0])
-				continue;
-			if (names.Length == 1)
-				return root.gameObject;
-			Transform child = root.transform.Find(names[1]);
-			if (child != null)
-				return child.gameObject;
+			string name = step;
+			int index = 0;
+			int hash = step.LastIndexOf('#');
+			if (hash > 0 && int.TryParse(step.Substring(hash + 1), out index))
+				name = step.Substring(0, hash);
+			Transform next = null;
+			if (found == null)
+			{
+				foreach (GameObject root in PlayerLoop.RootObjects)
+					if (root != null && root.name == name && index-- == 0)
+					{
+						next = root.transform;
+						break;
+					}
+			}
+			else
+			{
+				for (int i = 0; i < found.childCount; i++)
+					if (found.GetChild(i).name == name && index-- == 0)
+					{
+						next = found.GetChild(i);
+						break;
+					}
+			}
+			if (next == null)
+				return null;
+			found = next;
 		}
-		return null;
+		return found == null ? null : found.gameObject;
 	}
 
 	/// <summary>Prints that part of the hierarchy, with active states and label texts: the screen.</summary>

@@ -57,7 +57,8 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in SerializedFields(c.GetType()))
 				{
-					if (f.GetValue(c) != null)
+					// The editor sets no [HideInInspector] field: the script fills those itself.
+					if (f.GetValue(c) != null || f.IsDefined(typeof(HideInInspector), true))
 						continue;
 					object value = Blank(f.FieldType, c, f.Name, 0);
 					if (value == null)

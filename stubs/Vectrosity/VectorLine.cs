@@ -43,10 +43,14 @@ namespace Vectrosity
 			this.joins = joins;
 		}
 
+		/// <summary>Makes the lines' own camera, "VectorCam", placed as the given one.</summary>
 		public static Camera SetCamera(Camera camera)
 		{
-			lineCamera = camera;
-			return camera;
+			GameObject vectorCam = new GameObject("VectorCam");
+			vectorCam.transform.position = camera.transform.position;
+			vectorCam.transform.rotation = camera.transform.rotation;
+			lineCamera = vectorCam.AddComponent<Camera>();
+			return lineCamera;
 		}
 
 		public static Camera GetCamera()
