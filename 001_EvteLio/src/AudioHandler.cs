@@ -257,7 +257,7 @@ public class AudioHandler : MonoBehaviour {
         }
 
         //Play!
-        source.Play(clipToPlay, pos, loop, attachObj, prio, type, minMaxPitch, soundVolume);
+        source.Play(clipToPlay, pos, loop, attachObj, prio, type, minMaxPitch, volume);
     }
 
     public void StopAll()

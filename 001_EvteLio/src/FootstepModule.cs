@@ -94,9 +94,7 @@ public class FootstepModule : MonoBehaviour
             {
                 AudioProperties prop = new AudioProperties();
                 prop.MinMaxPitch = minMaxPitch;
-                // This value is passed as the requested volume, but AudioHandler plays with
-                // soundVolume instead, capped by the SFX setting; the footstepVolume scaling
-                // therefore does not reach the channel.
+                // The requested volume; the channel caps it at the SFX setting.
                 prop.Volume = SystemSettings.Instance.SfxVolume * footstepVolume;
                 // Without a transform the step plays at the pool container's origin.
                 Vector3 position = obj != null ? obj.position : Vector3.zero;

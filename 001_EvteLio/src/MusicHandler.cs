@@ -71,6 +71,7 @@ public class MusicHandler : MonoBehaviour
             // it with the highest priority the enum offers.
             properties.Priority = AudioPriority.Untouchable;
             properties.ClipType = AudioClipType.Music;
+            properties.Volume = SystemSettings.Instance.MusicVolume;
             AudioHandler.Instance.PlayAudio(clipToPlay, Vector2.zero, loop, properties);
         }
         else

@@ -304,15 +304,14 @@ public class Radio : MonoBehaviour
     }
 
     /// <summary>
-    /// Clearing musicPlaying leaves only isPlayingEvent to keep the end-of-clip timer running while
-    /// the announcement plays.
+    /// musicPlaying stays set, so the end-of-clip timer goes on with the music once the
+    /// announcement is over.
     /// </summary>
     void DonePA(AudioClip clip, String path) 
     {
         fadeToPA = true;
         fadingIn = true;
         isPlayingEvent = true;
-        musicPlaying = null;
         PASound = clip;
         GuiController.SetLabelText(Path.GetFileNameWithoutExtension(path));
     }
@@ -505,7 +504,8 @@ public class Radio : MonoBehaviour
                     {
                         fadeToPA = true;
                         fadingIn = true;
-                        
+                        isPlayingEvent = true;
+                        PASound = (AudioClip)eventQueue.Dequeue();
                     }
                     else if (isPlayingEvent)
                     {

@@ -113,11 +113,15 @@ static partial class SceneBook
 		PlayerLoop.RegisterPrefab("Logic/Trigger", go => go.AddComponent<TriggerView>().instanceParent = AssetView.InstanceParent.Logic);
 		PlayerLoop.RegisterPrefab("Level/Wall", go => go.AddComponent<AssetView>().instanceParent = AssetView.InstanceParent.Props);
 		PlayerLoop.RegisterPrefab("Units/Soldier/prefab", GameSectorSoldier);
+		AnimalPrefabs();
+		PlayerLoop.RegisterPrefab("LevelObjects/inventoryBox", GameSectorInventoryBox);
 		foreach (string item in Enum.GetNames(typeof(ItemID)))
 		{
 			PlayerLoop.RegisterPrefab("Weapons/" + item + "/prefab", go =>
 			{
-				go.AddComponent<M16FX>();
+				M16FX fx = go.AddComponent<M16FX>();
+				fx.muzzleFlashEffects.AddComponent<Animator>();
+				fx.shell.AddComponent<Rigidbody>();
 				go.AddComponent<M16WeaponView>().M16Model = GameSectorChild("Model", go.transform);
 			});
 		}
@@ -132,6 +136,7 @@ static partial class SceneBook
 	{
 		GameObject model = GameSectorChild("Model", go.transform);
 		Animator animator = model.AddComponent<Animator>();
+		animator.runtimeAnimatorController = SoldierAnimatorController();
 		model.AddComponent<ActorControllerInplace>().animator = animator;
 		GameSectorChild("GUI Node", GameSectorChild("Misc", model.transform).transform).transform.localPosition = new Vector3(0f, 2f, 0f);
 		GameObject bones = GameSectorChild("Bones", model.transform);

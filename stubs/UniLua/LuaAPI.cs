@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Runtime.CompilerServices;
 using MoonSharp.Interpreter;
 
 namespace UniLua
@@ -25,6 +27,23 @@ namespace UniLua
 	{
 		private readonly Script script = new Script(CoreModules.None);
 		private List<DynValue> stack = new List<DynValue>();
+
+		static LuaState()
+		{
+			// MoonSharp takes the engine stand-in's UnityEngine.* types for Unity, and Script's type initializer then
+			// builds a loader of Unity resources that fails and prints an error. The game loads no script files, so
+			// that initializer runs with the console muted.
+			TextWriter output = Console.Out;
+			Console.SetOut(TextWriter.Null);
+			try
+			{
+				RuntimeHelpers.RunClassConstructor(typeof(Script).TypeHandle);
+			}
+			finally
+			{
+				Console.SetOut(output);
+			}
+		}
 
 		public void L_OpenLibs()
 		{

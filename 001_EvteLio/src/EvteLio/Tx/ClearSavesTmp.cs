@@ -18,6 +18,7 @@ namespace EvteLio.Tx
 			File.Delete(FileManager.GetPlatformPath(folderPath + "Memory.json"));
 			File.Delete(FileManager.GetPlatformPath(folderPath + "Quests.json"));
 			File.Delete(FileManager.GetPlatformPath(folderPath + "World.json"));
+			File.Delete(FileManager.GetPlatformPath(folderPath + "GameLogic.json"));
 			// The flag replaces the button with a restart notice on every later OnGUI call of this
 			// instance.
 			deleted = true;

@@ -13,9 +13,10 @@ namespace GarroTix.Core
       public const string UNITGENERATOR_CONFIG_FILE = "UnitGeneratorConfig";
 
       /// <summary>
-      /// Saves are written as plain XML (.xml); the encrypted form (.ft) is not used.
+      /// Off: saves are written as plain XML (.xml). On: in the encrypted form (.ft), which the
+      /// save slots also back up.
       /// </summary>
-      public static readonly bool USE_ENCRYPTED_SAVE = false;
+      public static bool USE_ENCRYPTED_SAVE = false;
 
       /// <summary>
       /// Set at start-up; types named in data files are looked up in it.

@@ -224,8 +224,8 @@ namespace GarroTix.NetworkedCombatSystem
 
         /// <summary>
         /// Counts living units that have a controller; units whose Controller is None are ignored.
-        /// Draw is checked first, then an empty Player faction, then an empty NPC faction. Example:
-        /// 0 Player units and 3 NPC units with both flags false gives Finished, with Player-faction
+        /// Draw is checked first, then an empty Player faction, then an empty Enemy faction. Example:
+        /// 0 Player units and 3 Enemy units with both flags false gives Finished, with Player-faction
         /// players lost and all others won. If neither side is empty, State is left unchanged.
         /// </summary>
         public void CheckGameOverByPlayersDeadState(bool ignoreFaction1NoUnits, bool ignoreFaction2NoUnits)
@@ -239,7 +239,7 @@ namespace GarroTix.NetworkedCombatSystem
                 if (un.Controller == UnitControllerType.None) continue;
 
                 if (un.Faction == UnitFaction.Player) live_factor1++;
-                if (un.Faction == UnitFaction.NPC) live_factor2++;
+                if (un.Faction == UnitFaction.Enemy) live_factor2++;
             }
 
             if (live_factor1 == 0 && !ignoreFaction1NoUnits && live_factor2 == 0 && !ignoreFaction2NoUnits)
@@ -270,7 +270,7 @@ namespace GarroTix.NetworkedCombatSystem
                 // Set WON|LOST states
                 foreach (Player dr in Players)
                 {
-                    if (dr.Faction == UnitFaction.NPC)
+                    if (dr.Faction == UnitFaction.Enemy)
                     {
                         TXI.PlayerManager.SetPlayerLost(dr);
                     }

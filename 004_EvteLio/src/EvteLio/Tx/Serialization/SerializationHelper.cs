@@ -291,9 +291,9 @@ namespace EvteLio.Tx.Serialization
 					continue;
 				}
 
-				// Enum.IsDefined throws ArgumentException when the field type is not an enum, and
-				// such values fall through to a plain entry. An enum value with no defined name,
-				// such as combined flags, is also stored as a plain value.
+				// Enum.IsDefined throws ArgumentException (on Mono, InvalidOperationException for a float or
+				// double) when the field type is not an enum, and such values fall through to a plain entry.
+				// An enum value with no defined name, such as combined flags, is also stored as a plain value.
 				try{
 					if (Enum.IsDefined (field.FieldType, val))
 					{
@@ -301,7 +301,7 @@ namespace EvteLio.Tx.Serialization
 						continue;
 					}
 				}
-				catch(ArgumentException)
+				catch(Exception e) when (e is ArgumentException || e is InvalidOperationException)
 				{
 				}
 

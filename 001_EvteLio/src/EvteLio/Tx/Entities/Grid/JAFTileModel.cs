@@ -708,9 +708,9 @@ namespace EvteLio.Tx.Entities.Grid
 				enemy.SetEnemySpotState(unit, UnitSpotsEnemyOrNPC(enemy, enemyVision, unit));
 			}
 
-			// NPCs are checked only when the moving unit is in the Enemy faction, and only the
+			// NPCs are checked only when the moving unit is on the player's side, and only the
 			// unit's view of them is updated.
-			if (unit.Faction == UnitFaction.Enemy)
+			if (unit.Faction == UnitFaction.Player)
 				foreach( JAFUnit npc in MissionModel.Instance.GetAllAliveNPCOnBoard() ) 
 				{
 					unit.SetEnemySpotState( npc, UnitSpotsEnemyOrNPC( unit, unitVision, npc ) );

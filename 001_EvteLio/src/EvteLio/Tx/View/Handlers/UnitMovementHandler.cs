@@ -42,6 +42,14 @@ namespace EvteLio.Tx.View.Handlers
 		public void Init(UnitEntityView unitView)
 		{
 			this.unitView = unitView;
+		}
+
+		/// <summary>
+		/// The actor is placed at the root once the view stands on its tile (InitView parks the root
+		/// far away and UpdateView then moves it, leaving the actor where it is).
+		/// </summary>
+		void Start()
+		{
 			if (unitView.ActorController != null)
 			{
 				unitView.ActorController.InitHandler(this);

@@ -1,0 +1,187 @@
+using System;
+using System.IO;
+using System.Linq;
+using Evtelio.JAF.Items;
+using EvteLio.Tx;
+using EvteLio.Tx.Commands;
+using EvteLio.Tx.Entities;
+using EvteLio.Tx.Entities.Grid;
+using EvteLio.Tx.Entities.Units;
+using GarroTix.NetworkedCombatSystem;
+using GarroTix.NetworkedCombatSystem.Model.Phases;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J8-J11: the tactical actions on level C14, run in the Player's scenes as a player would.</summary>
+public class TacticalActionTests
+{
+	/// <summary>A new run with no saves: the Player's first scene loads the sector C14; returns the mercenary.</summary>
+	static JAFUnit StartSector()
+	{
+		MainScene.Start(Path.Combine(Path.GetTempPath(), "tac2a_" + Guid.NewGuid().ToString("N")));
+		MainScene.Frames(90);
+		return (JAFUnit)MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player)[0];
+	}
+
+	/// <summary>The mouse over the centre of tile (x, z), clicked: the Player's "tile" line.</summary>
+	static void Tile(int x, int z)
+	{
+		PlayerLoop.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x * 0.96f, 0f, z * 0.96f)), 0);
+		MainScene.Frames(1);
+	}
+
+	/// <summary>Walks the mercenary toward (10, 10) until he spots the enemies on (12, 12) and (13, 11): combat starts.</summary>
+	static void WalkIntoSight(JAFUnit merc)
+	{
+		Tile(10, 10);
+		MainScene.Frames(300);
+		Assert.NotEqual(34, merc.SafeTile.Id);
+		Assert.True(MissionModel.Instance.IsPhase<CombatPhase>());
+	}
+
+	/// <summary>J9: the C key crouches the unit; the command finishes once the actor stands in the crouching idle.</summary>
+	[Fact]
+	public void KeyCCrouchesTheUnit()
+	{
+		JAFUnit merc = StartSector();
+		MainScene.Key(KeyCode.C);
+		MainScene.Frames(30);
+		Assert.Equal(UnitStance.Crouching, merc.Stance);
+		Assert.Equal(UnitStance.Crouching, merc.View.ActorController.stance);
+		Assert.Null(merc.CurrentCommand);
+	}
+
+	/// <summary>J9 in combat: each stance change costs 1 AP; P prones the unit, a second P does nothing, PageUp steps up one stance.</summary>
+	[Fact]
+	public void CombatStanceChangesCostOneAP()
+	{
+		JAFUnit merc = StartSector();
+		WalkIntoSight(merc);
+		int ap = merc.AP;
+		MainScene.Key(KeyCode.P);
+		MainScene.Frames(30);
+		Assert.Equal(UnitStance.Proning, merc.Stance);
+		MainScene.Key(KeyCode.P);
+		MainScene.Frames(30);
+		Assert.Equal(ap - 1, merc.AP);
+		MainScene.Key(KeyCode.PageUp);
+		MainScene.Frames(30);
+		Assert.Equal(UnitStance.Crouching, merc.Stance);
+		Assert.Equal(ap - 2, merc.AP);
+		Assert.Null(merc.CurrentCommand);
+	}
+
+	/// <summary>J8 and J10: a click on a seen enemy fires the equipped rifle once: AP spent, command finished.</summary>
+	[Fact]
+	public void ClickOnASeenEnemyShootsIt()
+	{
+		JAFUnit merc = StartSector();
+		WalkIntoSight(merc);
+		int ap = merc.AP;
+		Tile(12, 12);
+		MainScene.Frames(300);
+		Assert.Equal(ap - 4, merc.AP);
+		Assert.Null(merc.CurrentCommand);
+	}
+
+	/// <summary>
+	/// J8: in combat a move goes round the wall on column 7 (rows 5 to 9) by the A* path, tile by tile, and costs
+	/// the path's AP; a wall tile is refused and a click on it leaves the unit where it stands.
+	/// </summary>
+	[Fact]
+	public void CombatMoveGoesRoundTheWallAndSpendsThePathAP()
+	{
+		JAFUnit merc = StartSector();
+		WalkIntoSight(merc);
+		JAFTileModel target = MissionModel.Instance.GetTile(6, 6);
+		var path = MoveUnitCommand.CalculatePath(merc, merc.Stance, target);
+		Assert.DoesNotContain(path, node => node.Tile.IPos == 7 && node.Tile.JPos >= 5 && node.Tile.JPos <= 9);
+		int cost = TXC.InteractionManager.GetCommandAP<MoveUnitCommand>(target, merc.Stance);
+		Assert.Equal(path[path.Count - 1].AP, cost);
+		Assert.Equal(-1, TXC.InteractionManager.GetCommandAP<MoveUnitCommand>(MissionModel.Instance.GetTile(7, 7), merc.Stance));
+
+		int ap = merc.AP;
+		JAFTileModel start = merc.SafeTile;
+		Tile(7, 7);
+		MainScene.Frames(30);
+		Assert.Same(start, merc.SafeTile);
+		Tile(6, 6);
+		MainScene.Frames(300);
+		Assert.Same(target, merc.SafeTile);
+		Assert.Equal(ap - cost, merc.AP);
+		Assert.Null(merc.CurrentCommand);
+	}
+
+	/// <summary>
+	/// J10: the radial menu's burst and auto fire (InteractionManager.PerformCommand, as its buttons call it) with
+	/// every shot hitting (the AlwaysHit cheat): a burst costs 1.5 times the rifle's AP and kills, the kill gives
+	/// Marksmanship XP and the body keeps the rifle in its pack; auto fire pays 4 AP for the first shot and 2 for each
+	/// next, until the target dies.
+	/// </summary>
+	[Fact]
+	public void BurstAndAutoFireKillAndGiveXP()
+	{
+		JAFUnit merc = StartSector();
+		WalkIntoSight(merc);
+		MissionModel.Instance.Cheats.AlwaysHit = true;
+		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
+		UnitStatsBase stats = merc.GetPlayerUnit().Stats;
+		int xp = stats.Experience.CurrentStatsXP(UnitStatsBase.Marksmanship), ap = merc.AP;
+
+		TXC.InteractionManager.PerformCommand<AttackCommand>(first, AimingMode.Normal, AutoFireMode.Burst, UnitBodyPart.Random, null);
+		MainScene.Frames(300);
+		Assert.True(first.IsDead());
+		Assert.Equal(ap - 6, merc.AP);
+		Assert.Equal(xp + UnitStatsExperience.SkillXPPerUse, stats.Experience.CurrentStatsXP(UnitStatsBase.Marksmanship));
+		Assert.Contains(first.Container.Objects, item => item.Id == "M16");
+
+		ap = merc.AP;
+		int life = second.Life;
+		TXC.InteractionManager.PerformCommand<AttackCommand>(second, AimingMode.Normal, AutoFireMode.Auto, UnitBodyPart.Random, null);
+		MainScene.Frames(300);
+		Assert.True(second.IsDead());
+		Assert.InRange(ap - merc.AP, 4, 4 + 2 * 10);
+		Assert.Equal(0, (ap - merc.AP) % 2);
+		Assert.Null(merc.CurrentCommand);
+	}
+
+	/// <summary>
+	/// J11: in combat a click on a far body's pack is refused (looting would need a walk); once both enemies are dead
+	/// and the turn is ended (combat stops), the same click walks the unit to the body and loots the pack; then the rifle is unequipped
+	/// into the backpack and equipped again, free out of combat.
+	/// </summary>
+	[Fact]
+	public void LootAFarBodyOnlyOutOfCombatThenUnequipAndEquip()
+	{
+		JAFUnit merc = StartSector();
+		WalkIntoSight(merc);
+		MissionModel.Instance.Cheats.AlwaysHit = true;
+		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
+		TXC.InteractionManager.PerformCommand<AttackCommand>(first, AimingMode.Normal, AutoFireMode.Burst, UnitBodyPart.Random, null);
+		MainScene.Frames(300);
+		int ap = merc.AP;
+		Tile(12, 12);
+		MainScene.Frames(60);
+		Assert.Equal(ap, merc.AP);
+		var pack = first.Container.Objects.Single();
+
+		TXC.InteractionManager.PerformCommand<AttackCommand>(second, AimingMode.Normal, AutoFireMode.Auto, UnitBodyPart.Random, null);
+		MainScene.Frames(300);
+		MainScene.Click("_UIRoot/ToolsPanel/ToolsButtons/playerTurn");
+		MainScene.Frames(60);
+		Assert.False(MissionModel.Instance.IsPhase<CombatPhase>());
+		Tile(12, 12);
+		MainScene.Frames(400);
+		Assert.Empty(first.Container.Objects);
+		Assert.Contains(pack, merc.Container.Objects);
+
+		JAFWeapon rifle = merc.GetEquippedWeapon();
+		TXC.InteractionManager.PerformCommand<InventoryCommand>(InventoryManipulation.Unequip, rifle);
+		MainScene.Frames(30);
+		Assert.Null(merc.GetEquippedWeapon());
+		Assert.Contains(rifle, merc.Container.Objects);
+		TXC.InteractionManager.PerformCommand<InventoryCommand>(InventoryManipulation.Equip, rifle);
+		MainScene.Frames(30);
+		Assert.Same(rifle, merc.GetEquippedWeapon());
+	}
+}
