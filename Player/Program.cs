@@ -42,7 +42,11 @@ static class Program
 				case "click":
 					GameObject target = FindPath(arg);
 					if (target == null)
-						Console.WriteLine("no object at " + arg);
+					{
+						// No object there: the immediate-mode GUI button of that text, pressed in the next frame.
+						Console.WriteLine("gui: " + arg);
+						PlayerLoop.PressGui(arg);
+					}
 					else
 						Click(target);
 					break;

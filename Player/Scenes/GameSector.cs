@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using EvteLio.Tx;
 using EvteLio.Tx.AnimationSystem;
+using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.GameLogic;
 using EvteLio.Tx.View;
 using EvteLio.Tx.View.Entities;
@@ -104,15 +105,17 @@ static partial class SceneBook
 
 	/// <summary>
 	/// Prefabs the level and the unit views load by path: the asset ids of
-	/// StreamingAssets/Assets/Resources.json, the "Soldier" body of Data/Units.json and one weapon
-	/// per item id.
+	/// StreamingAssets/Assets/Resources.json, the "Soldier", "Enemy" and "Civilian" bodies of
+	/// Data/Units.json and one weapon per item id.
 	/// </summary>
 	static void GameSectorPrefabs()
 	{
 		PlayerLoop.RegisterPrefab("Logic/SpawnPoint", go => go.AddComponent<SpawnAsset>().instanceParent = AssetView.InstanceParent.Logic);
 		PlayerLoop.RegisterPrefab("Logic/Trigger", go => go.AddComponent<TriggerView>().instanceParent = AssetView.InstanceParent.Logic);
 		PlayerLoop.RegisterPrefab("Level/Wall", go => go.AddComponent<AssetView>().instanceParent = AssetView.InstanceParent.Props);
-		PlayerLoop.RegisterPrefab("Units/Soldier/prefab", GameSectorSoldier);
+		PlayerLoop.RegisterPrefab("Units/Soldier/prefab", go => GameSectorSoldier(go, UnitFaction.Blue));
+		PlayerLoop.RegisterPrefab("Units/Enemy/prefab", go => GameSectorSoldier(go, UnitFaction.CIA));
+		PlayerLoop.RegisterPrefab("Units/Civilian/prefab", go => GameSectorSoldier(go, UnitFaction.NI));
 		AnimalPrefabs();
 		PlayerLoop.RegisterPrefab("LevelObjects/inventoryBox", GameSectorInventoryBox);
 		foreach (string item in Enum.GetNames(typeof(ItemID)))
@@ -128,11 +131,11 @@ static partial class SceneBook
 	}
 
 	/// <summary>
-	/// A soldier: the root with the view, movement and weapon parts; the model (the animated
-	/// actor) with the node its HUD panel follows and its bones, whose colliders are the body
-	/// parts.
+	/// A soldier: the root with the view, movement and weapon parts and the customizer of the
+	/// team's look; the model (the animated actor) with the node its HUD panel follows, its bones,
+	/// whose colliders are the body parts, and the parts the customizer shows.
 	/// </summary>
-	static void GameSectorSoldier(GameObject go)
+	static void GameSectorSoldier(GameObject go, UnitFaction team)
 	{
 		GameObject model = GameSectorChild("Model", go.transform);
 		Animator animator = model.AddComponent<Animator>();
@@ -151,6 +154,7 @@ static partial class SceneBook
 		legs.transform.localPosition = new Vector3(0f, -0.5f, 0f);
 		legs.AddComponent<BoxCollider>();
 
+		GameSectorCustomizer(go, model, team);
 		go.AddComponent<UnitEntityView>().unitModel = model;
 		go.AddComponent<UnitMovementHandler>();
 		UnitWeaponManager weapons = go.AddComponent<UnitWeaponManager>();

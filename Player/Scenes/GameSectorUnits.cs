@@ -1,3 +1,5 @@
+using System.Reflection;
+using EvteLio.Tx.Entities.Units;
 using UnityEditor.Animations;
 using UnityEngine;
 
@@ -64,6 +66,29 @@ static partial class SceneBook
 		go.layer = 19;
 		go.AddComponent<BoxCollider>();
 		go.AddComponent<EvteLio.Tx.View.Interaction.DeadInventoryPackInteractiveEntity>().objectRenderer = go.AddComponent<MeshRenderer>();
+	}
+
+	/// <summary>
+	/// The unit's look (CustomizedCharacter): each part a child of the model with a renderer, named as
+	/// its field, and the colours the random looks pick from.
+	/// </summary>
+	static void GameSectorCustomizer(GameObject go, GameObject model, UnitFaction team)
+	{
+		CustomizedCharacter look = go.AddComponent<CustomizedCharacter>();
+		look.team = team;
+		foreach (FieldInfo field in typeof(CustomizedCharacter).GetFields())
+		{
+			if (field.FieldType == typeof(GameObject))
+			{
+				GameObject part = GameSectorChild(field.Name, model.transform);
+				part.AddComponent<MeshRenderer>();
+				field.SetValue(look, part);
+			}
+		}
+		look.ColorR = new[] { new Color(0.25f, 0.3f, 0.2f), new Color(0.4f, 0.35f, 0.25f), new Color(0.3f, 0.3f, 0.35f) };
+		look.ColorG = new[] { new Color(0.4f, 0.38f, 0.3f), new Color(0.2f, 0.2f, 0.2f) };
+		look.ColorB = new[] { new Color(0.87f, 0.69f, 0.56f), new Color(0.6f, 0.45f, 0.35f), new Color(0.45f, 0.3f, 0.22f) };
+		look.ColorHair = new[] { new Color(0.1f, 0.08f, 0.06f), new Color(0.55f, 0.35f, 0.15f), new Color(0.5f, 0.5f, 0.5f) };
 	}
 
 	static AnimatorStateTransition SoldierTransition(AnimatorState to, bool exitTime, params AnimatorCondition[] conditions)

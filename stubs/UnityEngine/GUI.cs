@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUILayoutUtility, RectOffset),
-// Event, Gizmos and Cursor. Nothing is drawn and no control is ever pressed: buttons answer false, fields hand back their value.
+// Event, Gizmos and Cursor. Nothing is drawn; a button is pressed only when the Player names its text (PlayerLoop.PressGui):
+// the first enabled button of that text answers true once in the next frame's OnGUI pass, the others answer false.
+// Fields hand back their value.
 namespace UnityEngine
 {
 	/// <summary>
@@ -152,9 +154,21 @@ namespace UnityEngine
 		public static GUISkin skin = new GUISkin();
 		public static Color color = Color.white;
 		public static bool enabled = true;
+		// Text of the button the Player presses in the next OnGUI pass, and of the one pressed in this pass.
+		internal static string pendingPress;
+		internal static string pressing;
+
+		/// <summary>True once, for the first enabled button whose text is being pressed.</summary>
+		internal static bool Pressed(string text)
+		{
+			if (!enabled || pressing == null || text != pressing)
+				return false;
+			pressing = null;
+			return true;
+		}
 
 		public static void Label(Rect position, string text) { }
-		public static bool Button(Rect position, string text) { return false; }
+		public static bool Button(Rect position, string text) { return Pressed(text); }
 		public static string TextField(Rect position, string text) { return text; }
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
 	}
@@ -170,8 +184,8 @@ namespace UnityEngine
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
 		public static void Label(Texture image, params GUILayoutOption[] options) { }
 		public static void Box(Texture image, params GUILayoutOption[] options) { }
-		public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
 		public static void Space(float pixels) { }
 		public static void FlexibleSpace() { }
 		public static void BeginArea(Rect screenRect) { }

@@ -14,6 +14,8 @@ namespace UnityEngine
 		internal static readonly HashSet<KeyCode> pendingDown = new HashSet<KeyCode>();
 		private static Vector3 mouse;
 		internal static Vector3 pendingMouse;
+		private static float scroll;
+		internal static float pendingScroll;
 
 		public static Vector3 mousePosition
 		{
@@ -65,7 +67,7 @@ namespace UnityEngine
 			return false;
 		}
 
-		/// <summary>Axes from the keys held: Horizontal/Vertical (arrows, WASD); other axes (the scroll wheel) stay 0.</summary>
+		/// <summary>Axes from the keys held: Horizontal/Vertical (arrows, WASD); the wheel from PlayerLoop.Scroll; other axes stay 0.</summary>
 		public static float GetAxis(string axisName)
 		{
 			return GetAxisRaw(axisName);
@@ -79,6 +81,8 @@ namespace UnityEngine
 					return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f);
 				case "Vertical":
 					return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
+				case "Mouse ScrollWheel":
+					return scroll;
 				default:
 					return 0f;
 			}
@@ -120,6 +124,8 @@ namespace UnityEngine
 			down.UnionWith(pendingDown);
 			pendingDown.Clear();
 			mouse = pendingMouse;
+			scroll = pendingScroll;
+			pendingScroll = 0f;
 		}
 	}
 }

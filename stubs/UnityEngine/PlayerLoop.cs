@@ -10,6 +10,10 @@
 //   PlayerLoop.PressKey(KeyCode key)                     - the key is down during the next frame only.
 //   PlayerLoop.SetMouse(Vector3 screenPosition, int button) - mouse position (and button pressed, -1 = none)
 //                                                          for the next frame.
+//   PlayerLoop.Scroll(float delta)                       - the mouse wheel's axis ("Mouse ScrollWheel") for the
+//                                                          next frame only (tests; the Player has no wheel line).
+//   PlayerLoop.PressGui(string text)                     - the immediate-mode GUI button of that text is pressed
+//                                                          in the next frame's OnGUI pass.
 //   PlayerLoop.RootObjects                               - the scene's root GameObjects, in order.
 //   PlayerLoop.RegisterPrefab(string path, Action<GameObject> build) - the prefab Resources.Load(path) returns
 //                                                          (path as in Assets/Resources, without extension).
@@ -67,6 +71,16 @@ namespace UnityEngine
 			Input.pendingMouse = screenPosition;
 			if (button >= 0)
 				Input.pendingDown.Add(KeyCode.Mouse0 + button);
+		}
+
+		public static void PressGui(string text)
+		{
+			GUI.pendingPress = text;
+		}
+
+		public static void Scroll(float delta)
+		{
+			Input.pendingScroll = delta;
 		}
 
 		public static void RunFrame(float deltaTime)
@@ -157,6 +171,8 @@ namespace UnityEngine
 		/// <summary>OnGUI: a KeyDown event for each key gone down, a KeyUp event for each key released, then Layout and Repaint.</summary>
 		private static void GuiStep()
 		{
+			GUI.pressing = GUI.pendingPress;
+			GUI.pendingPress = null;
 			List<Event> events = new List<Event>();
 			foreach (KeyCode key in Input.down)
 			{
@@ -181,6 +197,7 @@ namespace UnityEngine
 				}
 			}
 			Event.current = null;
+			GUI.pressing = null;
 		}
 
 		private static Event KeyEvent(EventType type, KeyCode key)

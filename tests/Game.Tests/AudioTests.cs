@@ -23,6 +23,9 @@ public class AudioTests : IDisposable
 	public AudioTests()
 	{
 		Console.SetOut(output);
+		// What another test's scene left (its AudioHandler would stay the singleton) is gone, as after a scene load.
+		foreach (GameObject root in PlayerLoop.RootObjects.Where(r => r != prefab && r != audio && r != camera).ToArray())
+			UnityEngine.Object.DestroyImmediate(root);
 		// Built outside the checkout, the engine stand-in finds the Assets folder from this source file.
 		if (!Directory.Exists(Application.dataPath))
 			typeof(Application).GetField("checkout", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Checkout());

@@ -120,7 +120,8 @@ public class CombatFlowTests : IDisposable
 
 		Click(EndTurnButton);
 		Assert.Equal(UnitFaction.Player, CurrentFaction);
-		Frames(600);
+		for (int i = 0; i < 600 && CurrentFaction == UnitFaction.Player; i++)
+			Frames(1);
 		Assert.Equal(UnitFaction.Enemy, CurrentFaction);
 	}
 

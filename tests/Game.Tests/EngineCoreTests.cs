@@ -42,6 +42,9 @@ public class EngineCoreTests : IDisposable
 	public void Dispose()
 	{
 		brokerInstance.SetValue(null, otherBroker);
+		// With no input manager before, the test's own stays: TXI.Reset, in a later start, resets it.
+		if (otherInput == null)
+			return;
 		TXI.InputManager = otherInput;
 		if (input != null)
 			UnityEngine.Object.DestroyImmediate(input.gameObject);

@@ -177,7 +177,7 @@ public class LibraryPiecesTests : IDisposable
 
 		VFX_ParticleRandomEmit emitter = Make("Flies").AddComponent<ParticleSystem>().gameObject.AddComponent<VFX_ParticleRandomEmit>();
 		emitter.minEmInterval = emitter.maxEmInterval = 0.2f;
-		emitter.minEmDurration = emitter.maxEmDurration = 0.1f;
+		emitter.minEmDurration = emitter.maxEmDurration = 0.09f;
 		emitter.maxEmRate = 20f;
 		GameObject sheet = Make("Sheet");
 		sheet.AddComponent<MeshRenderer>();

@@ -15,6 +15,7 @@ public class ModTests : IDisposable
 	readonly string saves = Path.Combine(Path.GetTempPath(), "strat2_" + Guid.NewGuid().ToString("N"));
 	readonly string oldSaves = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
 	readonly string mods;
+	readonly string root = Path.Combine(Path.GetTempPath(), "mods3_" + Guid.NewGuid().ToString("N"));
 	readonly byte[] exampleInfo;
 	ModManager manager;
 
@@ -41,6 +42,9 @@ public class ModTests : IDisposable
 			Directory.Delete(folder, true);
 		File.Delete(Path.Combine(mods, "../tmp.zip"));
 		typeof(ModManager).GetField("initted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(Application).GetField("checkout", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Checkout());
+		if (Directory.Exists(root))
+			Directory.Delete(root, true);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", oldSaves);
 		if (Directory.Exists(saves))
 			Directory.Delete(saves, true);
@@ -59,6 +63,11 @@ public class ModTests : IDisposable
 	void Run(IEnumerator routine, string doneState)
 	{
 		manager.StartCoroutine(routine);
+		WaitFor(doneState);
+	}
+
+	void WaitFor(string doneState)
+	{
 		for (int i = 0; i < 300 && State != doneState; i++)
 			MainScene.Frames(1);
 		Assert.Equal(doneState, State);
@@ -108,5 +117,69 @@ public class ModTests : IDisposable
 		File.Copy(Path.Combine(mods, "ExampleMod/Thumb.jpg"), Path.Combine(subscribed, "Kept.jpg"));
 		Run(Init(), "InitializingDone");
 		Assert.True(File.Exists(Path.Combine(subscribed, "Kept.jpg")));
+	}
+
+	/// <summary>Presses the window's button of that text in the next frame, as the Player's "click TEXT" does.</summary>
+	static void Press(string text)
+	{
+		PlayerLoop.PressGui(text);
+		MainScene.Frames(1);
+	}
+
+	/// <summary>A game of its own whose only mod, "mods3", has a thumbnail and no info.json yet; returns the mod's folder.</summary>
+	string ModFolder()
+	{
+		string mod = Path.Combine(root, "Assets/StreamingAssets/Mods/mods3");
+		Directory.CreateDirectory(mod);
+		File.Copy(Path.Combine(mods, "ExampleMod/Thumb.jpg"), Path.Combine(mod, "Thumb.jpg"));
+		typeof(Application).GetField("checkout", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, root);
+		return mod;
+	}
+
+	/// <summary>Opens the Mods window as the player does and selects the mod.</summary>
+	void OpenOnMod()
+	{
+		Press("Mods");
+		WaitFor("InitializingDone");
+		Press("Close");
+		Press("mods3 (local)");
+	}
+
+	[Fact]
+	public void ActivatingAModInTheWindowMakesItsFilesWinUntilItIsDeactivated()
+	{
+		string mod = ModFolder();
+		foreach (string data in new[] { mod, Path.Combine(root, "Assets/StreamingAssets") })
+		{
+			Directory.CreateDirectory(Path.Combine(data, "Data"));
+			File.WriteAllText(Path.Combine(data, "Data/GameSettings.json"), data == mod ? "mod" : "game");
+		}
+		OpenOnMod();
+
+		Press("Activate");
+		Assert.Equal("mod", File.ReadAllText(FileManager.GetModFile("Data/GameSettings.json")));
+		Press("Deactivate");
+		Assert.Equal("game", File.ReadAllText(FileManager.GetModFile("Data/GameSettings.json")));
+
+		// Kept for the next start: Save and close writes the flag where the next run's FileManager reads it.
+		Press("Activate");
+		Press("Save and close");
+		Assert.Equal("Disabled", State);
+		Assert.True((bool)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(saves, "ModData.json")))["mods3"]["active"]);
+	}
+
+	[Fact]
+	public void AModOf100MbOrMoreIsRefusedAndNothingIsPublished()
+	{
+		byte[] noise = new byte[100 * 1024 * 1024];
+		new System.Random(1).NextBytes(noise);
+		File.WriteAllBytes(Path.Combine(ModFolder(), "big.bin"), noise);
+		OpenOnMod();
+
+		Press("Publish");
+		WaitFor("PublishingFinished");
+		Assert.Equal("The file exceeds the 100mb limit (100mb)!", manager.statusErrorText);
+		Assert.False(File.Exists(Path.Combine(root, "Assets/StreamingAssets/tmp.zip")));
+		Assert.Equal(0UL, ModList.Find(m => m.path == "mods3").publishFileId);
 	}
 }

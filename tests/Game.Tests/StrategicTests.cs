@@ -30,6 +30,9 @@ static class MainScene
 		SceneBook.RegisterAll();
 		Application.LoadLevel(SceneBook.First);
 		Frames(60);
+		// The sector's intro story pauses the game and its end opens the first quest; the tests start without it.
+		if (TXC.StoryManager.GetCurrentPanel() != null)
+			TXC.StoryManager.SetCurrent(string.Empty, -1);
 	}
 
 	public static void Quit()
