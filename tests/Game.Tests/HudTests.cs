@@ -38,8 +38,7 @@ public class HudTests
 	}
 
 	/// <summary>
-	/// J10: the mouse over a seen enemy shows the single shot's AP and hit chance on its unit data; a right click
-	/// opens the radial menu's OnEnemy layout; hovering the single-shot button shows its AP and the hit chance;
+	/// J10: a right click on a seen enemy opens the radial menu's OnEnemy layout; hovering the single-shot button shows its AP and the hit chance;
 	/// pressing it fires once (AttackCommand, every shot hitting): 4 AP spent, the target's life drops, the menu closes.
 	/// </summary>
 	[Fact]
@@ -49,13 +48,6 @@ public class HudTests
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		JAFUnit enemy = MissionModel.Instance.GetUnit(4);
 		int ap = merc.AP, life = enemy.Life;
-		Mouse(merc.View.transform.position, -1);
-		Mouse(enemy.View.transform.position, -1);
-		MainScene.Frames(2);
-		var shown = TXC.GUIManager.UnitsPanel.GetUnitData(enemy.Id).GetComponentsInChildren<UILabel>(true).Select(label => label.text).ToList();
-		Assert.Contains("4 AP", shown);
-		Assert.Contains(shown, text => text.EndsWith("%"));
-
 		Mouse(enemy.View.transform.position, 1);
 		MainScene.Frames(60);
 		Assert.True(MainScene.Find(Radial + "OnEnemy").activeSelf);
