@@ -33,8 +33,7 @@ public class CombatFlowTests : IDisposable
 	/// <summary>Leaves the sector as the game does (the AI manager and the combat phase forget it), and drops the saves.</summary>
 	public void Dispose()
 	{
-		if (TXC.GameManager != null)
-			TXC.GameManager.ClearGame();
+		MainScene.Quit();
 		if (Directory.Exists(saves))
 			Directory.Delete(saves, true);
 	}

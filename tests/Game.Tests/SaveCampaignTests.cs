@@ -20,8 +20,6 @@ public class SaveCampaignTests : IDisposable
 
 	public void Dispose()
 	{
-		if (TXC.GameManager != null)
-			TXC.GameManager.ClearGame();
 		MainScene.Quit();
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", oldSaves);
 		if (Directory.Exists(saves))

@@ -35,8 +35,11 @@ static class MainScene
 			TXC.StoryManager.SetCurrent(string.Empty, -1);
 	}
 
+	/// <summary>Leaves the sector as GameManager.ExitGame does, then the scene's objects are gone.</summary>
 	public static void Quit()
 	{
+		if (TXC.GameManager != null)
+			TXC.GameManager.ClearGame();
 		foreach (GameObject root in PlayerLoop.RootObjects)
 			UnityEngine.Object.DestroyImmediate(root);
 		Frames(1);

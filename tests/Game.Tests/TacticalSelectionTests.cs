@@ -16,8 +16,6 @@ public class TacticalSelectionTests : IDisposable
 
 	public void Dispose()
 	{
-		if (TXC.GameManager != null)
-			TXC.GameManager.ClearGame();
 		MainScene.Quit();
 		if (Directory.Exists(saves))
 			Directory.Delete(saves, true);
