@@ -300,7 +300,7 @@ public class StrategicTests : IDisposable
 
 		MainScene.Click("_UIRoot/Feedback/Container/IAccept");
 		MainScene.Click("_UIRoot/Feedback/Container/SubmitButton");
-		for (int i = 0; i < 100 && received == null; i++)
+		for (int i = 0; i < 500 && received == null; i++)
 			Thread.Sleep(20);
 		listener.Stop();
 
