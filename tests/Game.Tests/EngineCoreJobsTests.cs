@@ -84,16 +84,6 @@ public class EngineCoreJobsTests : IDisposable
 		return there;
 	}
 
-	static GameUnit AddUnit(GameModel model, string key, int owner, UnitFaction faction, UnitControllerType controller)
-	{
-		GameUnit unit = new GameUnit("soldier");
-		unit.OwnerId = owner;
-		unit.Faction = faction;
-		unit.Controller = controller;
-		model.AddUnit(key, unit);
-		return unit;
-	}
-
 	static JObject Entry(string json)
 	{
 		JsonReader reader = new JsonTextReader(new StringReader(json));
@@ -148,7 +138,7 @@ public class EngineCoreJobsTests : IDisposable
 	public void ShotThroughAWallIsRefusedAndAnOpenLineAllowed()
 	{
 		GameModel model = NewWalledGrid();
-		GameUnit shooter = AddUnit(model, "u0", 0, UnitFaction.BLUE, UnitControllerType.Network);
+		GameUnit shooter = EngineCoreTests.AddUnit(model, "u0", 0, UnitFaction.BLUE, UnitControllerType.Network);
 		model.GetTile(2, 0).PoseUnit(shooter);
 		Wall(model, 2, 1, 2, 2);
 
@@ -265,10 +255,10 @@ public class EngineCoreJobsTests : IDisposable
 		GameModel model = NewGame(new GameModel());
 		Player soldiers = new Player(0, "Soldiers", UnitFaction.BLUE, UnitControllerType.Network, "soldier", string.Empty);
 		TXI.PlayerManager.SetPlayers(new List<Player>() { soldiers });
-		GameUnit merc = AddUnit(model, "u0", 0, UnitFaction.Player, UnitControllerType.Network);
-		AddUnit(model, "u1", 0, UnitFaction.BLUE, UnitControllerType.Network).KillUnit();
-		GameUnit crate = AddUnit(model, "u2", 0, UnitFaction.Faction1, UnitControllerType.System);
-		GameUnit guard = AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI);
+		GameUnit merc = EngineCoreTests.AddUnit(model, "u0", 0, UnitFaction.Player, UnitControllerType.Network);
+		EngineCoreTests.AddUnit(model, "u1", 0, UnitFaction.BLUE, UnitControllerType.Network).KillUnit();
+		GameUnit crate = EngineCoreTests.AddUnit(model, "u2", 0, UnitFaction.Faction1, UnitControllerType.System);
+		GameUnit guard = EngineCoreTests.AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI);
 
 		Assert.Equal(new[] { merc }, model.GetAliveUnitsForFaction(UnitFaction.BLUE).Cast<GameUnit>());
 		Assert.Equal(new[] { guard }, model.GetAliveUnitsForFaction(UnitFaction.Enemy).Cast<GameUnit>());
@@ -285,10 +275,10 @@ public class EngineCoreJobsTests : IDisposable
 		GameModel model = NewGame(new GameModel());
 		model.Grid = new GridModel();
 		model.Grid.InitSquare(5, 5);
-		GameUnit merc = AddUnit(model, "u0", 0, UnitFaction.BLUE, UnitControllerType.Network);
-		GameUnit buddy = AddUnit(model, "u1", 0, UnitFaction.BLUE, UnitControllerType.Network);
-		GameUnit near = AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI);
-		GameUnit far = AddUnit(model, "e1", 1, UnitFaction.RED, UnitControllerType.AI);
+		GameUnit merc = EngineCoreTests.AddUnit(model, "u0", 0, UnitFaction.BLUE, UnitControllerType.Network);
+		GameUnit buddy = EngineCoreTests.AddUnit(model, "u1", 0, UnitFaction.BLUE, UnitControllerType.Network);
+		GameUnit near = EngineCoreTests.AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI);
+		GameUnit far = EngineCoreTests.AddUnit(model, "e1", 1, UnitFaction.RED, UnitControllerType.AI);
 		model.GetTile(2, 2).PoseUnit(merc);
 		model.GetTile(2, 4).PoseUnit(buddy);
 		model.GetTile(1, 1).PoseUnit(near);
@@ -308,7 +298,7 @@ public class EngineCoreJobsTests : IDisposable
 		Player enemies = new Player(1, "Enemies", UnitFaction.RED, UnitControllerType.AI, "enemy", string.Empty);
 		Player npcs = new Player(2, "NPC", UnitFaction.NI, UnitControllerType.LOCAL, "npc", string.Empty);
 		TXI.PlayerManager.SetPlayers(new List<Player>() { soldiers, enemies, npcs });
-		GameUnit guard = AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI);
+		GameUnit guard = EngineCoreTests.AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI);
 
 		Assert.Equal(PlayerRelation.Me, soldiers.GetRelation());
 		Assert.Equal(PlayerRelation.Enemy, enemies.GetRelation());

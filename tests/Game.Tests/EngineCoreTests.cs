@@ -90,7 +90,8 @@ public class EngineCoreTests : IDisposable
 		return TXI.GameModel;
 	}
 
-	static GameUnit AddUnit(GameModel model, string key, int owner, UnitFaction faction, UnitControllerType controller)
+	/// <summary>A unit of the given side added to the model under its key.</summary>
+	internal static GameUnit AddUnit(GameModel model, string key, int owner, UnitFaction faction, UnitControllerType controller)
 	{
 		GameUnit unit = new GameUnit("soldier");
 		unit.OwnerId = owner;

@@ -18,25 +18,6 @@ public class HudTests
 	const string Radial = "_UIRoot/RadialMenu/";
 	const string Inventory = "_UIRoot/AboveGui/InventoryView/";
 
-	/// <summary>A new run in sector C14, walked toward (10, 10) until the enemies are seen: combat starts.</summary>
-	static JAFUnit StartCombat()
-	{
-		MainScene.Start(Path.Combine(Path.GetTempPath(), "hud4_" + Guid.NewGuid().ToString("N")));
-		MainScene.Frames(90);
-		JAFUnit merc = (JAFUnit)MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player)[0];
-		Mouse(new Vector3(10 * 0.96f, 0f, 10 * 0.96f), 0);
-		MainScene.Frames(300);
-		Assert.True(MissionModel.Instance.IsPhase<CombatPhase>());
-		return merc;
-	}
-
-	/// <summary>The mouse moved to a world point, with a button (-1 none, 0 left, 1 right) pressed for one frame.</summary>
-	static void Mouse(Vector3 world, int button)
-	{
-		PlayerLoop.SetMouse(Camera.main.WorldToScreenPoint(world), button);
-		MainScene.Frames(1);
-	}
-
 	/// <summary>
 	/// J10: a right click on a seen enemy opens the radial menu's OnEnemy layout; hovering the single-shot button shows its AP and the hit chance;
 	/// pressing it fires once (AttackCommand, every shot hitting): 4 AP spent, the target's life drops, the menu closes.
@@ -44,11 +25,11 @@ public class HudTests
 	[Fact]
 	public void RadialMenuShootsTheRightClickedEnemy()
 	{
-		JAFUnit merc = StartCombat();
+		JAFUnit merc = MainScene.StartCombat("hud4_");
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		JAFUnit enemy = MissionModel.Instance.GetUnit(4);
 		int ap = merc.AP, life = enemy.Life;
-		Mouse(enemy.View.transform.position, 1);
+		MainScene.Mouse(enemy.View.transform.position, 1);
 		MainScene.Frames(60);
 		Assert.True(MainScene.Find(Radial + "OnEnemy").activeSelf);
 
@@ -69,10 +50,10 @@ public class HudTests
 	[Fact]
 	public void RadialMenuCrawlsAndLooks()
 	{
-		JAFUnit merc = StartCombat();
+		JAFUnit merc = MainScene.StartCombat("hud4_");
 		JAFTileModel start = merc.SafeTile, target = MissionModel.Instance.GetTile(start.IPos, start.JPos - 1);
 		int ap = merc.AP;
-		Mouse(target.View.GetObjectPosition(), 1);
+		MainScene.Mouse(target.View.GetObjectPosition(), 1);
 		MainScene.Frames(60);
 		Assert.True(MainScene.Find(Radial + "OnTile").activeSelf);
 		MainScene.Click(Radial + "OnTile/crawl");
@@ -83,7 +64,7 @@ public class HudTests
 
 		ap = merc.AP;
 		JAFTileModel east = MissionModel.Instance.GetTile(target.IPos + 3, target.JPos);
-		Mouse(east.View.GetObjectPosition(), 1);
+		MainScene.Mouse(east.View.GetObjectPosition(), 1);
 		MainScene.Frames(60);
 		MainScene.Click(Radial + "OnTile/look");
 		MainScene.Frames(120);
@@ -135,7 +116,7 @@ public class HudTests
 	[Fact]
 	public void HotkeyEndsTheTurn()
 	{
-		StartCombat();
+		MainScene.StartCombat("hud4_");
 		EvteLio.JAF.UI.Button endTurn = MainScene.Find("_UIRoot/ToolsPanel/ToolsButtons/playerTurn").GetComponent<EvteLio.JAF.UI.Button>();
 		endTurn.HotkeyCombo = new KeyCombination { Key = KeyCode.Return };
 		MainScene.Key(KeyCode.Backspace);

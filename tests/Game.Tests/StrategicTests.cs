@@ -11,6 +11,7 @@ using EvteLio.Tx.Entities;
 using EvteLio.Tx.Entities.Units;
 using EvteLio.Tx.View;
 using GarroTix.NetworkedCombatSystem;
+using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
 using Xunit;
 
@@ -96,6 +97,38 @@ static class MainScene
 		Start(saves);
 		EvteLio.Tx.Core.ConsoleManager.Instance.Execute("save");
 		Start(saves);
+	}
+
+	/// <summary>A new run in sector C14 (the first scene loads it), run until the units stand; returns the mercenary.</summary>
+	public static JAFUnit StartSector(string savesPrefix)
+	{
+		Start(Path.Combine(Path.GetTempPath(), savesPrefix + Guid.NewGuid().ToString("N")));
+		Frames(90);
+		return (JAFUnit)MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player)[0];
+	}
+
+	/// <summary>A new run in C14, the mercenary walked toward (10, 10) until he spots the enemies on (12, 12) and (13, 11): combat starts.</summary>
+	public static JAFUnit StartCombat(string savesPrefix)
+	{
+		JAFUnit merc = StartSector(savesPrefix);
+		Tile(10, 10);
+		Frames(300);
+		Assert.NotEqual(34, merc.SafeTile.Id);
+		Assert.True(MissionModel.Instance.IsPhase<CombatPhase>());
+		return merc;
+	}
+
+	/// <summary>The mouse moved to a world point, with a button (-1 none, 0 left, 1 right) pressed for one frame.</summary>
+	public static void Mouse(Vector3 world, int button)
+	{
+		PlayerLoop.SetMouse(Camera.main.WorldToScreenPoint(world), button);
+		Frames(1);
+	}
+
+	/// <summary>The mouse over the centre of tile (x, z), clicked: the Player's "tile" line.</summary>
+	public static void Tile(int x, int z)
+	{
+		Mouse(new Vector3(x * 0.96f, 0f, z * 0.96f), 0);
 	}
 
 	public const string Map = "StrategicLayer/StrategicMap/Container";

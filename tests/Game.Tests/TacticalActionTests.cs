@@ -15,35 +15,11 @@ using Xunit;
 /// <summary>J8-J11: the tactical actions on level C14, run in the Player's scenes as a player would.</summary>
 public class TacticalActionTests
 {
-	/// <summary>A new run with no saves: the Player's first scene loads the sector C14; returns the mercenary.</summary>
-	static JAFUnit StartSector()
-	{
-		MainScene.Start(Path.Combine(Path.GetTempPath(), "tac2a_" + Guid.NewGuid().ToString("N")));
-		MainScene.Frames(90);
-		return (JAFUnit)MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player)[0];
-	}
-
-	/// <summary>The mouse over the centre of tile (x, z), clicked: the Player's "tile" line.</summary>
-	static void Tile(int x, int z)
-	{
-		PlayerLoop.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x * 0.96f, 0f, z * 0.96f)), 0);
-		MainScene.Frames(1);
-	}
-
-	/// <summary>Walks the mercenary toward (10, 10) until he spots the enemies on (12, 12) and (13, 11): combat starts.</summary>
-	static void WalkIntoSight(JAFUnit merc)
-	{
-		Tile(10, 10);
-		MainScene.Frames(300);
-		Assert.NotEqual(34, merc.SafeTile.Id);
-		Assert.True(MissionModel.Instance.IsPhase<CombatPhase>());
-	}
-
 	/// <summary>J9: the C key crouches the unit; the command finishes once the actor stands in the crouching idle.</summary>
 	[Fact]
 	public void KeyCCrouchesTheUnit()
 	{
-		JAFUnit merc = StartSector();
+		JAFUnit merc = MainScene.StartSector("tac2a_");
 		MainScene.Key(KeyCode.C);
 		MainScene.Frames(30);
 		Assert.Equal(UnitStance.Crouching, merc.Stance);
@@ -55,8 +31,7 @@ public class TacticalActionTests
 	[Fact]
 	public void CombatStanceChangesCostOneAP()
 	{
-		JAFUnit merc = StartSector();
-		WalkIntoSight(merc);
+		JAFUnit merc = MainScene.StartCombat("tac2a_");
 		int ap = merc.AP;
 		MainScene.Key(KeyCode.P);
 		MainScene.Frames(30);
@@ -75,10 +50,9 @@ public class TacticalActionTests
 	[Fact]
 	public void ClickOnASeenEnemyShootsIt()
 	{
-		JAFUnit merc = StartSector();
-		WalkIntoSight(merc);
+		JAFUnit merc = MainScene.StartCombat("tac2a_");
 		int ap = merc.AP;
-		Tile(12, 12);
+		MainScene.Tile(12, 12);
 		MainScene.Frames(300);
 		Assert.Equal(ap - 4, merc.AP);
 		Assert.Null(merc.CurrentCommand);
@@ -91,8 +65,7 @@ public class TacticalActionTests
 	[Fact]
 	public void CombatMoveGoesRoundTheWallAndSpendsThePathAP()
 	{
-		JAFUnit merc = StartSector();
-		WalkIntoSight(merc);
+		JAFUnit merc = MainScene.StartCombat("tac2a_");
 		JAFTileModel target = MissionModel.Instance.GetTile(6, 6);
 		var path = MoveUnitCommand.CalculatePath(merc, merc.Stance, target);
 		Assert.DoesNotContain(path, node => node.Tile.IPos == 7 && node.Tile.JPos >= 5 && node.Tile.JPos <= 9);
@@ -102,10 +75,10 @@ public class TacticalActionTests
 
 		int ap = merc.AP;
 		JAFTileModel start = merc.SafeTile;
-		Tile(7, 7);
+		MainScene.Tile(7, 7);
 		MainScene.Frames(30);
 		Assert.Same(start, merc.SafeTile);
-		Tile(6, 6);
+		MainScene.Tile(6, 6);
 		MainScene.Frames(300);
 		Assert.Same(target, merc.SafeTile);
 		Assert.Equal(ap - cost, merc.AP);
@@ -121,8 +94,7 @@ public class TacticalActionTests
 	[Fact]
 	public void BurstAndAutoFireKillAndGiveXP()
 	{
-		JAFUnit merc = StartSector();
-		WalkIntoSight(merc);
+		JAFUnit merc = MainScene.StartCombat("tac2a_");
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
 		UnitStatsBase stats = merc.GetPlayerUnit().Stats;
@@ -153,14 +125,13 @@ public class TacticalActionTests
 	[Fact]
 	public void LootAFarBodyOnlyOutOfCombatThenUnequipAndEquip()
 	{
-		JAFUnit merc = StartSector();
-		WalkIntoSight(merc);
+		JAFUnit merc = MainScene.StartCombat("tac2a_");
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
 		TXC.InteractionManager.PerformCommand<AttackCommand>(first, AimingMode.Normal, AutoFireMode.Burst, UnitBodyPart.Random, null);
 		MainScene.Frames(300);
 		int ap = merc.AP;
-		Tile(12, 12);
+		MainScene.Tile(12, 12);
 		MainScene.Frames(60);
 		Assert.Equal(ap, merc.AP);
 		var pack = first.Container.Objects.Single();
@@ -170,7 +141,7 @@ public class TacticalActionTests
 		MainScene.Click("_UIRoot/ToolsPanel/ToolsButtons/playerTurn");
 		MainScene.Frames(60);
 		Assert.False(MissionModel.Instance.IsPhase<CombatPhase>());
-		Tile(12, 12);
+		MainScene.Tile(12, 12);
 		MainScene.Frames(400);
 		Assert.Empty(first.Container.Objects);
 		Assert.Contains(pack, merc.Container.Objects);

@@ -17,18 +17,6 @@ using Xunit;
 /// <summary>J8-J11 rules on level C14: no-path moves, hit chance, armour, criticals, cheats, cover, item kits, give and take.</summary>
 public class TacticalRulesTests
 {
-	/// <summary>A new run on C14, the mercenary walked toward (10, 10) until he sees the enemies: combat starts.</summary>
-	static JAFUnit StartCombat()
-	{
-		MainScene.Start(Path.Combine(Path.GetTempPath(), "tacr_" + Guid.NewGuid().ToString("N")));
-		MainScene.Frames(90);
-		JAFUnit merc = (JAFUnit)MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Player)[0];
-		PlayerLoop.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(10 * 0.96f, 0f, 10 * 0.96f)), 0);
-		MainScene.Frames(300);
-		Assert.True(MissionModel.Instance.IsPhase<CombatPhase>());
-		return merc;
-	}
-
 	/// <summary>The shared generator's state, so a shot can be fired again with the same rolls.</summary>
 	static object[] SaveRolls()
 	{
@@ -47,7 +35,7 @@ public class TacticalRulesTests
 	[Fact]
 	public void MoveWithNoPathEndsWithErrorAndKeepsTheUnit()
 	{
-		JAFUnit merc = StartCombat();
+		JAFUnit merc = MainScene.StartCombat("tacr_");
 		JAFTileModel start = merc.SafeTile;
 		int ap = merc.AP;
 		TXC.GameManager.ExecuteCommand(new MoveUnitCommand(MissionModel.Instance.GetTile(7, 7), false), merc);
@@ -64,7 +52,7 @@ public class TacticalRulesTests
 	[Fact]
 	public void HitChanceFromRulesArmourAndCriticalDamage()
 	{
-		JAFUnit merc = StartCombat();
+		JAFUnit merc = MainScene.StartCombat("tacr_");
 		JAFWeapon rifle = merc.GetEquippedWeapon();
 		JAFUnit first = MissionModel.Instance.GetUnit(4);
 		int range = merc.SafeTile.Distance(first.SafeTile);
@@ -103,7 +91,7 @@ public class TacticalRulesTests
 	[Fact]
 	public void OneShotKillAndEnemiesBlindCheats()
 	{
-		JAFUnit merc = StartCombat();
+		JAFUnit merc = MainScene.StartCombat("tacr_");
 		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		MissionModel.Instance.Cheats.OneShotKill = true;
@@ -122,7 +110,7 @@ public class TacticalRulesTests
 	[Fact]
 	public void WallGivesCoverOpenGroundNone()
 	{
-		StartCombat();
+		MainScene.StartCombat("tacr_");
 		Assert.False(CoverHelper.Instance.CheckCoverUblocked(MissionModel.Instance.GetTile(10, 7), MissionModel.Instance.GetTile(6, 3), 0));
 		Assert.True(CoverHelper.Instance.CheckCoverUblocked(MissionModel.Instance.GetTile(10, 6), MissionModel.Instance.GetTile(6, 2), 0));
 	}
@@ -131,7 +119,7 @@ public class TacticalRulesTests
 	[Fact]
 	public void ItemKitsMakeTheirItemClasses()
 	{
-		StartCombat();
+		MainScene.StartCombat("tacr_");
 		JAFWeapon rifle = Assert.IsType<JAFWeapon>(ItemsLoader.Instance.GetItemKit("M16").CreateItem());
 		Assert.Equal(4, rifle.ApCost);
 		Assert.Equal(30, rifle.Damage);
@@ -146,7 +134,7 @@ public class TacticalRulesTests
 	[Fact]
 	public void TakeFromABodyAndGiveToItIsRefused()
 	{
-		JAFUnit merc = StartCombat();
+		JAFUnit merc = MainScene.StartCombat("tacr_");
 		JAFUnit body = MissionModel.Instance.GetUnit(4);
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		MissionModel.Instance.Cheats.OneShotKill = true;

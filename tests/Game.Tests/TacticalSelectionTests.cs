@@ -72,7 +72,7 @@ public class TacticalSelectionTests : IDisposable
 		Assert.True(second.MultipleSelected);
 		Assert.Same(first, Current);
 
-		Tile(4, 4);
+		MainScene.Tile(4, 4);
 		MainScene.Frames(300);
 		// The unit nearer the tile (the second, on (3, 2); the first stands on (2, 2)) takes it; the other the next free tile.
 		Assert.Same(MissionModel.Instance.GetTile(4, 4), second.SafeTile);
@@ -88,7 +88,7 @@ public class TacticalSelectionTests : IDisposable
 	{
 		ArrayList units = StartWithThree();
 		JAFUnit second = (JAFUnit)units[1];
-		Tile(10, 10);
+		MainScene.Tile(10, 10);
 		MainScene.Frames(300);
 		Assert.True(MissionModel.Instance.IsPhase<CombatPhase>());
 		PlayerLoop.PressKey(KeyCode.LeftControl);
@@ -148,12 +148,5 @@ public class TacticalSelectionTests : IDisposable
 		{
 			Screen.fullScreen = false;
 		}
-	}
-
-	/// <summary>The mouse over the centre of tile (x, z), clicked: the Player's "tile" line.</summary>
-	static void Tile(int x, int z)
-	{
-		PlayerLoop.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x * 0.96f, 0f, z * 0.96f)), 0);
-		MainScene.Frames(1);
 	}
 }
