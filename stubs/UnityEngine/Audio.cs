@@ -74,7 +74,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
 		public int priority = 128;
 		private bool playing;
 		private bool paused;
@@ -129,15 +128,6 @@ namespace UnityEngine
 			{
 				paused = true;
 				pausedAt = Time.time;
-			}
-		}
-
-		public void UnPause()
-		{
-			if (paused)
-			{
-				paused = false;
-				startTime += Time.time - pausedAt;
 			}
 		}
 

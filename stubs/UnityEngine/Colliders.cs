@@ -148,11 +148,6 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Friction and bounce of a collider (a holder).</summary>
-	public class PhysicMaterial : Object
-	{
-	}
-
 	/// <summary>What a ray hit.</summary>
 	public struct RaycastHit
 	{

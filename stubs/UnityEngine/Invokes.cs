@@ -34,11 +34,6 @@ namespace UnityEngine
 			entries.RemoveAll(e => e.cancelled);
 		}
 
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return entries.Exists(e => !e.cancelled && ReferenceEquals(e.target, target) && (method == null || e.method == method));
-		}
-
 		internal static void Tick()
 		{
 			foreach (Entry e in entries.ToArray())

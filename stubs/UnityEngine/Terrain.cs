@@ -131,17 +131,5 @@ namespace UnityEngine
 		public void Flush()
 		{
 		}
-
-		/// <summary>
-		/// Height of the ground under a world position, relative to the terrain's own position.
-		/// </summary>
-		public float SampleHeight(Vector3 worldPosition)
-		{
-			if (terrainData == null)
-				return 0f;
-			Vector3 local = worldPosition - transform.position;
-			Vector3 size = terrainData.size;
-			return terrainData.GetInterpolatedHeight(size.x == 0 ? 0 : local.x / size.x, size.z == 0 ? 0 : local.z / size.z);
-		}
 	}
 }

@@ -82,11 +82,6 @@ namespace UnityEngine
 				pixels[y * width + x] = color;
 		}
 
-		public void SetPixels(Color[] colors)
-		{
-			Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
-		}
-
 		public void Apply()
 		{
 		}
