@@ -141,6 +141,8 @@ static partial class SceneBook
 		Animator animator = model.AddComponent<Animator>();
 		animator.runtimeAnimatorController = SoldierAnimatorController();
 		model.AddComponent<ActorControllerInplace>().animator = animator;
+		model.AddComponent<UnitFootstepController>().unitType = "Soldier";
+		model.AddComponent<UnitCombatSFXController>().unitType = "Soldier";
 		GameSectorChild("GUI Node", GameSectorChild("Misc", model.transform).transform).transform.localPosition = new Vector3(0f, 2f, 0f);
 		GameObject bones = GameSectorChild("Bones", model.transform);
 		GameObject pelvis = GameSectorChild("MarinePelvis", bones.transform);

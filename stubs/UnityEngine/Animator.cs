@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Animator, AnimatorStateInfo and RuntimeAnimatorController, plus the editor's controller
 // data (UnityEditor.Animations: AnimatorController, layers, states, transitions, conditions) that a scene builder fills in.
-// The Animator runs that data: transitions fire at once (no blending) when their conditions hold, exit times by the clock.
+// The Animator runs that data: transitions fire at once (no blending) when their conditions hold, exit times by the clock;
+// each frame before LateUpdate (and on Update) it sends its states' animation events whose time has passed.
 using System;
 using System.Collections.Generic;
 using UnityEditor.Animations;
@@ -55,11 +56,28 @@ namespace UnityEngine
 	}
 
 	/// <summary>
+	/// An event the editor puts on an animation clip: at that time (seconds into the state) the animator sends
+	/// functionName to its GameObject with the string argument, or else the int one.
+	/// </summary>
+	public class AnimationEvent
+	{
+		public float time;
+		public string functionName;
+		public int intParameter;
+		public string stringParameter;
+	}
+
+	/// <summary>
 	/// Holds the animation parameters and runs its controller's states; root motion and IK are not simulated.
 	/// Without a controller every layer reports an empty state.
 	/// </summary>
 	public class Animator : Behaviour
 	{
+		static Animator()
+		{
+			PlayerLoop.FrameCallbacks.Add(UpdateAll);
+		}
+
 		private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 		private readonly Dictionary<int, int> ints = new Dictionary<int, int>();
 		private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
@@ -67,6 +85,7 @@ namespace UnityEngine
 		private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
 		private AnimatorState[] current = new AnimatorState[0];
 		private float[] enteredAt = new float[0];
+		private float[] sentUpTo = new float[0];
 		private RuntimeAnimatorController controller;
 		private readonly bool[] defaultsSet = new bool[1];
 
@@ -82,6 +101,7 @@ namespace UnityEngine
 				AnimatorController c = value as AnimatorController;
 				current = new AnimatorState[c == null ? 0 : c.layers.Length];
 				enteredAt = new float[current.Length];
+				sentUpTo = new float[current.Length];
 				floats.Clear();
 				ints.Clear();
 				bools.Clear();
@@ -183,6 +203,46 @@ namespace UnityEngine
 		{
 			current[layer] = state;
 			enteredAt[layer] = Time.time - normalizedTime * state.length;
+			sentUpTo[layer] = normalizedTime * state.length - 0.001f;
+		}
+
+		/// <summary>
+		/// The engine's animation pass for every active, enabled animator.
+		/// </summary>
+		private static void UpdateAll()
+		{
+			foreach (Animator animator in FindObjectsOfType<Animator>())
+			{
+				if (animator.enabled)
+					animator.Update(Time.deltaTime);
+			}
+		}
+
+		/// <summary>
+		/// Brings each layer up to the clock (deltaTime is not used: state times run on Time.time) and sends the
+		/// events of its state whose time has passed since the last send; a looping state sends them each round.
+		/// </summary>
+		public void Update(float deltaTime)
+		{
+			for (int layer = 0; layer < Layers.Length; layer++)
+			{
+				AnimatorState state = Step(layer);
+				if (state == null)
+					continue;
+				float from = sentUpTo[layer], now = Time.time - enteredAt[layer];
+				sentUpTo[layer] = now;
+				foreach (AnimationEvent e in state.events)
+				{
+					float at = e.time + (state.loop ? Mathf.Floor(Math.Max(from - e.time, 0f) / state.length) * state.length : 0f);
+					for (; at <= now; at += state.length)
+					{
+						if (at > from)
+							gameObject.SendMessage(e.functionName, e.stringParameter ?? (object)e.intParameter, SendMessageOptions.RequireReceiver);
+						if (!state.loop)
+							break;
+					}
+				}
+			}
 		}
 
 		/// <summary>
@@ -198,6 +258,7 @@ namespace UnityEngine
 			{
 				Array.Resize(ref current, layers.Length);
 				Array.Resize(ref enteredAt, layers.Length);
+				Array.Resize(ref sentUpTo, layers.Length);
 			}
 			AnimatorStateMachine machine = layers[layer].stateMachine;
 			if (current[layer] == null)
@@ -285,13 +346,16 @@ namespace UnityEditor.Animations
 	}
 
 	/// <summary>
-	/// A state: name, tag, the length in seconds of its motion and its outgoing transitions.
+	/// A state: name, tag, the length in seconds of its motion, whether the motion loops, the events on it and
+	/// its outgoing transitions.
 	/// </summary>
 	public class AnimatorState
 	{
 		public string name;
 		public string tag = "";
 		public float length = 1f;
+		public bool loop;
+		public AnimationEvent[] events = new AnimationEvent[0];
 		public AnimatorStateTransition[] transitions = new AnimatorStateTransition[0];
 	}
 

@@ -385,6 +385,9 @@ namespace EvteLio.Tx.AnimationSystem
 			try
 			{
 
+				// The death state plays its events (the death sound) before the animator stops.
+				animator.CrossFade("death", 0, 0, 0f);
+				animator.Update(0f);
 				// Disabling this component and the animator stops LateUpdate and pose writes, so
 				// the ragdoll physics takes over the bones.
 				enabled = false;

@@ -11,7 +11,8 @@ namespace EvteLio.Tx.View.Handlers
 	/// Walks a unit's view along the path of its MoveUnitCommand one tile at a time. Each tile
 	/// reached is reported with NextTile, and the command answers with continue, redirect or
 	/// stop; on stop the view settles and the command is finished. A held movement waits until
-	/// no other move runs and is then tried again.
+	/// no other move runs and is then tried again. While it walks, the actor's animator has the
+	/// forward speed of a walk, so its walk animation (and the footsteps on it) plays.
 	/// </summary>
 	public class UnitMovementHandler : MonoBehaviour
 	{
@@ -129,6 +130,7 @@ namespace EvteLio.Tx.View.Handlers
 				state = MovementState.Idle;
 			}
 			path = null;
+			SetForward(0f);
 			TXI.CommandManager.SendCommandMessage(unitView.Unit, new Command.FinishMessage());
 			TXC.GameManager.SoftUpdateView(unitView);
 		}
@@ -147,7 +149,16 @@ namespace EvteLio.Tx.View.Handlers
 				return;
 			}
 			state = MovementState.Moving;
+			SetForward(1f);
 			unitView.SmoothLookAt(path[targetIndex].Tile.View.GetObjectPosition());
+		}
+
+		private void SetForward(float speed)
+		{
+			if (unitView.ActorController != null)
+			{
+				unitView.ActorController.animator.SetFloat("forward", speed);
+			}
 		}
 
 		void Update()
