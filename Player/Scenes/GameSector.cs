@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using EvteLio.Tx;
 using EvteLio.Tx.AnimationSystem;
@@ -73,7 +74,8 @@ static partial class SceneBook
 
 	/// <summary>
 	/// The map markings and the templates unit views copy: the select plane (a layer 19 collider
-	/// with the hover and click parts, so scene clicks find the unit) and the death effects.
+	/// with the hover and click parts, so scene clicks find the unit) and the death effects: the blood
+	/// splatter's script picks one of its four pairs of textures for its child decal.
 	/// </summary>
 	static void GameSectorViewManager(Transform templates)
 	{
@@ -94,7 +96,12 @@ static partial class SceneBook
 		interaction.minimapRadar = radar.transform;
 		viewManager.unitSelectPlanePrefab = plane;
 
-		viewManager.bloodSplatterDeathPrefab = new GameObject[] { GameSectorChild("BloodSplatter", templates) };
+		GameObject splatter = GameSectorChild("BloodSplatter", templates);
+		GameSectorChild("Decal", splatter.transform).AddComponent<MeshRenderer>();
+		VFX_BloodSplatter_Death splatterTextures = splatter.AddComponent<VFX_BloodSplatter_Death>();
+		splatterTextures.bloodTexturesD = new List<Texture> { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
+		splatterTextures.bloodTexturesN = new List<Texture> { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
+		viewManager.bloodSplatterDeathPrefab = new GameObject[] { splatter };
 		viewManager.fliesDeathPrefab = new GameObject[] { GameSectorChild("DeathFlies", templates) };
 		viewManager.tileSelector = GameSectorChild("TileSelector", viewManager.transform);
 		viewManager.tileSelector.SetActive(false);
