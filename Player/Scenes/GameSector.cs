@@ -112,7 +112,8 @@ static partial class SceneBook
 
 	/// <summary>
 	/// Prefabs the level and the unit views load by path: the asset ids of
-	/// StreamingAssets/Assets/Resources.json, the "Soldier", "Enemy" and "Civilian" bodies of
+	/// StreamingAssets/Assets/Resources.json (the global light a Light in its child, which the loading
+	/// screen sets for the time of day), the "Soldier", "Enemy" and "Civilian" bodies of
 	/// Data/Units.json and one weapon per item id.
 	/// </summary>
 	static void GameSectorPrefabs()
@@ -120,6 +121,11 @@ static partial class SceneBook
 		PlayerLoop.RegisterPrefab("Logic/SpawnPoint", go => go.AddComponent<SpawnAsset>().instanceParent = AssetView.InstanceParent.Logic);
 		PlayerLoop.RegisterPrefab("Logic/Trigger", go => go.AddComponent<TriggerView>().instanceParent = AssetView.InstanceParent.Logic);
 		PlayerLoop.RegisterPrefab("Level/Wall", go => go.AddComponent<AssetView>().instanceParent = AssetView.InstanceParent.Props);
+		PlayerLoop.RegisterPrefab("Level/GlobalLight", go =>
+		{
+			go.AddComponent<AssetView>().instanceParent = AssetView.InstanceParent.Props;
+			GameSectorChild("Directional Light", go.transform).AddComponent<Light>();
+		});
 		PlayerLoop.RegisterPrefab("Units/Soldier/prefab", go => GameSectorSoldier(go, UnitFaction.Blue));
 		PlayerLoop.RegisterPrefab("Units/Enemy/prefab", go => GameSectorSoldier(go, UnitFaction.CIA));
 		PlayerLoop.RegisterPrefab("Units/Civilian/prefab", go => GameSectorSoldier(go, UnitFaction.NI));
