@@ -127,8 +127,8 @@ static partial class SceneBook
 			GameSectorChild("Directional Light", go.transform).AddComponent<Light>();
 		});
 		PlayerLoop.RegisterPrefab("Units/Soldier/prefab", go => GameSectorSoldier(go, UnitFaction.Blue));
-		PlayerLoop.RegisterPrefab("Units/Enemy/prefab", go => GameSectorSoldier(go, UnitFaction.CIA));
-		PlayerLoop.RegisterPrefab("Units/Civilian/prefab", go => GameSectorSoldier(go, UnitFaction.NI));
+		PlayerLoop.RegisterPrefab("Units/Enemy/prefab", go => GameSectorSoldier(go, UnitFaction.CIA).AddComponent<RandomNameResponseGUI>().unitType = RandomNameResponseGUI.UnitType.Enemy);
+		PlayerLoop.RegisterPrefab("Units/Civilian/prefab", go => GameSectorSoldier(go, UnitFaction.NI).AddComponent<RandomNameResponseGUI>().unitType = RandomNameResponseGUI.UnitType.NPC);
 		AnimalPrefabs();
 		PlayerLoop.RegisterPrefab("LevelObjects/inventoryBox", GameSectorInventoryBox);
 		foreach (string item in Enum.GetNames(typeof(ItemID)))
@@ -146,9 +146,10 @@ static partial class SceneBook
 	/// <summary>
 	/// A soldier: the root with the view, movement and weapon parts and the customizer of the
 	/// team's look; the model (the animated actor) with the node its HUD panel follows, its bones,
-	/// whose colliders are the body parts, and the parts the customizer shows.
+	/// whose colliders are the body parts, and the parts the customizer shows. Returns the pelvis, the
+	/// body a mouse click on the unit reaches.
 	/// </summary>
-	static void GameSectorSoldier(GameObject go, UnitFaction team)
+	static GameObject GameSectorSoldier(GameObject go, UnitFaction team)
 	{
 		GameObject model = GameSectorChild("Model", go.transform);
 		Animator animator = model.AddComponent<Animator>();
@@ -175,6 +176,7 @@ static partial class SceneBook
 		UnitWeaponManager weapons = go.AddComponent<UnitWeaponManager>();
 		weapons.weaponParent = GameSectorChild("WeaponSlot", pelvis.transform).transform;
 		weapons.secondWeaponParent = GameSectorChild("SecondWeaponSlot", pelvis.transform).transform;
+		return pelvis;
 	}
 
 	static GameObject GameSectorChild(string name, Transform parent)

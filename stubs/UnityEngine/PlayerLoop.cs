@@ -159,13 +159,16 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>OnMouseDown to the collider under the mouse (through Camera.main) when button 0 went down.</summary>
+		/// <summary>
+		/// OnMouseDown to the collider under the mouse (through Camera.main) when button 0 went down; a collider of a
+		/// body with a Rigidbody sends it to the Rigidbody's object.
+		/// </summary>
 		private static void MouseDownStep()
 		{
 			Camera cam = Camera.main;
 			RaycastHit hit;
 			if (Input.GetMouseButtonDown(0) && cam != null && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out hit))
-				hit.collider.gameObject.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
+				(hit.rigidbody != null ? hit.rigidbody.gameObject : hit.collider.gameObject).SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
 		}
 
 		/// <summary>OnGUI: a KeyDown event for each key gone down, a KeyUp event for each key released, then Layout and Repaint.</summary>

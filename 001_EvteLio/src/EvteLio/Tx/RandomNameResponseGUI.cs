@@ -44,8 +44,8 @@ namespace EvteLio.Tx
                 }
                 else if (unitType == UnitType.NPC)
                 {
-                    // Either getter can return null once all names are assigned, and
-                    // DisplayNameResponse would then fail on it.
+                    // Either getter can return null once all names are assigned; nothing is
+                    // shown then.
                     currentResponse = TXC.RandomNameResponseManager.GetRandomNPC();
                 }
                 displayResponse = true;
@@ -55,7 +55,7 @@ namespace EvteLio.Tx
 
         void OnGUI()
         {
-            if (displayResponse)
+            if (displayResponse && currentResponse != null)
             {
                 Vector3 screenSpot = Camera.main.WorldToScreenPoint(this.transform.position);
                 // The 300-wide box is centered horizontally on the object's screen position.
