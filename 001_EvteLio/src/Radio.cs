@@ -335,6 +335,8 @@ public class Radio : MonoBehaviour
             RadioEmitterPA.Stop();
             isOn = false;
             isPlayingEvent = false;
+            // No fade goes on while off, so Update never restarts a source.
+            fadeToPA = fadingIn = fadingOut = fadeOutOfPA = xFadeStatic = xFadeSong = false;
             songTime = 0;
         }
         else

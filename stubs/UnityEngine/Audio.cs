@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AudioClip (a name and a length, read from WAV/OGG headers), AudioSource (plays by the clock, no sound).
+// Stand-in for the Unity engine: AudioClip (a name and a length, read from WAV/OGG headers), AudioSource (plays by the clock, no sound; prints what starts playing).
 using System;
 using System.Text;
 
@@ -109,11 +109,14 @@ namespace UnityEngine
 			set { startTime = (paused ? pausedAt : Time.time) - value / Math.Max(Math.Abs(pitch), 0.0001f); }
 		}
 
+		/// <summary>Prints what starts playing, the stand-in's loudspeaker.</summary>
 		public void Play()
 		{
 			playing = clip != null;
 			paused = false;
 			startTime = Time.time;
+			if (playing)
+				Debug.Log("sound: " + name + " plays " + clip.name);
 		}
 
 		public void Stop()

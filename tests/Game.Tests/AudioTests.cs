@@ -298,6 +298,29 @@ public class AudioTests : IDisposable
 	}
 
 	[Fact]
+	public void RadioSwitchedOffDuringAVoiceOverStaysSilent()
+	{
+		Start(32);
+		AudioSource[] sources = { Emitter("RadioEmitterMusic1"), Emitter("RadioEmitterMusic2"), Emitter("RadioEmitterPA") };
+		radio.PowerSwitch();
+		Frames(2);
+		// Off while the music ducks for the voice-over, then (on again) off while the voice-over fades out.
+		foreach (int ducked in new[] { 30, 120 })
+		{
+			radio.QueueEvent("sector_clear", true);
+			Frames(ducked);
+			radio.PowerSwitch();
+			for (int i = 0; i < 300; i++)
+			{
+				Frames(1);
+				Assert.DoesNotContain(sources, s => s.isPlaying);
+			}
+			radio.PowerSwitch();
+			Frames(2);
+		}
+	}
+
+	[Fact]
 	public void QueuedVoiceOverWaitsForTheTrackToEndThenPlays()
 	{
 		Start(32);
