@@ -16,6 +16,9 @@ namespace UnityEngine
 
 		public static float time { get; private set; }
 
+		/// <summary>Seconds of frame time since start, which timeScale neither slows nor stops.</summary>
+		public static float unscaledTime { get; private set; }
+
 		public static int frameCount { get; private set; }
 
 		public static float timeSinceLevelLoad
@@ -38,6 +41,7 @@ namespace UnityEngine
 		{
 			unscaledDelta = dt;
 			time += dt * timeScale;
+			unscaledTime += dt;
 			frameCount++;
 		}
 	}

@@ -5,7 +5,7 @@ namespace EvteLio.Tx.Notification
 {
     /// <summary>
     /// Queues notifications and shows them one after another on the GUI's NotificationView, each for a few
-    /// seconds of real time (stories stop the game clock). Update is called every frame by GUIManager.
+    /// seconds of unscaled frame time (stories stop the game clock). Update is called every frame by GUIManager.
     /// </summary>
     public class NotificationManager
     {
@@ -22,7 +22,7 @@ namespace EvteLio.Tx.Notification
 
         public void Update()
         {
-            if (current != null && Time.realtimeSinceStartup - shownAt < DisplayTime)
+            if (current != null && Time.unscaledTime - shownAt < DisplayTime)
             {
                 return;
             }
@@ -30,7 +30,7 @@ namespace EvteLio.Tx.Notification
             if (messages.Count > 0)
             {
                 current = messages.Dequeue();
-                shownAt = Time.realtimeSinceStartup;
+                shownAt = Time.unscaledTime;
                 TXC.GUIManager.NotificationView.Display(current);
             }
             else if (current != null)
