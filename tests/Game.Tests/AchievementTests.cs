@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using EvteLio.Tx.Messages;
 using GarroTix.Achievements;
 using Xunit;
@@ -49,10 +51,18 @@ public class AchievementTests : IDisposable
 
 	public AchievementTests()
 	{
+		// Built outside the checkout, the engine stand-in finds the Assets folder (Achievements.xml) from this source file.
+		if (!Directory.Exists(UnityEngine.Application.dataPath))
+			typeof(UnityEngine.Application).GetField("checkout", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Checkout());
 		// The tracker values are saved beside the save slots, under the user's application data folder.
 		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
 		MessageBroker.Instance.Init(typeof(SystemQueues));
 		MessageBroker.Instance.AddSubscriber(SystemQueues.AchievementResults, new List<object> { AchievementResults.AchievementReached }, OnResult);
+	}
+
+	static string Checkout([CallerFilePath] string file = "")
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
 	}
 
 	void OnResult(Message msg)
