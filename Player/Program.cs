@@ -7,11 +7,14 @@ using UnityEngine;
 /// <summary>
 /// The start of the program: does the engine's part and no more. Opens the first scene, runs the
 /// frame loop and reads input lines from standard input (or the file given as argument):
-/// frames N, key K, click PATH, tile X Z, show PATH, quit.
+/// frames N, key K, click PATH, dclick PATH, drag FROM TO, tile X Z [right], scroll D, type TEXT, slide V, gui,
+/// show PATH, quit. Application.Quit ends the program.
 /// </summary>
 static class Program
 {
 	const float FrameTime = 1f / 30f;
+	// The NGUI text field that has the focus: the last one clicked.
+	static UIInput focus;
 
 	static int Main(string[] args)
 	{
@@ -33,14 +36,20 @@ static class Program
 			{
 				case "frames":
 					int count = int.Parse(arg);
-					for (int i = 0; i < count; i++)
+					for (int i = 0; i < count && !PlayerLoop.QuitRequested; i++)
 						PlayerLoop.RunFrame(FrameTime);
 					break;
 				case "key":
 					PlayerLoop.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
 					break;
 				case "click":
+					// PATH, or PATH DX DY: that many pixels right and up from the object's middle.
+					Vector2 offset = Vector2.zero;
 					GameObject target = FindPath(arg);
+					string[] words = arg.Split(' ');
+					if (target == null && words.Length > 2 && float.TryParse(words[words.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out offset.x)
+						&& float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out offset.y))
+						target = FindPath(string.Join(" ", words, 0, words.Length - 2));
 					if (target == null)
 					{
 						// No object there: the immediate-mode GUI button of that text, pressed in the next frame.
@@ -48,13 +57,45 @@ static class Program
 						PlayerLoop.PressGui(arg);
 					}
 					else
-						Click(target);
+						Click(target, offset);
+					break;
+				case "dclick":
+					// NGUI sends OnDoubleClick after the second click's OnClick.
+					GameObject twice = FindPath(arg);
+					Click(twice, Vector2.zero);
+					Click(twice, Vector2.zero);
+					twice.SendMessage("OnDoubleClick", SendMessageOptions.DontRequireReceiver);
+					break;
+				case "drag":
+					string[] ends = arg.Split(' ');
+					Drag(FindPath(ends[0]), FindPath(ends[1]));
 					break;
 				case "tile":
+					// The mouse over that ground point, the left (or with "right", the right) button clicked.
 					string[] xz = arg.Split(' ');
 					Vector3 ground = new Vector3(float.Parse(xz[0], CultureInfo.InvariantCulture), 0f, float.Parse(xz[1], CultureInfo.InvariantCulture));
-					PlayerLoop.SetMouse(Camera.main.WorldToScreenPoint(ground), 0);
+					Vector3 screen = Camera.main.WorldToScreenPoint(ground);
+					PlayerLoop.SetMouse(screen, xz.Length > 2 && xz[2] == "right" ? 1 : 0);
+					UICamera.currentTouch.pos = screen;
+					Physics.Raycast(Camera.main.ScreenPointToRay(screen), out UICamera.lastHit);
 					PlayerLoop.RunFrame(FrameTime);
+					break;
+				case "scroll":
+					PlayerLoop.Scroll(float.Parse(arg, CultureInfo.InvariantCulture));
+					break;
+				case "type":
+					// Into the NGUI field last clicked, else into the immediate-mode text field of the next frame.
+					if (focus != null)
+						focus.value += arg;
+					else
+						PlayerLoop.Type(arg);
+					break;
+				case "slide":
+					PlayerLoop.Slide(float.Parse(arg, CultureInfo.InvariantCulture));
+					break;
+				case "gui":
+					foreach (string drawn in PlayerLoop.GuiDrawn)
+						Console.WriteLine(drawn);
 					break;
 				case "show":
 					Show(arg);
@@ -66,17 +107,57 @@ static class Program
 					Console.WriteLine("unknown command: " + parts[0]);
 					break;
 			}
+			if (PlayerLoop.QuitRequested)
+				return 0;
 		}
 		return 0;
 	}
 
-	/// <summary>The NGUI click as the mouse makes it: hover, press, release, click.</summary>
-	static void Click(GameObject target)
+	/// <summary>
+	/// The NGUI click as the mouse makes it: the pointer on the object (offset in pixels from its middle), hover,
+	/// press, release, click. A clicked UIInput takes the focus; anything else clicked takes it away.
+	/// </summary>
+	static void Click(GameObject target, Vector2 offset)
 	{
+		Point(target, offset);
 		target.SendMessage("OnHover", true, SendMessageOptions.DontRequireReceiver);
 		target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 		target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 		target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		focus = target.GetComponent<UIInput>();
+		UICamera.inputHasFocus = focus != null;
+	}
+
+	/// <summary>
+	/// The NGUI drag and drop as the mouse makes it: press on the item, drag start, drag by the distance to the
+	/// target, and on release over the target (the hovered object) drag end, then drop on the target.
+	/// </summary>
+	static void Drag(GameObject item, GameObject target)
+	{
+		Vector2 start = Point(item, Vector2.zero);
+		item.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		item.SendMessage("OnDragStart", SendMessageOptions.DontRequireReceiver);
+		item.SendMessage("OnDrag", Point(target, Vector2.zero) - start, SendMessageOptions.DontRequireReceiver);
+		UICamera.hoveredObject = target;
+		item.SendMessage("OnDragEnd", SendMessageOptions.DontRequireReceiver);
+		item.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		target.SendMessage("OnDrop", item, SendMessageOptions.DontRequireReceiver);
+		UICamera.hoveredObject = null;
+	}
+
+	/// <summary>
+	/// The NGUI pointer at an object: UICamera.currentTouch.pos at its point on screen (its place under its
+	/// UIRoot, in pixels from the screen's middle) plus the offset, and UICamera.lastHit on its collider.
+	/// </summary>
+	static Vector2 Point(GameObject target, Vector2 offset)
+	{
+		Transform root = target.transform;
+		while (root.parent != null && root.GetComponent<UIRoot>() == null)
+			root = root.parent;
+		Vector3 local = root.InverseTransformPoint(target.transform.position);
+		UICamera.currentTouch.pos = new Vector2(local.x + Screen.width / 2 + offset.x, local.y + Screen.height / 2 + offset.y);
+		UICamera.lastHit = PlayerLoop.Hit(target.GetComponent<Collider>(), target.transform.position);
+		return UICamera.currentTouch.pos;
 	}
 
 	/// <summary>
@@ -145,6 +226,11 @@ static class Program
 		UILabel label = node.GetComponent<UILabel>();
 		if (label != null && !string.IsNullOrEmpty(label.text))
 			text.Append(" \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+		AudioSource source = node.GetComponent<AudioSource>();
+		if (source != null && source.clip != null)
+			text.Append(" [").Append(source.clip.name).Append(source.isPlaying ? " playing" : "").Append(", volume ").Append(source.volume.ToString(CultureInfo.InvariantCulture)).Append(']');
+		if (node.GetComponent<Camera>() != null)
+			text.Append(" at ").Append(node.position.ToString());
 		Console.WriteLine(text.ToString());
 		for (int i = 0; i < node.childCount; i++)
 			Show(node.GetChild(i), depth + 1);

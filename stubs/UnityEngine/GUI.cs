@@ -1,7 +1,12 @@
 // Stand-in for the Unity engine: the immediate-mode GUI (GUI, GUILayout, GUIStyle, GUISkin, GUILayoutUtility, RectOffset),
 // Event, Gizmos and Cursor. Nothing is drawn; a button is pressed only when the Player names its text (PlayerLoop.PressGui):
 // the first enabled button of that text answers true once in the next frame's OnGUI pass, the others answer false.
-// Fields hand back their value.
+// Text typed (PlayerLoop.Type) goes into the first text field of the next frame, a slider value (PlayerLoop.Slide) to the
+// first slider; other fields hand back their value. The labels, buttons, fields and sliders of the Repaint pass are kept
+// as lines (PlayerLoop.GuiDrawn).
+using System.Collections.Generic;
+using System.Globalization;
+
 namespace UnityEngine
 {
 	/// <summary>
@@ -157,6 +162,10 @@ namespace UnityEngine
 		// Text of the button the Player presses in the next OnGUI pass, and of the one pressed in this pass.
 		internal static string pendingPress;
 		internal static string pressing;
+		// Text the Player types and the slider value it sets, for the next OnGUI pass and for this one; what the Repaint pass drew.
+		internal static string pendingType, typing;
+		internal static float? pendingSlide, sliding;
+		internal static readonly List<string> drawn = new List<string>();
 
 		/// <summary>True once, for the first enabled button whose text is being pressed.</summary>
 		internal static bool Pressed(string text)
@@ -167,10 +176,37 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static void Label(Rect position, string text) { }
-		public static bool Button(Rect position, string text) { return Pressed(text); }
-		public static string TextField(Rect position, string text) { return text; }
-		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
+		/// <summary>Keeps a control drawn in the Repaint pass as a line, e.g. button "Mods".</summary>
+		internal static void Drawn(string kind, string text)
+		{
+			if (Event.current.type == EventType.Repaint)
+				drawn.Add(kind + " \"" + text + "\"");
+		}
+
+		public static void Label(Rect position, string text) { Drawn("label", text); }
+		public static bool Button(Rect position, string text) { Drawn("button", text); return Pressed(text); }
+
+		public static string TextField(Rect position, string text)
+		{
+			if (enabled && typing != null)
+			{
+				text += typing;
+				typing = null;
+			}
+			Drawn("field", text);
+			return text;
+		}
+
+		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
+		{
+			if (enabled && sliding.HasValue)
+			{
+				value = Mathf.Clamp(sliding.Value, leftValue, rightValue);
+				sliding = null;
+			}
+			Drawn("slider", value.ToString(CultureInfo.InvariantCulture));
+			return value;
+		}
 	}
 
 	/// <summary>
@@ -180,12 +216,12 @@ namespace UnityEngine
 	{
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption(width); }
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption(height); }
-		public static void Label(string text, params GUILayoutOption[] options) { }
-		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+		public static void Label(string text, params GUILayoutOption[] options) { GUI.Drawn("label", text); }
+		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Drawn("label", text); }
 		public static void Label(Texture image, params GUILayoutOption[] options) { }
 		public static void Box(Texture image, params GUILayoutOption[] options) { }
-		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+		public static bool Button(string text, params GUILayoutOption[] options) { GUI.Drawn("button", text); return GUI.Pressed(text); }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Drawn("button", text); return GUI.Pressed(text); }
 		public static void Space(float pixels) { }
 		public static void FlexibleSpace() { }
 		public static void BeginArea(Rect screenRect) { }

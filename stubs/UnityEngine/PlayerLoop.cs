@@ -11,9 +11,14 @@
 //   PlayerLoop.SetMouse(Vector3 screenPosition, int button) - mouse position (and button pressed, -1 = none)
 //                                                          for the next frame.
 //   PlayerLoop.Scroll(float delta)                       - the mouse wheel's axis ("Mouse ScrollWheel") for the
-//                                                          next frame only (tests; the Player has no wheel line).
+//                                                          next frame only.
 //   PlayerLoop.PressGui(string text)                     - the immediate-mode GUI button of that text is pressed
 //                                                          in the next frame's OnGUI pass.
+//   PlayerLoop.Type(string text), Slide(float value)     - the text typed into the first GUI.TextField, the value
+//                                                          the first GUI.HorizontalSlider is moved to, in the next
+//                                                          frame's OnGUI pass.
+//   PlayerLoop.GuiDrawn                                  - what the last frame's OnGUI Repaint pass drew, a line each.
+//   PlayerLoop.Hit(Collider collider, Vector3 point)     - a raycast hit on that collider (for UICamera.lastHit).
 //   PlayerLoop.RootObjects                               - the scene's root GameObjects, in order.
 //   PlayerLoop.RegisterPrefab(string path, Action<GameObject> build) - the prefab Resources.Load(path) returns
 //                                                          (path as in Assets/Resources, without extension).
@@ -76,6 +81,28 @@ namespace UnityEngine
 		public static void PressGui(string text)
 		{
 			GUI.pendingPress = text;
+		}
+
+		public static void Type(string text)
+		{
+			GUI.pendingType = text;
+		}
+
+		public static void Slide(float value)
+		{
+			GUI.pendingSlide = value;
+		}
+
+		public static IList<string> GuiDrawn
+		{
+			get { return GUI.drawn.AsReadOnly(); }
+		}
+
+		public static RaycastHit Hit(Collider collider, Vector3 point)
+		{
+			RaycastHit hit = new RaycastHit();
+			hit.Fill(collider, point, new Vector3(0f, 0f, -1f), 0f);
+			return hit;
 		}
 
 		public static void Scroll(float delta)
@@ -172,7 +199,11 @@ namespace UnityEngine
 		private static void GuiStep()
 		{
 			GUI.pressing = GUI.pendingPress;
-			GUI.pendingPress = null;
+			GUI.typing = GUI.pendingType;
+			GUI.sliding = GUI.pendingSlide;
+			GUI.pendingPress = GUI.pendingType = null;
+			GUI.pendingSlide = null;
+			GUI.drawn.Clear();
 			List<Event> events = new List<Event>();
 			foreach (KeyCode key in Input.down)
 			{
@@ -197,7 +228,8 @@ namespace UnityEngine
 				}
 			}
 			Event.current = null;
-			GUI.pressing = null;
+			GUI.pressing = GUI.typing = null;
+			GUI.sliding = null;
 		}
 
 		private static Event KeyEvent(EventType type, KeyCode key)
