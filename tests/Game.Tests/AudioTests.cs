@@ -217,30 +217,32 @@ public class AudioTests : IDisposable
 	{
 		Start(32);
 		Assert.Equal("Radio is off", Label);
-		radio.ChangeForward();
+		PlayerLoop.PressGui("Next track >>");
 		Frames(2);
 		Assert.Equal("Radio is off", Label);
 
-		radio.PowerSwitch();
+		PlayerLoop.PressGui("Power On/Off");
 		Frames(2);
 		string first = Label;
 		Assert.StartsWith("Rock_", first);
 		Assert.True(Emitter("RadioEmitterMusic1").isPlaying);
-		radio.ChangeForward();
+		PlayerLoop.PressGui("Next track >>");
 		Frames(2);
 		Assert.StartsWith("Rock_", Label);
 		Assert.NotEqual(first, Label);
 		Frames(40);
 		Assert.False(Emitter("RadioEmitterMusic1").isPlaying);
 		Assert.Equal(0.5f, Emitter("RadioEmitterMusic2").volume);
-		radio.ChangeBackwards();
+		PlayerLoop.PressGui("<< Previous track");
 		Frames(2);
 		Assert.Equal(first, Label);
 		Frames(40);
-		radio.ChangeVolume(0.3f);
+		PlayerLoop.Slide(0.3f);
+		Frames(1);
 		Assert.Equal(0.3f, Emitter("RadioEmitterMusic1").volume);
 
-		radio.PowerSwitch();
+		PlayerLoop.PressGui("Power On/Off");
+		Frames(1);
 		Assert.False(Emitter("RadioEmitterMusic1").isPlaying);
 		Assert.Equal(0f, Emitter("RadioEmitterMusic1").volume);
 	}
@@ -274,11 +276,12 @@ public class AudioTests : IDisposable
 	public void VoiceOverDucksTheMusicAndTheMusicComesBack()
 	{
 		Start(32);
-		radio.PowerSwitch();
+		PlayerLoop.PressGui("Power On/Off");
 		Frames(2);
 		AudioSource music = Emitter("RadioEmitterMusic1");
 		AudioSource pa = Emitter("RadioEmitterPA");
-		radio.QueueEvent("sector_clear", true);
+		PlayerLoop.Type("sector_clear");
+		PlayerLoop.PressGui("Add immediate event");
 		Frames(30);
 		Assert.Equal("sector_clear", Label);
 		Assert.InRange(music.volume, 0.1f, 0.4f);
