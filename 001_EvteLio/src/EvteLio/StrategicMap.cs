@@ -676,10 +676,8 @@ namespace EvteLio{
 				topIndexBorder.rightAnchor.absolute = 0;
 				topIndexBorder.leftAnchor.absolute = 0;
 				
-				// The border reaches up to the label at posx-1, but the label at posx is
-				// highlighted. For tiles with posx 0 or posy 0, the minus-one lookups are out of
-				// range.
-				topIndexBorder.topAnchor.target = topIndexes[testTile.posx-1].transform;
+				// The border reaches up to the label of the tile's column, the one highlighted.
+				topIndexBorder.topAnchor.target = topIndexes[testTile.posx].transform;
 				topIndexBorder.bottomAnchor.target = testTile.transform;
 				topIndexBorder.rightAnchor.target = testTile.transform;
 				topIndexBorder.leftAnchor.target = testTile.transform;
@@ -703,7 +701,7 @@ namespace EvteLio{
 				sideIndexBorder.topAnchor.target = testTile.transform;
 				sideIndexBorder.bottomAnchor.target = testTile.transform;
 				sideIndexBorder.rightAnchor.target = testTile.transform;
-				sideIndexBorder.leftAnchor.target = sideIndexes[testTile.posy -1].transform;
+				sideIndexBorder.leftAnchor.target = sideIndexes[testTile.posy].transform;
 				
 				sideIndexBorder.enabled = true;
 				
