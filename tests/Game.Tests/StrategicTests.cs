@@ -268,7 +268,7 @@ public class StrategicTests : IDisposable
 	}
 
 	[Fact]
-	public void HireButtonsNeedTheMoneyAndDisbandingReturnsTheSquadToTheMarket()
+	public void HireButtonsNeedAndChargeTheirPriceAndDisbandingReturnsTheSquadToTheMarket()
 	{
 		MainScene.Continue(saves);
 		World.Money = 1500;
@@ -278,6 +278,9 @@ public class StrategicTests : IDisposable
 		Assert.True(MainScene.Find("StrategicLayer/Rolodex/MercDescription/HireWithGearButton").GetComponent<EvteLio.JAF.UI.Button>().Inactive);
 		MainScene.Click("StrategicLayer/Rolodex/MercDescription/HireWithGearButton");
 		Assert.Equal(1500, World.Money);
+		MainScene.Click("StrategicLayer/Rolodex/MercDescription/HireButton");
+		Assert.Equal(300, World.Money);
+		Assert.Contains(UnitID.Robert_Sullivan, FirstSquad.Mercenaries);
 
 		World.RemoveSquad(FirstSquad.SquadID);
 		Assert.Empty(World.Squads);

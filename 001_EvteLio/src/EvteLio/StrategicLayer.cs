@@ -368,18 +368,19 @@ namespace EvteLio{
 
         public void HireMercenary(ForwardEvent evt) {
             //hires a character from the rolodex
-            HireMercenary(this.rolodex.selectedUnit.UnitID, this.rolodex.selectedSquad.squadId);
+            HireMercenary(this.rolodex.selectedUnit.UnitID, this.rolodex.selectedSquad.squadId, evt.parameter != "false");
 			rolodex.Toggle(false);
         }
 
         /// <summary> Method to spawn a mercenary into the squad selected in rolodex, and the world model. </summary>
         /// <param name="unit">The unit to spawn.</param>
         /// <param name="squadID">The squad to insert the unit into.</param>
-        public void HireMercenary(UnitID unit, int squadID) {
+        /// <param name="withGear">False hires at the plain price (the hire button's parameter "false").</param>
+        public void HireMercenary(UnitID unit, int squadID, bool withGear = true) {
             // Throws KeyNotFoundException when no SquadBox exists for squadID. The view is updated
             // before the world model.
             squadBoxes[squadID].InsertMercenary(UnitsLoader.Instance.PlayerUnits[unit]);
-            TXC.WorldModel.AddMercenary(unit, squadID, true);
+            TXC.WorldModel.AddMercenary(unit, squadID, withGear);
         }
 
 
