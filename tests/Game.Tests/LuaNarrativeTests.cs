@@ -218,7 +218,7 @@ public class LuaNarrativeTests : IDisposable
 		Lua("quest.UpdateGoal('ClearTheLanding', 'ReachLanding', 'Completed')");
 		Lua("quest.UpdateGoal('ClearTheLanding', 'DefeatGuards', 'Completed')");
 		Assert.Equal(QuestState.Completed, TXC.QuestManager.GetQuestState("ClearTheLanding"));
-		Assert.Equal(money + 500, TXC.WorldModel.Money);
+		Assert.Equal(money + 1200, TXC.WorldModel.Money);
 
 		Lua("quest.UpdateQuest('ClearTheLanding', 'Active')");
 		Assert.Equal(QuestState.Completed, TXC.QuestManager.GetQuestState("ClearTheLanding"));
