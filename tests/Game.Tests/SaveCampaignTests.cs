@@ -72,6 +72,19 @@ public class SaveCampaignTests : IDisposable
 	}
 
 	[Fact]
+	public void AContinuedCampaignsSectorClearsAgainOnceItsGuardsAreDead()
+	{
+		MainScene.Continue(saves);
+		MainScene.Click(MainScene.Options + "DeployButton");
+		MainScene.Frames(60);
+		Assert.False(MissionModel.Instance.SectorClear);
+
+		EvteLio.Tx.Core.ConsoleManager.Instance.Execute("killemall");
+		MainScene.Frames(30);
+		Assert.True(MissionModel.Instance.SectorClear);
+	}
+
+	[Fact]
 	public void OpeningTheMapSavesOnlyOnceTheSectorIsClear()
 	{
 		MainScene.Start(saves);
