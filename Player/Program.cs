@@ -67,8 +67,17 @@ static class Program
 					twice.SendMessage("OnDoubleClick", SendMessageOptions.DontRequireReceiver);
 					break;
 				case "drag":
-					string[] ends = arg.Split(' ');
-					Drag(FindPath(ends[0]), FindPath(ends[1]));
+					// FROM and TO part at the first space after which both name an object (a name may hold spaces).
+					GameObject from = null, to = null;
+					for (int space = arg.IndexOf(' '); space > 0 && to == null; space = arg.IndexOf(' ', space + 1))
+					{
+						from = FindPath(arg.Substring(0, space));
+						to = from == null ? null : FindPath(arg.Substring(space + 1));
+					}
+					if (to == null)
+						Console.WriteLine("no objects at " + arg);
+					else
+						Drag(from, to);
 					break;
 				case "tile":
 					// The mouse over that ground point, the left (or with "right", the right) button clicked.
@@ -226,6 +235,9 @@ static class Program
 		UILabel label = node.GetComponent<UILabel>();
 		if (label != null && !string.IsNullOrEmpty(label.text))
 			text.Append(" \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+		UITexture picture = node.GetComponent<UITexture>();
+		if (picture != null && picture.mainTexture != null)
+			text.Append(" <").Append(picture.mainTexture.name).Append('>');
 		AudioSource source = node.GetComponent<AudioSource>();
 		if (source != null && source.clip != null)
 			text.Append(" [").Append(source.clip.name).Append(source.isPlaying ? " playing" : "").Append(", volume ").Append(source.volume.ToString(CultureInfo.InvariantCulture)).Append(']');
