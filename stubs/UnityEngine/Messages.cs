@@ -15,8 +15,11 @@ namespace UnityEngine
 		private static readonly Dictionary<Type, Dictionary<string, MethodInfo>> cache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 		private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		/// <summary>A method named name taking argCount parameters (a method without parameters also takes a message with a value).</summary>
-		internal static MethodInfo FindMethod(Type type, string name, int argCount)
+		/// <summary>
+		/// A method named name taking argCount parameters (a method without parameters also takes a message with a value);
+		/// among overloads, the one whose parameter takes a value of argType.
+		/// </summary>
+		internal static MethodInfo FindMethod(Type type, string name, int argCount, Type argType = null)
 		{
 			Dictionary<string, MethodInfo> methods;
 			if (!cache.TryGetValue(type, out methods))
@@ -24,24 +27,26 @@ namespace UnityEngine
 				methods = new Dictionary<string, MethodInfo>();
 				cache[type] = methods;
 			}
-			string key = argCount == 0 ? name : name + "/1";
+			string key = argCount == 0 ? name : name + "/1/" + argType;
 			MethodInfo found;
 			if (methods.TryGetValue(key, out found))
 				return found;
-			found = Search(type, name, argCount);
+			found = Search(type, name, argCount, argType);
+			if (found == null && argType != null)
+				found = Search(type, name, argCount);
 			if (found == null && argCount == 1)
 				found = Search(type, name, 0);
 			methods[key] = found;
 			return found;
 		}
 
-		private static MethodInfo Search(Type type, string name, int argCount)
+		private static MethodInfo Search(Type type, string name, int argCount, Type argType = null)
 		{
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
 			{
 				foreach (MethodInfo m in t.GetMethods(Flags))
 				{
-					if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == argCount)
+					if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == argCount && (argType == null || m.GetParameters()[0].ParameterType.IsAssignableFrom(argType)))
 						return m;
 				}
 			}
@@ -86,7 +91,7 @@ namespace UnityEngine
 			{
 				if (c.destroyed || !(c is MonoBehaviour))
 					continue;
-				MethodInfo m = FindMethod(c.GetType(), name, value == null ? 0 : 1);
+				MethodInfo m = FindMethod(c.GetType(), name, value == null ? 0 : 1, value == null ? null : value.GetType());
 				if (m == null)
 					continue;
 				received = true;

@@ -232,6 +232,21 @@ public class StrategicTests : IDisposable
 		Directory.Delete(saves + "_new", true);
 	}
 
+	/// <summary>A squad on the map's top row (A15, from a saved campaign) moves along it: the edge has no neighbour above.</summary>
+	[Fact]
+	public void SquadOnTheTopRowMovesAlongIt()
+	{
+		MainScene.Start(saves);
+		EvteLio.Tx.Core.ConsoleManager.Instance.Execute("save");
+		string world = Path.Combine(saves, "World.json");
+		File.WriteAllText(world, File.ReadAllText(world).Replace("\"TileLocation\": \"C14\"", "\"TileLocation\": \"A15\""));
+		MainScene.Start(saves);
+
+		MainScene.Click(MainScene.Tiles + "#0");
+		MainScene.Frames(120);
+		Assert.Equal("A14", FirstSquad.TileLocation);
+	}
+
 	[Fact]
 	public void DeployLoadsTheActiveSquadsSector()
 	{

@@ -155,4 +155,25 @@ public class TacticalActionTests
 		MainScene.Frames(30);
 		Assert.Same(rifle, merc.GetEquippedWeapon());
 	}
+
+	/// <summary>
+	/// J10: a burst's damage is all dealt before its shots are shown, so the body flinches at a hit that did not kill
+	/// and falls (the actor gives way to the ragdoll) only at the hit that did.
+	/// </summary>
+	[Fact]
+	public void ABurstsTargetFallsOnlyAtTheKillingHit()
+	{
+		JAFUnit merc = MainScene.StartCombat("tac2a_");
+		JAFUnit enemy = (JAFUnit)MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy)[0];
+		HitRecord first = new HitRecord(enemy), last = new HitRecord(enemy);
+		enemy.Hit(1, merc);
+		first.SetHit(1);
+		last.SetHit(enemy.Hit(enemy.Life, merc));
+		AttackResult result = new AttackResult(merc, merc.GetEquippedWeapon(), enemy);
+
+		enemy.View.HitHandler.ProcessHit(first, result);
+		Assert.True(enemy.View.ActorController.enabled);
+		enemy.View.HitHandler.ProcessHit(last, result);
+		Assert.False(enemy.View.ActorController.enabled);
+	}
 }

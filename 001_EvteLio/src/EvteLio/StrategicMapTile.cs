@@ -104,15 +104,15 @@ namespace EvteLio{
 		}
 
 		/// <summary>
-		/// Checks only the four side neighbours. Lookups are [row,col]. Tiles on the edge of
-		/// tileArray throw here.
+		/// Checks only the four side neighbours. Lookups are [row,col]. A tile on the edge of
+		/// tileArray has no neighbour on that side.
 		/// </summary>
 		private bool HasThisNeighbor(StrategicMapTile other){
 
-			if (other == strategicMap.tileArray[posy+1,posx]){ return true; }
-			if (other == strategicMap.tileArray[posy-1,posx]){ return true; }
-			if (other == strategicMap.tileArray[posy,posx-1]){ return true; }
-			if (other == strategicMap.tileArray[posy,posx+1]){ return true; }
+			if (posy+1 < strategicMap.tileArray.GetLength(0) && other == strategicMap.tileArray[posy+1,posx]){ return true; }
+			if (posy > 0 && other == strategicMap.tileArray[posy-1,posx]){ return true; }
+			if (posx > 0 && other == strategicMap.tileArray[posy,posx-1]){ return true; }
+			if (posx+1 < strategicMap.tileArray.GetLength(1) && other == strategicMap.tileArray[posy,posx+1]){ return true; }
 
 			return false;
 		}

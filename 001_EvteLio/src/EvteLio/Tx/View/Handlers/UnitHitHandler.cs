@@ -120,7 +120,7 @@ namespace EvteLio.Tx.View.Handlers
 		}
 
 		/// <summary>
-		/// Blood at the hit point, then the body flinches, or falls when the unit is dead.
+		/// Blood at the hit point, then the body flinches, or falls when this shot killed the unit.
 		/// </summary>
 		public void ProcessHit(HitRecord hit, AttackResult result)
 		{
@@ -135,7 +135,7 @@ namespace EvteLio.Tx.View.Handlers
 			{
 				return;
 			}
-			if (unitView.Unit.IsDead())
+			if (hit.TargetKilled)
 			{
 				Vector3 force = (hit.HitPosition - result.Attacker.View.transform.position).normalized;
 				actor.Die(unitView, force, hit);
