@@ -27,7 +27,7 @@ public class HudTests
 	{
 		JAFUnit merc = MainScene.StartCombat("hud4_");
 		MissionModel.Instance.Cheats.AlwaysHit = true;
-		JAFUnit enemy = MissionModel.Instance.GetUnit(4);
+		JAFUnit enemy = MainScene.Enemy(12, 12);
 		int ap = merc.AP, life = enemy.Life;
 		MainScene.Mouse(enemy.View.transform.position, 1);
 		MainScene.Frames(60);

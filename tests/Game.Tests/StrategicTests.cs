@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -116,6 +117,12 @@ static class MainScene
 		Assert.NotEqual(34, merc.SafeTile.Id);
 		Assert.True(MissionModel.Instance.IsPhase<CombatPhase>());
 		return merc;
+	}
+
+	/// <summary>The enemy standing on tile (x, z), found as the game finds units (by faction and tile): ids depend on what registered before.</summary>
+	public static JAFUnit Enemy(int x, int z)
+	{
+		return MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Enemy).Cast<JAFUnit>().Single(u => u.SafeTile.IPos == x && u.SafeTile.JPos == z);
 	}
 
 	/// <summary>The mouse moved to a world point, with a button (-1 none, 0 left, 1 right) pressed for one frame.</summary>

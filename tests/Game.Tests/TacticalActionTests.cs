@@ -96,7 +96,7 @@ public class TacticalActionTests
 	{
 		JAFUnit merc = MainScene.StartCombat("tac2a_");
 		MissionModel.Instance.Cheats.AlwaysHit = true;
-		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
+		JAFUnit first = MainScene.Enemy(12, 12), second = MainScene.Enemy(13, 11);
 		UnitStatsBase stats = merc.GetPlayerUnit().Stats;
 		int xp = stats.Experience.CurrentStatsXP(UnitStatsBase.Marksmanship), ap = merc.AP;
 
@@ -127,7 +127,7 @@ public class TacticalActionTests
 	{
 		JAFUnit merc = MainScene.StartCombat("tac2a_");
 		MissionModel.Instance.Cheats.AlwaysHit = true;
-		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
+		JAFUnit first = MainScene.Enemy(12, 12), second = MainScene.Enemy(13, 11);
 		TXC.InteractionManager.PerformCommand<AttackCommand>(first, AimingMode.Normal, AutoFireMode.Burst, UnitBodyPart.Random, null);
 		MainScene.Frames(300);
 		int ap = merc.AP;

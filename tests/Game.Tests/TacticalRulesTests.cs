@@ -54,7 +54,7 @@ public class TacticalRulesTests
 	{
 		JAFUnit merc = MainScene.StartCombat("tacr_");
 		JAFWeapon rifle = merc.GetEquippedWeapon();
-		JAFUnit first = MissionModel.Instance.GetUnit(4);
+		JAFUnit first = MainScene.Enemy(12, 12);
 		int range = merc.SafeTile.Distance(first.SafeTile);
 		var combat = TXC.GameRulesSettings.Combat;
 		Assert.True(rifle.GetHitChance(first, UnitBodyPart.Head, range, AimingMode.Normal, AutoFireMode.None, 0)
@@ -92,7 +92,7 @@ public class TacticalRulesTests
 	public void OneShotKillAndEnemiesBlindCheats()
 	{
 		JAFUnit merc = MainScene.StartCombat("tacr_");
-		JAFUnit first = MissionModel.Instance.GetUnit(4), second = MissionModel.Instance.GetUnit(5);
+		JAFUnit first = MainScene.Enemy(12, 12), second = MainScene.Enemy(13, 11);
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		MissionModel.Instance.Cheats.OneShotKill = true;
 		first.Life = 1000;
@@ -135,7 +135,7 @@ public class TacticalRulesTests
 	public void TakeFromABodyAndGiveToItIsRefused()
 	{
 		JAFUnit merc = MainScene.StartCombat("tacr_");
-		JAFUnit body = MissionModel.Instance.GetUnit(4);
+		JAFUnit body = MainScene.Enemy(12, 12);
 		MissionModel.Instance.Cheats.AlwaysHit = true;
 		MissionModel.Instance.Cheats.OneShotKill = true;
 		merc.GetEquippedWeapon().Activate(body, AimingMode.Normal, AutoFireMode.None, 0, UnitBodyPart.Torso);
