@@ -20,7 +20,7 @@ public class AimAtTest : MonoBehaviour {
         animator = GetComponent<Animator>();
     }
 	
-	void Update () {
+	void OnAnimatorIK (int layerIndex) {
         animator.SetLookAtPosition(GetAdjustedTarget(target.position));
         animator.SetLookAtWeight(weight, bodyWeight, headWeight,eyeWeight, clamp);
     }
@@ -30,9 +30,8 @@ public class AimAtTest : MonoBehaviour {
         // This moves the adjustedLookAt object itself, which stays at the rotated point after each
         // frame.
         adjustedLookAt.position = position;
-        // Turns by adjustment degrees around the world origin's vertical axis, not around this
-        // character.
-        adjustedLookAt.RotateAround(Vector3.zero, Vector3.up, adjustment);
+        // Turns by adjustment degrees around this character's vertical axis.
+        adjustedLookAt.RotateAround(transform.position, Vector3.up, adjustment);
 
         return adjustedLookAt.position;
     }
