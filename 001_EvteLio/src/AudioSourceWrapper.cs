@@ -12,6 +12,7 @@ public class AudioSourceWrapper : MonoBehaviour
 	/// None marks the channel as free in the pool; Play sets the type and Stop resets it.
 	/// </summary>
 	private AudioClipType type = AudioClipType.None;
+	private int timerId;
 
 	/// <summary>
 	/// Get the AudioSource component. It will recreate the source if it has destroyed
@@ -90,9 +91,9 @@ public class AudioSourceWrapper : MonoBehaviour
             if (!source.loop)
             {
                 // The coroutine runs on the handler, so the channel is freed even if this
-                // component stops running coroutines; it waits clip.length in scaled seconds at
-                // pitch 1, so a channel with pitch 2 stays busy after the sound ends.
-                AudioHandler.Instance.StartCoroutine(TimerCoroutine(source.clip.length));
+                // component stops running coroutines; it waits clip.length in scaled seconds,
+                // divided by the absolute pitch.
+                AudioHandler.Instance.StartCoroutine(TimerCoroutine(source.pitch != 0 ? source.clip.length / Mathf.Abs(source.pitch) : source.clip.length));
             }
 
 			source.Play ();
@@ -106,6 +107,7 @@ public class AudioSourceWrapper : MonoBehaviour
 
 	public void Stop ()
 	{
+		timerId++;
 		if (source != null)
 		{
 			source.Stop ();
@@ -191,7 +193,9 @@ public class AudioSourceWrapper : MonoBehaviour
 
     IEnumerator TimerCoroutine(float time)
     {
+        int id = timerId;
         yield return new WaitForSeconds(time);
-        Stop();
+        if (id == timerId)
+            Stop();
     }
 }
