@@ -288,7 +288,7 @@ namespace EvteLio.JAF.UI
                 {
                     if (frame != null)
                     {
-                        frame.enabled = !Inactive;
+                        frame.enabled = !Inactive && (hoverFrame == null || !hoverFrame.enabled);
                     }
                     icon.alpha = 1;
                     if (label != null)
