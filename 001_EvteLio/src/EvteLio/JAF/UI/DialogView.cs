@@ -196,6 +196,7 @@ namespace EvteLio.JAF.UI
                         Destroy(button.gameObject);
                         evt.parameter = "False," + dialogNode.ConversationID + "," + dialogNode.DialogID;
                         evt.functionName = "OnButtonClick";
+                        evt.target = gameObject;
 
                         nextButton.gameObject.SetActive(true);
 
