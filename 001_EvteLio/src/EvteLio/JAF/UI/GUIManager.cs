@@ -209,7 +209,7 @@ namespace EvteLio.JAF.UI
 
 
             // N toggles the strategic layer unless the escape menu is open.
-            if (Input.GetKeyDown(KeyCode.N) && !ESCMenu.IsActive)
+            if (Input.GetKeyDown(KeyCode.N) && !ESCMenu.IsActive && StrategicLayer != null)
             {
                TXC.GUIManager.StrategicLayer.ToggleStrategicLayer();
             }
