@@ -34,7 +34,12 @@ namespace EvteLio.JAF.UI
 				texture.mainTexture = null;
 				return;
 			}
-			string path = ItemsLoader.Instance.GetItemKit (ItemID + "").Icon.ToString();
+			var kit = ItemsLoader.Instance.GetItemKit (ItemID + "");
+			if (kit == null) {
+				texture.mainTexture = null;
+				return;
+			}
+			string path = kit.Icon.ToString();
 			if(path == string.Empty)
 				return;
 			
