@@ -82,7 +82,8 @@ namespace EvteLio.JAF.UI
                     else //Unequip (from slot to grid and from grid to slot)
                     {
                         var stat = TXC.InteractionManager.GetCommandAP<InventoryCommand>(InventoryManipulation.Unequip, button.JAFUnitItem);
-                        if (stat != -1)
+                        // Unequipping needs an empty backpack slot, so no backpack item moves into the equipment slot.
+                        if (stat != -1 && oldItemId == ItemID.None)
                         {
                             swapButton.ItemID = button.ItemID;
                             swapButton.JAFUnitItem = button.JAFUnitItem;
