@@ -34,19 +34,22 @@ namespace EvteLio.JAF.UI
                 return false;
             }
 
-            // Modifiers are read from Event.current, so outside OnGUI this relies on a current
-            // event being present.
-            if (Event.current.alt != AltDown)
+            // Modifiers are read from Event.current when present, otherwise from Input.
+            bool alt = Event.current != null ? Event.current.alt : (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt));
+            bool control = Event.current != null ? Event.current.control : (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl));
+            bool shift = Event.current != null ? Event.current.shift : (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift));
+
+            if (alt != AltDown)
             {
                 return false;
             }
 
-            if (Event.current.control != CtrlDown)
+            if (control != CtrlDown)
             {
                 return false;
             }
 
-            if (Event.current.shift != ShiftDown)
+            if (shift != ShiftDown)
             {
                 return false;
             }
