@@ -166,7 +166,7 @@ namespace EvteLio.JAF.UI
 
             // Just assumme a uniformly scaled HUD for now, calulate the point within the minimap texture
             point.x = (point.x * uiRoot.pixelSizeAdjustment) - bo.x;
-            point.y = point.y - bo.y;
+            point.y = point.y - (bo.y / uiRoot.pixelSizeAdjustment);
 
             float sa = (float)LevelSetup.instance.playingAreaWidth / this.MinimapTexture.width;
             float sb = (float)LevelSetup.instance.playingAreaDepth / this.MinimapTexture.height;
