@@ -65,14 +65,20 @@ namespace EvteLio.JAF.UI
 					parent = secondaryContainer;
 				}
 
-				// The quest widget is pinned to the left, right and top of its section. Its bottom
-				// is anchored once its goals are laid out.
+				// The quest widget is pinned to the left and right of its section, and its top to the
+				// section top or to the previous quest of the same type. Its bottom is anchored once
+				// its goals are laid out.
 				UIWidget questWidget = NGUITools.AddWidget<UIWidget>(containerWidget.gameObject);
 				questWidget.gameObject.name = quest.QuestID;
 				questWidget.leftAnchor.target = questWidget.rightAnchor.target = questWidget.topAnchor.target = containerWidget.transform;
 				questWidget.leftAnchor.relative	= 0f;
 				questWidget.topAnchor.relative = questWidget.rightAnchor.relative = 1f;
 				questWidget.leftAnchor.absolute = questWidget.rightAnchor.absolute = questWidget.topAnchor.absolute = 0;
+				if (parent != null)
+				{
+					questWidget.topAnchor.target = parent;
+					questWidget.topAnchor.relative = 0f;
+				}
 				
 				if (!activeQuests.Contains(questWidget))
 				{
@@ -139,9 +145,17 @@ namespace EvteLio.JAF.UI
 				questWidget.bottomAnchor.relative = 0f;
 				questWidget.bottomAnchor.absolute = 0;
 				parent = questWidget.transform;
+				if (quest.QType == QuestType.Mandatory)
+				{
+					container = parent;
+				}
+				else if (quest.QType == QuestType.Optional)
+				{
+					secondaryContainer = parent;
+				}
 				// With two 25-high goals and a 25-high title this is -50 - 25 = -75. Each quest
-				// overwrites it, so the value comes from the last quest placed in that section.
-				containerWidget.bottomAnchor.absolute = count - titleLabel.height;
+				// adds to it, so the value spans all quests placed in that section.
+				containerWidget.bottomAnchor.absolute += count - titleLabel.height;
 			}
 		}
 
