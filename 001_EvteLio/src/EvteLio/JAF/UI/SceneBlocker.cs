@@ -63,9 +63,9 @@ namespace EvteLio.JAF.UI
 		public void SetFade(bool isVisible, bool isImmediate, Color color)
 		{
 			// A request matching the object's active state is ignored. During a fade-out the
-			// object stays active until the fade ends, so a show request in that time returns
-			// here.
-			if (isVisible == gameObject.activeInHierarchy)
+			// object stays active until the fade ends, so a show request in that time is let
+			// through to reverse the fade.
+			if (isVisible == gameObject.activeInHierarchy && !(this.fading && !this.fadingIn))
 				return;
 
 			// The tint is applied even when the fade is immediate.
