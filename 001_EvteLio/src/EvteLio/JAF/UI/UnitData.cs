@@ -235,7 +235,7 @@ namespace EvteLio.JAF.UI
 		private IEnumerator ShowNPCDialogCoroutine(string dialogText, float timer)
 		{
 			if (isShowingDialog) {
-				yield return false;
+				yield break;
 			}
 			
 			isShowingDialog = true;
