@@ -417,7 +417,11 @@ namespace EvteLio.JAF.UI
 		public void UpdatePortraits()
 		{
 			foreach (Unit unit in portraits.Values) {
-				UpdatePortrait(unit.GetUnit());
+				unit.UpdateGUI(unit.GetUnit());
+			}
+
+			if (TXC.GUIManager.InventoryView.visible && TXC.TurnController.GetCurrentUnit() != null) {
+				TXC.GUIManager.InventoryView.ShowInventory(TXC.TurnController.GetCurrentUnit());
 			}
 		
 			// A refresh clears selection flags while several units are selected.
