@@ -302,7 +302,7 @@ namespace EvteLio
         public void LoadSector(string sector)
         {
             // An unknown sector is only logged; the overlay is not shown.
-            if (!TXC.LevelLoader.HasSector(sector))
+            if (TXC.LevelLoader != null && !TXC.LevelLoader.HasSector(sector))
             {
                 Debug.LogError("Sector not found: " + sector);
                 return;
