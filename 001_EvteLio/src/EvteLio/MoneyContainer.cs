@@ -16,9 +16,19 @@ namespace EvteLio
         UILabel incomeLabel;
         void Start()
         {
-            // The handler is subscribed here and never removed. OnEnable refreshes the balance so
+            // The handler is subscribed here and removed in OnDestroy. OnEnable refreshes the balance so
             // it is correct on show even if events were missed.
-            TXC.WorldModel.OnMoneyChanged += ((object sender, IntChangedEventArgs args) => { UpdateBalance(args.value); });
+            TXC.WorldModel.OnMoneyChanged += HandleMoneyChanged;
+        }
+
+        void OnDestroy()
+        {
+            TXC.WorldModel.OnMoneyChanged -= HandleMoneyChanged;
+        }
+
+        void HandleMoneyChanged(object sender, IntChangedEventArgs args)
+        {
+            UpdateBalance(args.value);
         }
 
         void OnEnable()
