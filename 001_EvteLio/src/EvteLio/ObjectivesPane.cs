@@ -66,12 +66,17 @@ namespace EvteLio
                 // this line then throws.
                 UIWidget widget = NGUITools.AddWidget<UIWidget>(questContainer.gameObject);
                 widget.gameObject.name = quest.QuestID;
-                // The widget stretches to the container's width and hangs from its top. Its bottom
-                // is anchored later, once the goal labels exist.
+                // The widget stretches to the container's width and hangs from its top, or from the
+                // previous quest's bottom. Its bottom is anchored later, once the goal labels exist.
                 widget.leftAnchor.target = widget.rightAnchor.target = widget.topAnchor.target = questContainer.transform;
                 widget.leftAnchor.relative = 0.0f;
                 widget.topAnchor.relative = widget.rightAnchor.relative = 1.0f;
                 widget.leftAnchor.absolute = widget.rightAnchor.absolute = widget.topAnchor.absolute = 0;
+                if (parent != null)
+                {
+                    widget.topAnchor.target = parent;
+                    widget.topAnchor.relative = 0.0f;
+                }
                 if (!activeQuests.Contains(widget))
                 {
                     activeQuests.Add(widget);
@@ -125,10 +130,18 @@ namespace EvteLio
                 widget.bottomAnchor.relative = 0.0f;
                 widget.bottomAnchor.absolute = 0;
                 parent = widget.transform;
+                if (quest.QType == QuestType.Mandatory)
+                {
+                    pQTrans = parent;
+                }
+                else
+                {
+                    sQTrans = parent;
+                }
                 // The container grows downward by the goals' height plus the title. With two 25 px
                 // goals and a 25 px title, the value is -75. A later quest in the same container
-                // overwrites this value, so it reflects only the last quest.
-                questContainer.bottomAnchor.absolute = height - titleLabel.height;
+                // adds its own height to this value.
+                questContainer.bottomAnchor.absolute += height - titleLabel.height;
             }
         }
 
