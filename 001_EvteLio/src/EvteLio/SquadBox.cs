@@ -185,7 +185,8 @@ namespace EvteLio
             }
             // The hire button is destroyed once all six slots are full; ReleaseMercenary creates
             // it again when the field is null.
-            if((this.mercenaryCursor == 6))
+            if(((this.mercenaryCursor == 6) 
+                        && (this.hireMercenaryButton != null)))
             {
                 UnityEngine.Object.Destroy(this.hireMercenaryButton.gameObject);
             }
