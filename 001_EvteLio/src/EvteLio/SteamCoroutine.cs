@@ -64,6 +64,12 @@ namespace EvteLio
 
 		void OnCloudDownloadUGCResult(CloudDownloadUGCResult fileInfo, bool ioFailure)
 		{
+			if (ioFailure || fileInfo.Result.ToString() != "OK")
+			{
+				progress = -1;
+				return;
+			}
+
 			//download from cloud
 			byte[] data = new byte[fileInfo.Size];
 			int bytes = (int)SteamInterface.Cloud.UGCRead(fileInfo.Handle, data, 0U, UGCReadAction.ContinueReadingUntilFinished);
@@ -78,9 +84,27 @@ namespace EvteLio
 			}
 
 			//decompression
-			using (ZipFile ZipInList = ZipFile.Read(strm))
+			try
 			{
-				ZipInList.ExtractAll(directoryDest);
+				using (ZipFile ZipInList = ZipFile.Read(strm))
+				{
+					string rootPath = Path.GetFullPath(directoryDest).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+					foreach (ZipEntry entry in ZipInList)
+					{
+						string entryPath = Path.GetFullPath(Path.Combine(directoryDest, entry.FileName));
+						if (!entryPath.StartsWith(rootPath, StringComparison.Ordinal))
+						{
+							progress = -1;
+							return;
+						}
+					}
+					ZipInList.ExtractAll(directoryDest);
+				}
+			}
+			catch (Exception)
+			{
+				progress = -1;
+				return;
 			}
 
 			progress = 1;
@@ -147,7 +171,7 @@ namespace EvteLio
 			cloudGetPublishedFileDetailsResults = new List<CloudGetPublishedFileDetailsResult>();
 			SteamInterface.Cloud.CloudGetPublishedFileDetailsResult += OnCloudGetPublishedFileDetailsResult;
 			
-			for (int i = 0; i < cloudEnumerateUserSubscribedFilesResult.TotalResultCount; ++i)
+			for (int i = 0; i < cloudEnumerateUserSubscribedFilesResult.ResultsReturned; ++i)
 			{
 				PublishedFileId id = cloudEnumerateUserSubscribedFilesResult.PublishedFileId[i];
 				progress = 1;
@@ -175,6 +199,11 @@ namespace EvteLio
 			}
 
 			SteamInterface.Cloud.CloudGetPublishedFileDetailsResult -= OnCloudGetPublishedFileDetailsResult;
+
+			if (cloudGetPublishedFileDetailsResults.Count == 0)
+			{
+				yield break;
+			}
 
 			SteamInterface.Cloud.CloudDownloadUGCResult += OnCloudDownloadUGCResult;
 			SteamInterface.Cloud.UGCDownload(cloudGetPublishedFileDetailsResults[0].File, 0U);
