@@ -39,6 +39,8 @@ namespace EvteLio.Tx.AnimationSystem
         /// </summary>
         public static void Init(Vector3 tileSize)
         {
+            if (tiles == null)
+                tiles = new RootMotionData[9, 9];
             if (tiles[0, 0] != null)
                 return;
 
