@@ -203,8 +203,8 @@ namespace EvteLio.Tx.AnimationSystem
 				transform.localPosition = Vector3.zero;
 
 				// The yaw is snapped to the nearest of eight 45 degree directions. For example, a
-				// yaw of 130 gives 130/45 = 2.89, which rounds to 2.
-				endDirection = currentDirection = (Direction)Mathf.RoundToInt(transform.eulerAngles.y / 45f);
+				// yaw of 130 gives 130/45 = 2.89, which rounds to 3; above 337.5 it wraps to 0.
+				endDirection = currentDirection = (Direction)(Mathf.RoundToInt(transform.eulerAngles.y / 45f) % 8);
 
 				IsNPC = movementHandler.GetUnitView().Unit.Faction == UnitFaction.NPC;
 				// NPCs start with the weapon layer fully off, and other units start with it fully
@@ -300,12 +300,12 @@ namespace EvteLio.Tx.AnimationSystem
 		public void TurnTowards(Vector3 worldPosition)
 		{
 			// The world angle is rounded to one of the 45 degree sectors. For example, 100 degrees
-			// gives 100/45 = 2.22, which becomes direction 2.
+			// gives 100/45 = 2.22, which becomes direction 2; above 337.5 it wraps to 0.
 			Vector3 target = (worldPosition - transform.position);
 			float angle = AngleHelper.AngleFromVector(target.z, target.x);
 			float degrees = AngleHelper.NormalizeDegrees(angle * Mathf.Rad2Deg);
 
-			int direction = Mathf.RoundToInt(degrees / 45);
+			int direction = Mathf.RoundToInt(degrees / 45) % 8;
 
 			Turn((Direction)direction);
 		}

@@ -40,8 +40,8 @@ namespace EvteLio.Tx.AnimationSystem
             else
             {
                 float start_angle = AngleHelper.NormalizeDegrees(AngleHelper.AngleFromVector(vecStartPosition.z, vecStartPosition.x) * AngleHelper.RadiansToDegrees);
-                // The rounded octant can reach 8 near 360 degrees, which is the Center index.
-                startPosition = (Direction)Mathf.RoundToInt(start_angle / 45f);
+                // The rounded octant can reach 8 near 360 degrees, so it is wrapped back to 0.
+                startPosition = (Direction)(Mathf.RoundToInt(start_angle / 45f) % 8);
             }
 
             Init(startPosition, stance, isRunning);
@@ -60,7 +60,7 @@ namespace EvteLio.Tx.AnimationSystem
             {
                 Vector3 vecEndPosition = nextWaypoint.worldPosition - worldPosition;
                 float end_angle = AngleHelper.NormalizeDegrees(AngleHelper.AngleFromVector(vecEndPosition.z, vecEndPosition.x) * AngleHelper.RadiansToDegrees);
-                endPosition = (Direction)Mathf.RoundToInt(end_angle / 45f);
+                endPosition = (Direction)(Mathf.RoundToInt(end_angle / 45f) % 8);
 
                 // The next point's entry direction is taken from this point's position.
                 nextWaypoint.Init(worldPosition, stance, isRunning);
