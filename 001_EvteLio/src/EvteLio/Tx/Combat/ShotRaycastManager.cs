@@ -158,12 +158,13 @@ namespace EvteLio.Tx.Combat{
 			Array.Sort(hits, new DistanceComparer(startPoint));
 
 			Hashtable alreadyMet = new Hashtable();
+			Hashtable metUnits = new Hashtable();
 
 			foreach (var hit in hits) {
 				var hitTransform = hit.collider.gameObject;
 
-				// Hits are keyed by GameObject, not by unit, so a unit with colliders on several
-				// objects can be recorded more than once.
+				// Hits are keyed by GameObject here; units are also tracked below so a unit with
+				// colliders on several objects is recorded only once.
 				if (alreadyMet[hitTransform.GetInstanceID()] != null) {
 					continue;
 				}
@@ -185,6 +186,11 @@ namespace EvteLio.Tx.Combat{
 					if (defender.IsDead ()) {
 						continue;
 					}
+					// processing only first hit per unit
+					if (metUnits[defender.Id] != null) {
+						continue;
+					}
+					metUnits [defender.Id] = defender;
 					HitRecord hitRecord = new HitRecord (defender);
 					hitRecord.SetRaycastHit (hit);
 					hitTargets.Add (hitRecord);
