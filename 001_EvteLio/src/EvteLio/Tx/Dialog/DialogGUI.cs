@@ -50,9 +50,8 @@ public class DialogGUI : MonoBehaviour
 				{
 					yield return new WaitForSeconds(2f);
 					TXC.DialogManager.SetCurrent(link.ConversationID, link.DialogID);
-					// Yielding here does not stop the coroutine, so the link buttons below are
-					// still drawn for the old node.
-					yield return true;
+					// Stop here so no link buttons are drawn for the old node.
+					yield break;
 				}
 			}
 
@@ -80,7 +79,7 @@ public class DialogGUI : MonoBehaviour
 					TXC.DialogManager.FindDialogByID(link.ConversationID, link.DialogID).Speaker == DialogSpeaker.NPC)
 				{
 					TXC.DialogManager.SetCurrent(link.ConversationID, link.DialogID);
-					yield return true;
+					yield break;
 				}
 			}
 
@@ -154,6 +153,21 @@ public class DialogGUI : MonoBehaviour
 		}
 	}
 	
+	private Dialog pendingDialog;
+
+	private System.Collections.IEnumerator ResumeDialogueNode(System.Collections.IEnumerator routine)
+	{
+		yield return routine.Current;
+		routine.MoveNext();
+		pendingDialog = null;
+	}
+
+	private void OnDisable()
+	{
+		StopAllCoroutines();
+		pendingDialog = null;
+	}
+
 	private void OnGUI()
 	{
 		GUILayout.BeginArea(new Rect(700, 0, 300, 500));
@@ -165,9 +179,13 @@ public class DialogGUI : MonoBehaviour
 		
 		if (dialog != null)
 		{
-			// A new coroutine is started on every OnGUI call, which runs several times per frame
-			// while a dialog is current.
-			StartCoroutine(DisplayDialogueNode(dialog));
+			// The node is drawn on every OnGUI call; only one wait per dialog continues as a coroutine.
+			var routine = DisplayDialogueNode(dialog);
+			if (routine.MoveNext() && pendingDialog != dialog)
+			{
+				pendingDialog = dialog;
+				StartCoroutine(ResumeDialogueNode(routine));
+			}
 		} else {
 			DisplayConversationMenu();
 		}
