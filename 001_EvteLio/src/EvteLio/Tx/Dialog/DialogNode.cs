@@ -170,7 +170,7 @@ namespace EvteLio.Tx.Dialog
 			{
 				return
 					new DialogLink(
-						conversationID,
+						dialogLink.GetValue("DestinationConvoID").AsString(),
 						dialogLink.GetValue("DestinationDialogID").AsInt());
 			}
 
