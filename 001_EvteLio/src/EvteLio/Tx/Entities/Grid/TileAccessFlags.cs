@@ -12,9 +12,8 @@ namespace EvteLio.Tx.Entities.Grid
 		TestFlame = 4,
 		TestDoors = 8,
 		/// <summary>
-		/// 21 combines TestUnits, TestFlame and the bit 16, which has no name; it does not contain
-		/// TestObjects or TestDoors.
+		/// 15 combines TestUnits, TestObjects, TestFlame and TestDoors.
 		/// </summary>
-		TestAll = 21
+		TestAll = 15
 	}
 }
