@@ -294,7 +294,7 @@ namespace EvteLio{
 				int indexY = t.GetValue("posx").AsInt();
 				// The world-model key is the upper-case letter plus the number, for example "c4".
 				// Alignment is looked up with this key before any levelPath override replaces it.
-				string sector = t.GetValue("posy").AsString().ToUpper() + indexY.ToString();
+				string sector = t.GetValue("posy").AsString().ToUpperInvariant() + indexY.ToString();
 				string path = t.GetValue("imagePath").AsString();
 				
 				int alignmentID = TXC.WorldModel.Sectors[sector].alignment;

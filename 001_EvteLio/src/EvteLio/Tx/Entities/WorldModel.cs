@@ -62,7 +62,7 @@ namespace EvteLio.Tx.Entities
         int num = jobject1.GetValue("posx").AsInt();
         // The sector ID is the upper-cased posy letter followed by posx. For example, posy "c" and
         // posx 14 give "C14", which is the same form used as keys in AddDefaultSectorLocks.
-        var sectorID = jobject1.GetValue("posy").AsString().ToUpper() + num;
+        var sectorID = jobject1.GetValue("posy").AsString().ToUpperInvariant() + num;
         bool val = jobject1.GetValue("hasEnemies").AsInt() == 1;
         int alignment = jobject1.GetValue("alignment").AsInt();
         // Every sector in the definition file must have an entry in SectorLocks, or the indexer
