@@ -147,7 +147,7 @@ namespace EvteLio.Tx
 			yield return 1;
 			// The collider is left as a trigger after this sequence.
 			col.isTrigger = true;
-			TerrainData td = col.terrainData;
+			TerrainData td = terrain.terrainData;
 			col.terrainData = null;
 
 			yield return 1;
