@@ -824,7 +824,7 @@ namespace EvteLio.Tx.Quest
             if (quest.QType == QuestType.Optional)
             {
                 if (questStates.ContainsKey( quest.QuestID ))
-                if (questStates[ quest.QuestID ] != QuestState.Removed)
+                if (questStates[ quest.QuestID ] != QuestState.Removed && questStates[ quest.QuestID ] != QuestState.Completed)
                 {
                     questStates[ quest.QuestID ] = QuestState.Removed;
                     // An empty script string means no script; a null script is not checked against
