@@ -59,7 +59,7 @@ namespace EvteLio.Tx
             {
                 Vector3 screenSpot = Camera.main.WorldToScreenPoint(this.transform.position);
                 // The 300-wide box is centered horizontally on the object's screen position.
-                GUILayout.BeginArea(new Rect(screenSpot.x - 150, screenSpot.y, 300, 100));
+                GUILayout.BeginArea(new Rect(screenSpot.x - 150, Screen.height - screenSpot.y, 300, 100));
                 DisplayNameResponse(currentResponse);
                 GUILayout.EndArea();
             }
