@@ -36,9 +36,9 @@ namespace EvteLio.Tx
                 if (npc != null)
                 {
 
-                    // The duplicate check looks at the manager's loaded list, not at npcData, so
-                    // repeats within this same file are not caught by it.
-                    if (TXC.RandomNameResponseManager.FindNPCByName(npc.Name) != null)
+                    // The duplicate check looks at the manager's loaded list and at npcData, so
+                    // repeats within this same file are caught as well.
+                    if (TXC.RandomNameResponseManager.FindNPCByName(npc.Name) != null || npcData.Exists(x => x.Name == npc.Name))
                     {
                         Debug.LogError("Error loading NPC names - duplicate name found loading file " + npc.Name);
                         continue;
@@ -69,8 +69,8 @@ namespace EvteLio.Tx
                 RandomNameResponse enemy = RandomNameResponse.FromJSON(o);
                 if (enemy != null)
                 {
-                    // As with NPCs, only names already held by the manager count as duplicates.
-                    if (TXC.RandomNameResponseManager.FindEnemyByName(enemy.Name) != null)
+                    // As with NPCs, names held by the manager or read earlier from this file count as duplicates.
+                    if (TXC.RandomNameResponseManager.FindEnemyByName(enemy.Name) != null || enemyData.Exists(x => x.Name == enemy.Name))
                     {
                         Debug.LogError("Error loading Enemy names - duplicate name found loading file " + enemy.Name);
                         continue;
