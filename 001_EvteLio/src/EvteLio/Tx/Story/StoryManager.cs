@@ -128,10 +128,17 @@ namespace EvteLio.Tx.Story
                 TXC.GUIManager.StoryView.HideStory();
                 return;
             }
+            currentPanelID = story.RootPanelID;
+            StoryPanel rootPanel = GetCurrentPanel();
+            if (rootPanel == null)
+            {
+                currentPanelID = -1;
+                TXC.GUIManager.StoryView.HideStory();
+                return;
+            }
             // A time scale of 0 pauses the game while a story is open; EndStory sets it back to 1.
             Time.timeScale = 0;
-            currentPanelID = story.RootPanelID;
-            TXC.GameManager.StartCoroutine(ShowGui(story, GetCurrentPanel()));
+            TXC.GameManager.StartCoroutine(ShowGui(story, rootPanel));
         }
         public void EndStory()
         {
