@@ -253,8 +253,7 @@ namespace EvteLio.Tx.View.Entities {
 			hitHandler = gameObject.AddComponent<UnitHitHandler>();
 			hitHandler.Init(this);
 			highlightHandler = gameObject.AddComponent<HighlightableObject>();
-			// The weapon manager is optional; every use in this class except RemoveLootObject
-			// checks it for null.
+			// The weapon manager is optional; every use in this class checks it for null.
 			weaponManager = GetComponent(typeof(EvteLio.Tx.View.UnitWeaponManager)) as EvteLio.Tx.View.UnitWeaponManager;
 			actorController = GetComponentInChildren<ActorControllerInplace>();
 			
@@ -413,7 +412,9 @@ namespace EvteLio.Tx.View.Entities {
 			Destroy(deadInventoryPack.gameObject);
 			deadInventoryPack = null;
 			
-			weaponManager.Cleanup();
+			if(weaponManager != null) {
+				weaponManager.Cleanup();
+			}
 		}
 		
 		// Hit event
@@ -533,8 +534,7 @@ namespace EvteLio.Tx.View.Entities {
 		}
 		
 		private bool IsEqualRotation() {
-			// Compares only yaw against lookRotation, within 2 degrees; LateUpdate also uses it to
-			// stop the targetTurn turn.
+			// Compares only yaw against lookRotation, within 2 degrees.
 			float curAngle = Mathf.Abs(Mathf.DeltaAngle(thisTransform.rotation.eulerAngles.y, lookRotation.eulerAngles.y));
 			return curAngle < 2;
 		}
@@ -575,7 +575,7 @@ namespace EvteLio.Tx.View.Entities {
 			if(smoothTurning) {
 				Debug.LogError(4, "smoothTurning");
 				thisTransform.rotation = Quaternion.Slerp(thisTransform.rotation, targetTurn, Time.deltaTime * smoothLookDamping);
-				if(IsEqualRotation()) {
+				if(IsEqualRotation(targetTurn, thisTransform.rotation)) {
 					thisTransform.rotation = targetTurn;
 					smoothTurning = false;
 				}
