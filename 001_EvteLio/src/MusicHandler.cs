@@ -163,6 +163,10 @@ public class MusicHandler : MonoBehaviour
 	/// </summary>
 	private void StartFadeOut(AudioSourceWrapper channel)
     {
+        if (fadeState == FadeState.FADE_OUT && fadingChannel != null && fadingChannel != channel && fadingChannel.IsPlaying() && fadingChannel.Type == AudioClipType.Music)
+        {
+            AudioHandler.Instance.Stop(fadingChannel.Source.clip);
+        }
         fadeState = FadeState.FADE_OUT;
         fadingChannel = channel;
         startFadeVolume = channel.GetVolume();
