@@ -500,7 +500,7 @@ public class Radio : MonoBehaviour
                 }
                     // Acts once fewer than songFadeOutTime seconds of the clip remain, e.g. a 180
                     // s clip triggers after 178.5 s with the default 1.5.
-                    if (currentAudioSource.clip.length - songTime < songFadeOutTime)
+                    if (currentAudioSource.clip != null && !(fadeToPA && fadingIn) && currentAudioSource.clip.length - songTime < songFadeOutTime)
                 {
                     if (eventQueue.Count > 0)
                     {
@@ -522,8 +522,9 @@ public class Radio : MonoBehaviour
             }
         }
 
-        // While a clip loads, fades pause so they never run against a clip that is half swapped.
-        if (!isReady)
+        // While a clip loads or the radio is off, fades pause, so they never run against a clip
+        // that is half swapped or start a source with the power off.
+        if (!isReady || !isOn)
             return;
 
         // Only one transition runs per frame: a PA duck takes precedence over a static cross-fade,
@@ -555,9 +556,12 @@ public class Radio : MonoBehaviour
                     isPlayingEvent = false;
                     fadingOut = false;
                     fadeOutOfPA = true;
-                    // The paused music resumes from its current clip, then fades back up to volume
-                    // below.
-                    playingAudio.Play();
+                    // The paused music resumes from its current clip, or loads the current track if
+                    // none was loaded yet, then fades back up to volume below.
+                    if (playingAudio.clip == null)
+                        StartCoroutine(GetClipFromPath(clips[clipIndex], "on"));
+                    else
+                        playingAudio.Play();
                     songTime = 0;
                 }
             }
