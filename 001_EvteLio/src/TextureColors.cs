@@ -11,7 +11,7 @@ public class TextureColors : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		// Each block holds a single colour.
+		// Each block holds a single colour, except propB, which holds all three.
 		MaterialPropertyBlock propR = new MaterialPropertyBlock();
 		MaterialPropertyBlock propG = new MaterialPropertyBlock();
 		MaterialPropertyBlock propB = new MaterialPropertyBlock();
@@ -23,11 +23,13 @@ public class TextureColors : MonoBehaviour
 		propG.AddColor("_ColorTintG", ColorG);
 		
 		propB.Clear();
+		propB.AddColor("_ColorTintR", ColorR);
+		propB.AddColor("_ColorTintG", ColorG);
 		propB.AddColor("_ColorTintB", ColorB);
 		
 		Renderer renderer = UnitModel.GetComponentInChildren<Renderer>();
 		// SetPropertyBlock replaces the renderer's block rather than adding to it, so only propB's
-		// colour stays in effect after these three calls.
+		// colours stay in effect after these three calls.
 		renderer.SetPropertyBlock(propR);
 		renderer.SetPropertyBlock(propG);
 		renderer.SetPropertyBlock(propB);
