@@ -27,14 +27,14 @@ public class wpoint : MonoBehaviour
         else
         {
             float start_angle = AngleHelper.NormalizeDegrees(AngleHelper.AngleFromVector(pos.z, pos.x) * AngleHelper.RadiansToDegrees);
-            startDirection = (Direction)Mathf.RoundToInt(start_angle / 45f);
+            startDirection = (Direction)(Mathf.RoundToInt(start_angle / 45f) % 8);
         }
 
         if (next != null)
         {
             pos = next.transform.position - transform.position;
             float end_angle = AngleHelper.NormalizeDegrees(AngleHelper.AngleFromVector(pos.z, pos.x) * AngleHelper.RadiansToDegrees);
-            endDirection = (Direction)Mathf.RoundToInt(end_angle / 45f);
+            endDirection = (Direction)(Mathf.RoundToInt(end_angle / 45f) % 8);
 
             next.SetDirection(transform.position);
         }
