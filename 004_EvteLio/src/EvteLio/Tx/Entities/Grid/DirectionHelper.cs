@@ -365,9 +365,9 @@ namespace EvteLio.Tx.Entities.Grid
             // Rounds to the nearest 45-degree step. Unity's y rotation runs clockwise while the
             // direction values run the other way, hence the 8 - dir.
             int dir = Mathf.RoundToInt(yRotation / 45);
-            // Adding 20 keeps the value positive for negative steps down to -19 before the modulo.
-            // For example, 90 degrees gives dir 2, then 26 % 8 = 6.
-            dir = (8 - dir + 20) % 8;//20 for 360 ensuring positive input.
+            // Adding 24, a multiple of 8, keeps the value positive before the modulo.
+            // For example, 90 degrees gives dir 2, then 30 % 8 = 6.
+            dir = (8 - dir + 24) % 8;//24 for 360 ensuring positive input.
             return (UnitDirections)dir;
         }
     }
