@@ -322,7 +322,7 @@ namespace EvteLio.Tx.Entities.Units
             {
                 // IsDead is true here, so SafeTile resolves through oldTileId.
                 TileModel tile = SafeTile;
-                if (tile != null)
+                if (tile != null && !IsFree())
     		        tile.RemoveUnit(this);
 
                 // finish turn if current unit dies during it's turn (by any reason)
