@@ -181,11 +181,9 @@ namespace EvteLio.Tx.Serialization
 					}
 					continue;
 				}
-				if (field.FieldType == typeof(Hashtable))
+				Object[] keys = null;
+				if (field.FieldType.IsAssignableFrom(typeof(Hashtable)) && TryGetValue (info, field.Name + ":keys", out keys))
 				{
-					Object[] keys = null;
-					if (!TryGetValue (info, field.Name + ":keys", out keys))
-						continue;
 					Object[] vals = null;
 					TryGetValue (info, field.Name + ":vals", out vals);
 					Hashtable table = new Hashtable ();
