@@ -327,7 +327,7 @@ namespace GarroTix.NetworkedCombatSystem
         /// <summary>
         /// An extra turn is spent by keeping the same player position. Otherwise the position
         /// advances and wraps: with 3 players, position 2 becomes 0. The unit position restarts at
-        /// 0 without skipping dead units.
+        /// the first living unit, or 0 when no unit is alive.
         /// </summary>
         protected virtual void SwitchToNextTurn()
         {
@@ -350,7 +350,11 @@ namespace GarroTix.NetworkedCombatSystem
                 }
             }
 
-            currentUnitNum = 0;
+            currentUnitNum = -1;
+            if (!SwitchToNextUnit())
+            {
+                currentUnitNum = 0;
+            }
         }
 
 
@@ -359,8 +363,10 @@ namespace GarroTix.NetworkedCombatSystem
         /// </summary>
         protected virtual void FinishUnitTurnHandler()
         {  
+            int oldUnitNum = currentUnitNum;
             if (!SwitchToNextUnit())
             {
+                currentUnitNum = oldUnitNum;
                 FinishPlayerTurn(false);
             }
         }
