@@ -282,6 +282,7 @@ public class AnimalAI : MonoBehaviour
     //Die state
     private void Die()
     {
+        CancelInvoke();
         _speed = 0;
         _anim.SetInteger("State", -2);
     }

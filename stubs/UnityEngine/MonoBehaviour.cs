@@ -51,5 +51,10 @@ namespace UnityEngine
 		{
 			Invokes.Add(this, methodName, time, repeatRate);
 		}
+
+		public void CancelInvoke()
+		{
+			Invokes.Cancel(this, null);
+		}
 	}
 }
