@@ -27,6 +27,11 @@ namespace EvteLio.Tx.GameLogic
             GameLogicManager.Instance.UnregisterTrigger(trigger);
         }
 
+        private void OnDestroy()
+        {
+            Destroy();
+        }
+
         public override Dictionary<string, object> Serialize()
         {
             var output = base.Serialize();
