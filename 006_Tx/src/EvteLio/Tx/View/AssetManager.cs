@@ -98,6 +98,7 @@ public class AssetManager{
     }
 
     public void UnloadAllAssets(){
+        if (assets != null)
         foreach (KeyValuePair<string, AssetData> entry in assets) {
             // Only assets loaded through Resources are unloaded one by one; bundle assets just
             // lose their reference.
