@@ -463,6 +463,14 @@ public class EngineCoreTests : IDisposable
 		Assert.True(tile.IsEmpty());
 		Assert.True(model.GetTileData(tile).IsDefault());
 		Assert.Same(tile, unit.SafeTile);                           // a dead unit still lies where it fell
+
+		TXI.PlayerManager.SetPlayers(new List<Player>() { new Player(0, "Soldiers", UnitFaction.BLUE, UnitControllerType.Network, "soldier", string.Empty) });
+		GameUnit next = AddUnit(model, "u1", 0, UnitFaction.BLUE, UnitControllerType.Network);
+		tile.PoseUnit(next);
+		TXI.TurnController.Start(null);
+		unit.ProcessDeath(false);                                   // the fallen unit's death handled again
+		model.Grid.ClearTileData();
+		Assert.Same(next, tile.Unit);
 	}
 
 	[Fact]
@@ -476,7 +484,8 @@ public class EngineCoreTests : IDisposable
 		GameUnit first = AddUnit(model, "u0", 0, UnitFaction.BLUE, UnitControllerType.Network);
 		AddUnit(model, "u1", 0, UnitFaction.BLUE, UnitControllerType.Network).KillUnit();
 		GameUnit third = AddUnit(model, "u2", 0, UnitFaction.BLUE, UnitControllerType.Network);
-		GameUnit enemy = AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI);
+		AddUnit(model, "e0", 1, UnitFaction.RED, UnitControllerType.AI).KillUnit();
+		GameUnit enemy = AddUnit(model, "e1", 1, UnitFaction.RED, UnitControllerType.AI);
 
 		turns.Start(null);
 		Assert.Same(first, turns.GetCurrentUnit());
@@ -490,6 +499,8 @@ public class EngineCoreTests : IDisposable
 		turns.ProcessQueues();
 		Assert.Same(enemies, turns.GetCurrentPlayer());
 		Assert.Same(soldiers, turns.PreviousPlayer);
+		Assert.Same(third, turns.PreviousUnit);
+		Assert.Same(enemy, turns.GetCurrentUnit());               // past the dead unit first in the list
 		Assert.Equal(1, turns.TurnsCount);
 		Assert.Equal(enemy.TotalIAP, enemy.IAP);
 
