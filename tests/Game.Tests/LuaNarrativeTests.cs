@@ -206,7 +206,7 @@ public class LuaNarrativeTests : IDisposable
 	}
 
 	// J20: goals of an inactive quest do not move; completing the last goal completes the quest, which pays its
-	// reward, and a completed quest cannot be made active again.
+	// reward, and a completed quest cannot be made active again or abandoned.
 	[Fact]
 	public void CompletingTheGoalsCompletesTheQuestForGood()
 	{
@@ -222,6 +222,12 @@ public class LuaNarrativeTests : IDisposable
 
 		Lua("quest.UpdateQuest('ClearTheLanding', 'Active')");
 		Assert.Equal(QuestState.Completed, TXC.QuestManager.GetQuestState("ClearTheLanding"));
+
+		// Abandoning a completed optional quest leaves it completed.
+		Lua("quest.UpdateQuest('CrossTheRiver', 'Active')");
+		Lua("quest.UpdateQuest('CrossTheRiver', 'Completed')");
+		Lua("quest.Abandon('CrossTheRiver')");
+		Assert.Equal(QuestState.Completed, TXC.QuestManager.GetQuestState("CrossTheRiver"));
 	}
 
 	// J20: quest and goal states are saved and read back.
