@@ -76,7 +76,8 @@ public class HudTests
 
 	/// <summary>
 	/// J11: the I key opens the inventory; the rifle dragged from the hands slot onto an empty backpack slot is
-	/// unequipped (InventoryCommand), and dragged from the backpack slot it landed in back onto the hands slot is equipped.
+	/// unequipped (InventoryCommand), an equipped item dropped on that occupied slot stays where it is, and the rifle
+	/// dragged from the backpack slot it landed in back onto the hands slot is equipped.
 	/// </summary>
 	[Fact]
 	public void InventoryDragUnequipsAndEquips()
@@ -94,6 +95,13 @@ public class HudTests
 		string slot = Enumerable.Range(0, 14).Select(i => "Backpack" + i)
 			.Single(name => MainScene.Find(Inventory + name).GetComponent<InventoryButton>().ItemID != ItemID.None
 				&& MainScene.Find(Inventory + name).GetComponent<InventoryButton>().JAFUnitItem == rifle);
+		// An equipped item dropped on the occupied backpack slot stays equipped, and the rifle stays in its slot.
+		var torso = MainScene.Find(Inventory + "torso").GetComponent<InventoryButton>().JAFUnitItem;
+		Assert.NotNull(torso);
+		Drag("torso", slot);
+		Assert.Same(torso, MainScene.Find(Inventory + "torso").GetComponent<InventoryButton>().JAFUnitItem);
+		Assert.Same(rifle, MainScene.Find(Inventory + slot).GetComponent<InventoryButton>().JAFUnitItem);
+		Assert.DoesNotContain(torso, merc.Container.Objects);
 		Drag(slot, "primary");
 		Assert.Same(rifle, merc.GetEquippedWeapon());
 	}
