@@ -340,4 +340,18 @@ public class AudioTests : IDisposable
 		Frames(240);
 		Assert.True(Emitter("RadioEmitterMusic1").isPlaying);
 	}
+
+	[Fact]
+	public void VoiceOverQueuedWhileOffPlaysAtPowerOnThenTheMusicStarts()
+	{
+		Start(32);
+		radio.QueueEvent("sector_clear", false);
+		Frames(2);
+		radio.PowerSwitch();
+		Frames(90);
+		Assert.True(Emitter("RadioEmitterPA").isPlaying);
+		Frames(300);
+		Assert.False(Emitter("RadioEmitterPA").isPlaying);
+		Assert.Contains(new[] { Emitter("RadioEmitterMusic1"), Emitter("RadioEmitterMusic2") }, s => s.isPlaying);
+	}
 }
