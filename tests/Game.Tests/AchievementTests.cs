@@ -41,7 +41,7 @@ namespace GarroTix.Achievements
 	}
 }
 
-/// <summary>J25: achievements read from the data file, levelled by messages, progress saved and read back.</summary>
+/// <summary>Achievements read from the data file, levelled by messages, progress saved and read back.</summary>
 public class AchievementTests : IDisposable
 {
 	readonly string home = Path.Combine(Path.GetTempPath(), "s24_ach_" + Guid.NewGuid().ToString("N"));

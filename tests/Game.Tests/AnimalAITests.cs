@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J32: an animal read from its level entry by AssetView.Deserialize walks, runs, idles and dies.</summary>
+/// <summary>An animal read from its level entry by AssetView.Deserialize walks, runs, idles and dies.</summary>
 public class AnimalAITests : IDisposable
 {
 	GameObject animal;

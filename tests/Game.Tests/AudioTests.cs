@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J28 sounds, volumes and music, J29 the radio, J30 footsteps and combat sounds: the sound
+/// <summary>Sounds, volumes and music, the radio, footsteps and combat sounds: the sound
 /// objects built as the main scene builds them, driven frame by frame.</summary>
 public class AudioTests : IDisposable
 {

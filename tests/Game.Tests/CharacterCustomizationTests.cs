@@ -10,7 +10,7 @@ using GarroTix.NetworkedCombatSystem;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J31: a unit's body parts and colours set by CustomizedCharacter from its Units.json entry, and the
+/// <summary>A unit's body parts and colours set by CustomizedCharacter from its Units.json entry, and the
 /// equipped vest and helmet shown.</summary>
 public class CharacterCustomizationTests : IDisposable
 {

@@ -17,7 +17,7 @@ using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J12-J15 on level C14, run in the Player's scenes: combat phases and turns, the AI turn, sector clear and game over, camera and minimap.</summary>
+/// <summary>On level C14, run in the Player's scenes: combat phases and turns, the AI turn, sector clear and game over, camera and minimap.</summary>
 public class CombatFlowTests : IDisposable
 {
 	const string EndTurnButton = "_UIRoot/ToolsPanel/ToolsButtons/playerTurn";
@@ -92,7 +92,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J12_CombatStartsWhenEnemiesAreSeen_EndTurnPassesToTheEnemy()
+	public void CombatStartsWhenEnemiesAreSeen_EndTurnPassesToTheEnemy()
 	{
 		StartSector();
 		Assert.True(MissionModel.Instance.IsPhase<GamePhase>());
@@ -109,7 +109,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J12_EndTurnWaitsForTheWalkToFinish()
+	public void EndTurnWaitsForTheWalkToFinish()
 	{
 		StartSector();
 		WalkIntoSight();
@@ -125,7 +125,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J12_CombatStopsOnTheThirdPlayerTurnWithoutSeenEnemies_OrAtOnceWhenNoneAreAlive()
+	public void CombatStopsOnTheThirdPlayerTurnWithoutSeenEnemies_OrAtOnceWhenNoneAreAlive()
 	{
 		StartSector();
 		CombatPhaseManager.Instance.TryStartCombatPhase();
@@ -160,7 +160,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J13_PlanAttacksATargetInSight_ElseMovesTowardTheMercenaries()
+	public void PlanAttacksATargetInSight_ElseMovesTowardTheMercenaries()
 	{
 		StartSector();
 		JAFPlan plan = GameAIManager.Instance.AIHandler.Plan;
@@ -179,7 +179,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J13_EnemyTurnMovesAndShootsThenEndsAndTheTurnComesBack()
+	public void EnemyTurnMovesAndShootsThenEndsAndTheTurnComesBack()
 	{
 		StartSector();
 		WalkIntoSight();
@@ -243,7 +243,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J13_ADecisionRunningPast60SecondsIsAbortedAndTheTurnEnds()
+	public void ADecisionRunningPast60SecondsIsAbortedAndTheTurnEnds()
 	{
 		StartSector();
 		WalkIntoSight();
@@ -259,7 +259,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J13_TheTurnEndsAfter200Commands()
+	public void TheTurnEndsAfter200Commands()
 	{
 		StartSector();
 		WalkIntoSight();
@@ -279,7 +279,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J14_AllEnemiesDead_SectorClearRunsItsTriggerAndFreesTheSector()
+	public void AllEnemiesDead_SectorClearRunsItsTriggerAndFreesTheSector()
 	{
 		StartSector();
 		// The strategic map's data has C14 free; the squad stands in it while its enemies are alive.
@@ -298,7 +298,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J14_AllMercenariesDead_GameOverPanel_RetryLoadsTheMainMenu()
+	public void AllMercenariesDead_GameOverPanel_RetryLoadsTheMainMenu()
 	{
 		StartSector();
 		ConsoleManager.Instance.Execute("iddqd");
@@ -322,7 +322,7 @@ public class CombatFlowTests : IDisposable
 	}
 
 	[Fact]
-	public void J15_CameraKeysRotateAndPan_MinimapClickMovesTheCamera_MapEnlargesAndShrinks()
+	public void CameraKeysRotateAndPan_MinimapClickMovesTheCamera_MapEnlargesAndShrinks()
 	{
 		StartSector();
 		Transform rig = GameObject.Find("CameraRig").transform;

@@ -4,7 +4,7 @@ using GarroTix.Core;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J33: the logger's category levels, set from the debug levels file.</summary>
+/// <summary>The logger's category levels, set from the debug levels file.</summary>
 public class DebugLogTests : IDisposable
 {
 	readonly StringWriter output = new StringWriter();

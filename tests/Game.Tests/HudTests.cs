@@ -12,14 +12,14 @@ using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J9-J12: the tactical HUD on level C14 (radial menu, inventory, hotkeys), used as a player would.</summary>
+/// <summary>The tactical HUD on level C14 (radial menu, inventory, hotkeys), used as a player would.</summary>
 public class HudTests
 {
 	const string Radial = "_UIRoot/RadialMenu/";
 	const string Inventory = "_UIRoot/AboveGui/InventoryView/";
 
 	/// <summary>
-	/// J10: a right click on a seen enemy opens the radial menu's OnEnemy layout; hovering the single-shot button shows its AP and the hit chance;
+	/// A right click on a seen enemy opens the radial menu's OnEnemy layout; hovering the single-shot button shows its AP and the hit chance;
 	/// pressing it fires once (AttackCommand, every shot hitting): 4 AP spent, the target's life drops, the menu closes.
 	/// </summary>
 	[Fact]
@@ -44,7 +44,7 @@ public class HudTests
 	}
 
 	/// <summary>
-	/// J9: a right click on an empty tile opens the OnTile layout; Crawl moves the unit there proned, paying AP;
+	/// A right click on an empty tile opens the OnTile layout; Crawl moves the unit there proned, paying AP;
 	/// then Look on a tile east turns the unit toward it without a move or AP.
 	/// </summary>
 	[Fact]
@@ -75,7 +75,7 @@ public class HudTests
 	}
 
 	/// <summary>
-	/// J11: the I key opens the inventory; the rifle dragged from the hands slot onto an empty backpack slot is
+	/// The I key opens the inventory; the rifle dragged from the hands slot onto an empty backpack slot is
 	/// unequipped (InventoryCommand), an equipped item dropped on that occupied slot stays where it is, and the rifle
 	/// dragged from the backpack slot it landed in back onto the hands slot is equipped.
 	/// </summary>

@@ -8,7 +8,7 @@ using GarroTix;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J34: the root-motion recorder, the ID registry and the effect scripts.</summary>
+/// <summary>The root-motion recorder, the ID registry and the effect scripts.</summary>
 public class LibraryPiecesTests : IDisposable
 {
 	readonly StringWriter output = new StringWriter();

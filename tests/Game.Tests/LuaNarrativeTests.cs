@@ -13,7 +13,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J16-J22: Lua cheats, triggers, dialog, story, quests, notifications, names and game memory, run in the
+/// Lua cheats, triggers, dialog, story, quests, notifications, names and game memory, run in the
 /// Player's main scene with the first sector (C14) loaded, on the shipped data.
 /// </summary>
 public class LuaNarrativeTests : IDisposable
@@ -60,7 +60,7 @@ public class LuaNarrativeTests : IDisposable
 		return (JAFUnit)MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Faction1)[0];
 	}
 
-	// J16: the console's cheats are reached from Lua; killemall sends a CheatCommand that kills every enemy.
+	// The console's cheats are reached from Lua; killemall sends a CheatCommand that kills every enemy.
 	[Fact]
 	public void KillEmAllCheatFromLuaKillsEveryEnemy()
 	{
@@ -73,7 +73,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Empty(MissionModel.Instance.GetAliveUnitsForFaction(UnitFaction.Opposition));
 	}
 
-	// J17: the level's zone trigger runs when a merc is posed on its tile, and not for a unit of another faction.
+	// The level's zone trigger runs when a merc is posed on its tile, and not for a unit of another faction.
 	[Fact]
 	public void ZoneTriggerRunsForAMercAndNotForAnotherFaction()
 	{
@@ -89,7 +89,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.True(tile.OnEnterTriggers[0].hasRun);
 	}
 
-	// J17: event triggers run on their own event only, and only when their condition holds; the run state is
+	// Event triggers run on their own event only, and only when their condition holds; the run state is
 	// saved and given back to the trigger when the level registers it again.
 	[Fact]
 	public void EventTriggersFollowEventConditionAndSavedRunState()
@@ -120,7 +120,7 @@ public class LuaNarrativeTests : IDisposable
 		return trigger;
 	}
 
-	// J17: a failing script, or a library function failing inside it, is reported and the game goes on.
+	// A failing script, or a library function failing inside it, is reported and the game goes on.
 	[Fact]
 	public void FailingLuaIsReportedAndTheNextScriptStillRuns()
 	{
@@ -134,7 +134,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Equal("ok", TXC.GameMemoryManager.Get("after"));
 	}
 
-	// J17, J18: clicking the ferryman runs his click trigger, which opens the Ferryman dialog; the first meeting
+	// Clicking the ferryman runs his click trigger, which opens the Ferryman dialog; the first meeting
 	// is remembered and activates the quest, so the next talk takes the other branch.
 	[Fact]
 	public void NpcClickOpensTheDialogAndASecondTalkTakesTheOtherBranch()
@@ -152,7 +152,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Equal("BACK AGAIN? THE BOAT IS READY.", Label("AboveGui/DialogView/speakerDialog"));
 	}
 
-	// J18, J20: clicking the answer "Take us across" completes the goal, whose script activates the next one.
+	// Clicking the answer "Take us across" completes the goal, whose script activates the next one.
 	[Fact]
 	public void ChosenDialogLineCompletesAQuestGoal()
 	{
@@ -166,7 +166,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Equal(QuestState.Active, TXC.QuestManager.GetGoalState("CrossTheRiver", "ReachFarSide"));
 	}
 
-	// J18: an unknown conversation is reported and leaves no current dialog.
+	// An unknown conversation is reported and leaves no current dialog.
 	[Fact]
 	public void UnknownConversationIsReported()
 	{
@@ -176,7 +176,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Null(TXC.DialogManager.GetCurrentDialog());
 	}
 
-	// J19: a story pauses the game, pages with the view's button, and on close resumes and runs its completion
+	// A story pauses the game, pages with the view's button, and on close resumes and runs its completion
 	// script, which activates the landing quest and its first goal.
 	[Fact]
 	public void StoryPagesToTheEndAndActivatesItsQuest()
@@ -195,7 +195,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Equal(QuestState.Active, TXC.QuestManager.GetGoalState("ClearTheLanding", "ReachLanding"));
 	}
 
-	// J19: an unknown story shows nothing and leaves the game running.
+	// An unknown story shows nothing and leaves the game running.
 	[Fact]
 	public void UnknownStoryLeavesTheGameRunning()
 	{
@@ -205,7 +205,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Null(TXC.StoryManager.GetCurrentPanel());
 	}
 
-	// J20: goals of an inactive quest do not move; completing the last goal completes the quest, which pays its
+	// Goals of an inactive quest do not move; completing the last goal completes the quest, which pays its
 	// reward, and a completed quest cannot be made active again or abandoned.
 	[Fact]
 	public void CompletingTheGoalsCompletesTheQuestForGood()
@@ -230,7 +230,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Equal(QuestState.Completed, TXC.QuestManager.GetQuestState("CrossTheRiver"));
 	}
 
-	// J20: quest and goal states are saved and read back.
+	// Quest and goal states are saved and read back.
 	[Fact]
 	public void QuestStatesAreSavedAndReadBack()
 	{
@@ -243,7 +243,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Equal(QuestState.New, TXC.QuestManager.GetQuestState("ClearTheLanding"));
 	}
 
-	// J21: a notification from Lua shows on the HUD's notification view.
+	// A notification from Lua shows on the HUD's notification view.
 	[Fact]
 	public void NotificationFromLuaShowsOnTheHud()
 	{
@@ -253,7 +253,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.Equal("BOAT AT THE LANDING", Label("OnScreenText/NotificationView/subtitleLabel"));
 	}
 
-	// J21: each random NPC name is handed out once; when all are taken there is none left.
+	// Each random NPC name is handed out once; when all are taken there is none left.
 	[Fact]
 	public void RandomNpcNamesAreHandedOutOnce()
 	{
@@ -268,7 +268,7 @@ public class LuaNarrativeTests : IDisposable
 		Assert.NotEmpty(names);
 	}
 
-	// J22: memory set from Lua ignores the key's case and is saved and read back with the game's data.
+	// Memory set from Lua ignores the key's case and is saved and read back with the game's data.
 	[Fact]
 	public void MemoryIsSavedAndReadBack()
 	{

@@ -8,7 +8,7 @@ using EvteLio.Tx;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J26: the mod manager of the main menu lists, publishes, updates and downloads mods through the workshop.</summary>
+/// <summary>The mod manager of the main menu lists, publishes, updates and downloads mods through the workshop.</summary>
 public class ModTests : IDisposable
 {
 	const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;

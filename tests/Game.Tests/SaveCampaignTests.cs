@@ -12,7 +12,7 @@ using GarroTix.NetworkedCombatSystem;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J23: the campaign saved in the persistent data folder, continued in a new run, and cleared.</summary>
+/// <summary>The campaign saved in the persistent data folder, continued in a new run, and cleared.</summary>
 public class SaveCampaignTests : IDisposable
 {
 	readonly string saves = Path.Combine(Path.GetTempPath(), "strat2_" + Guid.NewGuid().ToString("N"));

@@ -5,7 +5,7 @@ using GarroTix.Core;
 using GarroTix.SaveGameSystem;
 using Xunit;
 
-/// <summary>J24: save slots kept by SaveGameSystem in one file, through a caller's controller.</summary>
+/// <summary>Save slots kept by SaveGameSystem in one file, through a caller's controller.</summary>
 public class SaveGameSystemTests : IDisposable
 {
 	/// <summary>The caller's side: the game state as an XML fragment.</summary>

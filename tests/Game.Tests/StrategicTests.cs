@@ -144,7 +144,7 @@ static class MainScene
 	public const string SquadBox = "StrategicLayer/SquadOverview/ScrollView/SquadGrid/SquadBox(Clone)";
 }
 
-/// <summary>J1–J6 and J27: the campaign's start, the strategic map, squads, deploying, hiring, the menus.</summary>
+/// <summary>The campaign's start, the strategic map, squads, deploying, hiring, the menus.</summary>
 public class StrategicTests : IDisposable
 {
 	readonly string saves = Path.Combine(Path.GetTempPath(), "strat2_" + Guid.NewGuid().ToString("N"));

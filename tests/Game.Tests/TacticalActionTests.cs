@@ -12,10 +12,10 @@ using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8-J11: the tactical actions on level C14, run in the Player's scenes as a player would.</summary>
+/// <summary>The tactical actions on level C14, run in the Player's scenes as a player would.</summary>
 public class TacticalActionTests
 {
-	/// <summary>J9: the C key crouches the unit; the command finishes once the actor stands in the crouching idle.</summary>
+	/// <summary>The C key crouches the unit; the command finishes once the actor stands in the crouching idle.</summary>
 	[Fact]
 	public void KeyCCrouchesTheUnit()
 	{
@@ -27,7 +27,7 @@ public class TacticalActionTests
 		Assert.Null(merc.CurrentCommand);
 	}
 
-	/// <summary>J9 in combat: each stance change costs 1 AP; P prones the unit, a second P does nothing, PageUp steps up one stance.</summary>
+	/// <summary>In combat: each stance change costs 1 AP; P prones the unit, a second P does nothing, PageUp steps up one stance.</summary>
 	[Fact]
 	public void CombatStanceChangesCostOneAP()
 	{
@@ -46,7 +46,7 @@ public class TacticalActionTests
 		Assert.Null(merc.CurrentCommand);
 	}
 
-	/// <summary>J8 and J10: a click on a seen enemy fires the equipped rifle once: AP spent, command finished.</summary>
+	/// <summary>A click on a seen enemy fires the equipped rifle once: AP spent, command finished.</summary>
 	[Fact]
 	public void ClickOnASeenEnemyShootsIt()
 	{
@@ -59,7 +59,7 @@ public class TacticalActionTests
 	}
 
 	/// <summary>
-	/// J8: in combat a move goes round the wall on column 7 (rows 5 to 9) by the A* path, tile by tile, and costs
+	/// In combat a move goes round the wall on column 7 (rows 5 to 9) by the A* path, tile by tile, and costs
 	/// the path's AP; a wall tile is refused and a click on it leaves the unit where it stands.
 	/// </summary>
 	[Fact]
@@ -86,7 +86,7 @@ public class TacticalActionTests
 	}
 
 	/// <summary>
-	/// J10: the radial menu's burst and auto fire (InteractionManager.PerformCommand, as its buttons call it) with
+	/// The radial menu's burst and auto fire (InteractionManager.PerformCommand, as its buttons call it) with
 	/// every shot hitting (the AlwaysHit cheat): a burst costs 1.5 times the rifle's AP and kills, the kill gives
 	/// Marksmanship XP and the body keeps the rifle in its pack; auto fire pays 4 AP for the first shot and 2 for each
 	/// next, until the target dies.
@@ -118,7 +118,7 @@ public class TacticalActionTests
 	}
 
 	/// <summary>
-	/// J11: in combat a click on a far body's pack is refused (looting would need a walk); once both enemies are dead
+	/// In combat a click on a far body's pack is refused (looting would need a walk); once both enemies are dead
 	/// and the turn is ended (combat stops), the same click walks the unit to the body and loots the pack; then the rifle is unequipped
 	/// into the backpack and equipped again, free out of combat.
 	/// </summary>
@@ -157,7 +157,7 @@ public class TacticalActionTests
 	}
 
 	/// <summary>
-	/// J10: a burst's damage is all dealt before its shots are shown, so the body flinches at a hit that did not kill
+	/// A burst's damage is all dealt before its shots are shown, so the body flinches at a hit that did not kill
 	/// and falls (the actor gives way to the ragdoll) only at the hit that did.
 	/// </summary>
 	[Fact]

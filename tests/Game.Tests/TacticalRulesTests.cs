@@ -14,7 +14,7 @@ using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8-J11 rules on level C14: no-path moves, hit chance, armour, criticals, cheats, cover, item kits, give and take.</summary>
+/// <summary>Rules on level C14: no-path moves, hit chance, armour, criticals, cheats, cover, item kits, give and take.</summary>
 public class TacticalRulesTests
 {
 	/// <summary>The shared generator's state, so a shot can be fired again with the same rolls.</summary>
@@ -31,7 +31,7 @@ public class TacticalRulesTests
 			fields[i].SetValue(TXI.Random, saved[i] is int[] ? ((int[])saved[i]).Clone() : saved[i]);
 	}
 
-	/// <summary>J8: a move to a tile no path reaches (a wall tile) takes the command's error branch: the unit stays, no AP, the command ends.</summary>
+	/// <summary>A move to a tile no path reaches (a wall tile) takes the command's error branch: the unit stays, no AP, the command ends.</summary>
 	[Fact]
 	public void MoveWithNoPathEndsWithErrorAndKeepsTheUnit()
 	{
@@ -46,7 +46,7 @@ public class TacticalRulesTests
 	}
 
 	/// <summary>
-	/// J10: the hit chance follows the rules settings (a head shot loses the headshot penalty, none when it is 0);
+	/// The hit chance follows the rules settings (a head shot loses the headshot penalty, none when it is 0);
 	/// with the same rolls a Kevlar vest (defence 25) cuts a torso hit by a quarter, and a sure critical multiplies it.
 	/// </summary>
 	[Fact]
@@ -87,7 +87,7 @@ public class TacticalRulesTests
 		Assert.Equal(Mathf.RoundToInt(vested * combat.CriticalHitDamageMultiplier), life - first.Life);
 	}
 
-	/// <summary>J10 cheats: OneShotKill kills with one hit; EnemiesBlind makes an enemy's shot miss.</summary>
+	/// <summary>Cheats: OneShotKill kills with one hit; EnemiesBlind makes an enemy's shot miss.</summary>
 	[Fact]
 	public void OneShotKillAndEnemiesBlindCheats()
 	{
@@ -130,7 +130,7 @@ public class TacticalRulesTests
 		Assert.Equal(25, (int)vest.Kit.Stats.GetValue(ItemKitStatsBase.Defence));
 	}
 
-	/// <summary>J11 in combat: taking the rifle from a dead enemy's pack costs the take AP; giving it to the body is refused.</summary>
+	/// <summary>In combat: taking the rifle from a dead enemy's pack costs the take AP; giving it to the body is refused.</summary>
 	[Fact]
 	public void TakeFromABodyAndGiveToItIsRefused()
 	{

@@ -9,7 +9,7 @@ using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J7-J9 and J15 with a squad of three in C14: unit keys, group move, stance keys, the wheel zoom and edge pan.</summary>
+/// <summary>With a squad of three in C14: unit keys, group move, stance keys, the wheel zoom and edge pan.</summary>
 public class TacticalSelectionTests : IDisposable
 {
 	readonly string saves = Path.Combine(Path.GetTempPath(), "tac3_" + Guid.NewGuid().ToString("N"));
@@ -21,7 +21,7 @@ public class TacticalSelectionTests : IDisposable
 			Directory.Delete(saves, true);
 	}
 
-	/// <summary>A continued campaign: two mercenaries hired in the Rolodex (J5), then the squad deployed to C14 (J4).</summary>
+	/// <summary>A continued campaign: two mercenaries hired in the Rolodex, then the squad deployed to C14.</summary>
 	ArrayList StartWithThree()
 	{
 		MainScene.Continue(saves);
@@ -41,7 +41,7 @@ public class TacticalSelectionTests : IDisposable
 
 	static JAFUnit Current { get { return TXC.TurnController.GetCurrentUnit(); } }
 
-	/// <summary>J7: keys 3 and 2 pick those squad members; Tab steps to the next (wrapping), Shift+Tab to the previous.</summary>
+	/// <summary>Keys 3 and 2 pick those squad members; Tab steps to the next (wrapping), Shift+Tab to the previous.</summary>
 	[Fact]
 	public void NumberKeysAndTabSelectTheSquadsUnits()
 	{
@@ -59,7 +59,7 @@ public class TacticalSelectionTests : IDisposable
 		Assert.Same(units[2], Current);
 	}
 
-	/// <summary>J8: out of combat, Ctrl and a click on a second portrait adds it to the group; a tile click walks both, the nearer one to that tile, the other beside it.</summary>
+	/// <summary>Out of combat, Ctrl and a click on a second portrait adds it to the group; a tile click walks both, the nearer one to that tile, the other beside it.</summary>
 	[Fact]
 	public void CtrlClickedPortraitMovesWithTheCurrentUnit()
 	{
@@ -82,7 +82,7 @@ public class TacticalSelectionTests : IDisposable
 		Assert.Null(second.CurrentCommand);
 	}
 
-	/// <summary>J8 in combat: no group; Ctrl and a click on a portrait only selects that unit.</summary>
+	/// <summary>In combat: no group; Ctrl and a click on a portrait only selects that unit.</summary>
 	[Fact]
 	public void InCombatCtrlClickSelectsOnlyThatUnit()
 	{
@@ -98,7 +98,7 @@ public class TacticalSelectionTests : IDisposable
 		Assert.Same(second, Current);
 	}
 
-	/// <summary>J9: PageDown steps the stance down to prone and stops there.</summary>
+	/// <summary>PageDown steps the stance down to prone and stops there.</summary>
 	[Fact]
 	public void PageDownStepsDownToProne()
 	{
@@ -115,7 +115,7 @@ public class TacticalSelectionTests : IDisposable
 		Assert.Null(merc.CurrentCommand);
 	}
 
-	/// <summary>J15: the wheel turned up narrows the field of view from 45 toward the settings' minimum of 30.</summary>
+	/// <summary>The wheel turned up narrows the field of view from 45 toward the settings' minimum of 30.</summary>
 	[Fact]
 	public void WheelUpZoomsIn()
 	{
@@ -127,7 +127,7 @@ public class TacticalSelectionTests : IDisposable
 		Assert.Equal(42f, Camera.main.fieldOfView, 3);
 	}
 
-	/// <summary>J15: the mouse on the screen's left edge pans the camera left, only in full screen.</summary>
+	/// <summary>The mouse on the screen's left edge pans the camera left, only in full screen.</summary>
 	[Fact]
 	public void ScreenEdgePansOnlyInFullScreen()
 	{
