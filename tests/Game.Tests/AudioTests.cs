@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J28 sounds, volumes and music, J29 the radio, J30 footsteps and combat sounds: the sound
+/// <summary>Sounds, volumes and music, the radio, footsteps and combat sounds: the sound
 /// objects built as the main scene builds them, driven frame by frame.</summary>
 public class AudioTests : IDisposable
 {
@@ -339,5 +339,19 @@ public class AudioTests : IDisposable
 		Assert.True(pa.isPlaying);
 		Frames(240);
 		Assert.True(Emitter("RadioEmitterMusic1").isPlaying);
+	}
+
+	[Fact]
+	public void VoiceOverQueuedWhileOffPlaysAtPowerOnThenTheMusicStarts()
+	{
+		Start(32);
+		radio.QueueEvent("sector_clear", false);
+		Frames(2);
+		radio.PowerSwitch();
+		Frames(90);
+		Assert.True(Emitter("RadioEmitterPA").isPlaying);
+		Frames(300);
+		Assert.False(Emitter("RadioEmitterPA").isPlaying);
+		Assert.Contains(new[] { Emitter("RadioEmitterMusic1"), Emitter("RadioEmitterMusic2") }, s => s.isPlaying);
 	}
 }

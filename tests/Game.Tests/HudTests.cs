@@ -12,14 +12,14 @@ using GarroTix.NetworkedCombatSystem.Model.Phases;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J9-J12: the tactical HUD on level C14 (radial menu, inventory, hotkeys), used as a player would.</summary>
+/// <summary>The tactical HUD on level C14 (radial menu, inventory, hotkeys), used as a player would.</summary>
 public class HudTests
 {
 	const string Radial = "_UIRoot/RadialMenu/";
 	const string Inventory = "_UIRoot/AboveGui/InventoryView/";
 
 	/// <summary>
-	/// J10: a right click on a seen enemy opens the radial menu's OnEnemy layout; hovering the single-shot button shows its AP and the hit chance;
+	/// A right click on a seen enemy opens the radial menu's OnEnemy layout; hovering the single-shot button shows its AP and the hit chance;
 	/// pressing it fires once (AttackCommand, every shot hitting): 4 AP spent, the target's life drops, the menu closes.
 	/// </summary>
 	[Fact]
@@ -44,7 +44,7 @@ public class HudTests
 	}
 
 	/// <summary>
-	/// J9: a right click on an empty tile opens the OnTile layout; Crawl moves the unit there proned, paying AP;
+	/// A right click on an empty tile opens the OnTile layout; Crawl moves the unit there proned, paying AP;
 	/// then Look on a tile east turns the unit toward it without a move or AP.
 	/// </summary>
 	[Fact]
@@ -75,8 +75,9 @@ public class HudTests
 	}
 
 	/// <summary>
-	/// J11: the I key opens the inventory; the rifle dragged from the hands slot onto an empty backpack slot is
-	/// unequipped (InventoryCommand), and dragged from the backpack slot it landed in back onto the hands slot is equipped.
+	/// The I key opens the inventory; the rifle dragged from the hands slot onto an empty backpack slot is
+	/// unequipped (InventoryCommand), an equipped item dropped on that occupied slot stays where it is, and the rifle
+	/// dragged from the backpack slot it landed in back onto the hands slot is equipped.
 	/// </summary>
 	[Fact]
 	public void InventoryDragUnequipsAndEquips()
@@ -94,6 +95,13 @@ public class HudTests
 		string slot = Enumerable.Range(0, 14).Select(i => "Backpack" + i)
 			.Single(name => MainScene.Find(Inventory + name).GetComponent<InventoryButton>().ItemID != ItemID.None
 				&& MainScene.Find(Inventory + name).GetComponent<InventoryButton>().JAFUnitItem == rifle);
+		// An equipped item dropped on the occupied backpack slot stays equipped, and the rifle stays in its slot.
+		var torso = MainScene.Find(Inventory + "torso").GetComponent<InventoryButton>().JAFUnitItem;
+		Assert.NotNull(torso);
+		Drag("torso", slot);
+		Assert.Same(torso, MainScene.Find(Inventory + "torso").GetComponent<InventoryButton>().JAFUnitItem);
+		Assert.Same(rifle, MainScene.Find(Inventory + slot).GetComponent<InventoryButton>().JAFUnitItem);
+		Assert.DoesNotContain(torso, merc.Container.Objects);
 		Drag(slot, "primary");
 		Assert.Same(rifle, merc.GetEquippedWeapon());
 	}
