@@ -115,9 +115,10 @@ public class AudioHandler : MonoBehaviour {
     /// </summary>
     protected void OnDestroy()
     {
-        // This also runs when a duplicate is destroyed in Awake, which clears Instance even though
-        // the first handler is still alive.
-        Instance = null;
+        // This also runs when a duplicate is destroyed in Awake; only the instance itself clears
+        // Instance, so the first handler stays the singleton.
+        if (Instance == this)
+            Instance = null;
     }
 
     /// <summary>

@@ -103,6 +103,9 @@ public class AudioTests : IDisposable
 	public void SoundByNamePlaysOnAFreeChannelAtTheSfxVolumeAndStops()
 	{
 		Start(32);
+		// A second handler, as a scene holding another one brings, removes itself; the first stays the singleton.
+		new GameObject("OtherAudio").AddComponent<AudioHandler>();
+		Assert.Same(handler, AudioHandler.Instance);
 		SystemSettings.Instance.SfxVolume = 0.4f;
 		handler.PlayAudio("shot_single_m16");
 		handler.PlayAudio("impact_rock_01", Vector3.one);
