@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Evtelio.JAF.Items;
+using EvteLio.JAF.UI;
 using EvteLio.Tx;
 using EvteLio.Tx.Commands;
 using EvteLio.Tx.Entities;
@@ -99,9 +101,15 @@ public class TacticalActionTests
 		JAFUnit first = MainScene.Enemy(12, 12), second = MainScene.Enemy(13, 11);
 		UnitStatsBase stats = merc.GetPlayerUnit().Stats;
 		int xp = stats.Experience.CurrentStatsXP(UnitStatsBase.Marksmanship), ap = merc.AP;
+		// The stats panel (key I) hides the bar of a skill with no XP yet, and shows it again once XP is gained.
+		MainScene.Key(KeyCode.I);
+		MainScene.Key(KeyCode.I);
 
 		TXC.InteractionManager.PerformCommand<AttackCommand>(first, AimingMode.Normal, AutoFireMode.Burst, UnitBodyPart.Random, null);
 		MainScene.Frames(300);
+		MainScene.Key(KeyCode.I);
+		Assert.Equal(1f, MarksmanshipBar().alpha);
+		MainScene.Key(KeyCode.I);
 		Assert.True(first.IsDead());
 		Assert.Equal(ap - 6, merc.AP);
 		Assert.Equal(xp + UnitStatsExperience.SkillXPPerUse, stats.Experience.CurrentStatsXP(UnitStatsBase.Marksmanship));
@@ -175,5 +183,13 @@ public class TacticalActionTests
 		Assert.True(enemy.View.ActorController.enabled);
 		enemy.View.HitHandler.ProcessHit(last, result);
 		Assert.False(enemy.View.ActorController.enabled);
+	}
+
+	/// <summary>The marksmanship bar of the stats panel.</summary>
+	static UISprite MarksmanshipBar()
+	{
+		BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+		object progress = typeof(Stats).GetField("marksmanshipProgress", field).GetValue(TXC.GUIManager.Stats);
+		return (UISprite)typeof(Progress).GetField("value1Sprite", field).GetValue(progress);
 	}
 }

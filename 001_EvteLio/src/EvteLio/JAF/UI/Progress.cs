@@ -40,7 +40,7 @@ namespace EvteLio.JAF.UI
 
         /// <summary>
         /// Sets the bar fill by its right anchor's relative position, where 1 means full width; a
-        /// value above zero does not restore alpha after a hide.
+        /// value above zero shows its bar again after a hide.
         /// </summary>
         public float value1
 		{
@@ -50,6 +50,7 @@ namespace EvteLio.JAF.UI
                     hideProgressBars();
                 }
                 else{
+                    value1Sprite.alpha = 1f;
                     value1Sprite.rightAnchor.relative = value;
                 }
 			}
@@ -65,6 +66,7 @@ namespace EvteLio.JAF.UI
                 }
                 else
                 {
+                    value2Sprite.alpha = 1f;
                     value2Sprite.rightAnchor.relative = value;
                 }
             }
@@ -80,6 +82,7 @@ namespace EvteLio.JAF.UI
                 }
                 else
                 {
+                    value3Sprite.alpha = 1f;
                     value3Sprite.rightAnchor.relative = value;
                 }
             }
