@@ -287,6 +287,9 @@ public class StrategicTests : IDisposable
 		Assert.DoesNotContain(UnitID.Robert_Sullivan, FirstSquad.Mercenaries);
 		Assert.True(World.MercsOnMarket.ContainsKey(UnitID.Robert_Sullivan));
 		Assert.False(World.MercsInPlay.ContainsKey(UnitID.Robert_Sullivan));
+		// A quest script counts the mercenaries of the squad it names: one here, none in a new squad.
+		int added = TXC.GUIManager.StrategicLayer.CreateSquad();
+		Assert.True(EvteLio.Lua.LuaManager.Instance.RunCondition(string.Empty, "strategic.NumMercs(" + FirstSquad.SquadID + ") == 1 and strategic.NumMercs(" + added + ") == 0"));
 	}
 
 	[Fact]

@@ -476,10 +476,9 @@ namespace EvteLio{
 
         public int NumMercsInSquad(int squadID) {
             SquadView activeSquad = strategicMap.activeSquad;
-            // Returns the count of the first SquadBox the dictionary gives back, whatever squadID
-            // is. It returns -1 only when there are no squads.
-            foreach (SquadBox sb in squadBoxes.Values) {
-                return sb.NumMercenaries;
+            // Returns -1 when no SquadBox is kept under squadID.
+            if (squadBoxes.ContainsKey(squadID)) {
+                return squadBoxes[squadID].NumMercenaries;
             }
             return -1;
         }
