@@ -257,9 +257,6 @@ namespace GarroTix.NetworkedCombatSystem
                 {
                     if (u.IsOutOfPlay())
                     {
-                        // This moves the lap's stop index as well, so the loop end point shifts
-                        // whenever an out-of-play enemy is skipped.
-                        currentUnitNum ++;
                         continue;
                     }
                 }
