@@ -190,6 +190,8 @@ namespace EvteLio{
 				}
 				
 				pathObject = new WWW(tilePath);
+				// The texture is read only once the file has loaded.
+				while (!pathObject.isDone) { }
 				
 				tileSprite.mainTexture = pathObject.texture;
 				index.idleTexture = pathObject.texture;
@@ -203,6 +205,7 @@ namespace EvteLio{
 				}
 				
 				pathObject = new WWW(tilePath);
+				while (!pathObject.isDone) { }
 				
 				index.highlightTexture = pathObject.texture;
 				
@@ -327,6 +330,7 @@ namespace EvteLio{
 				}
 				
 				pathObject = new WWW(tilePath);
+				while (!pathObject.isDone) { }
 				
 				UITexture tileSprite = tileObject.GetComponent<UITexture>();
 				
@@ -374,7 +378,7 @@ namespace EvteLio{
 			//Set the Parent
 			newSquad.transform.parent = anchor.transform;
 
-			tile.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
+			newSquad.transform.localScale = new Vector3(1.0f,1.0f,1.0f);
 			
 			//Get a sprite
 			UISprite tileSprite = newSquad.GetComponent<UISprite>();
