@@ -112,6 +112,13 @@ public class LibraryPiecesTests : IDisposable
 			Assert.Equal(0.24f, turn.nodes[0].x, 3);
 			Assert.Equal(0f, turn.nodes[0].z, 3);
 			Assert.False(recorder.bases[0].FindChild("far").GetComponent<Renderer>().enabled);
+			// A waypoint walked in place (Center to Center, of no duration) ends at once, even in a frame of no time.
+			Waypoint still = new Waypoint(null);
+			still.Init(Vector3.zero, EvteLio.Tx.Entities.Units.UnitStance.Standing, false);
+			Vector3 position;
+			float angle;
+			still.Update(0f, out position, out angle);
+			Assert.Equal(1f, still.progress);
 			NoFaultIn("AlongList|AnimCurveTest|EvteLio.Tx.AnimationSystem.RootMotionData");
 		}
 		finally

@@ -91,8 +91,9 @@ namespace EvteLio.Tx.AnimationSystem
         public Waypoint Update(float deltaTime, out Vector3 position, out float angle)
         {
 
-            // Clamped so that one update never skips more than one whole segment.
-            float normalizedTimeUpdate = deltaTime / TotalTime;
+            // Clamped so that one update never skips more than one whole segment; a segment of no
+            // duration (Center to Center) is done at once.
+            float normalizedTimeUpdate = TotalTime > 0f ? deltaTime / TotalTime : 1f;
             if (normalizedTimeUpdate > 1f)
                 normalizedTimeUpdate = 1f;
 
